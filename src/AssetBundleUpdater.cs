@@ -47,6 +47,13 @@ public class AssetBundleUpdater : MonoBehaviour
     {
         get { return _isLatest; }
     }
+    /// <summary>
+    /// A build not ahead of the published version is a formal (release) build; it is isLatest.
+    /// </summary>
+    public bool m_IsFormalVersion
+    {
+        get { return _isLatest; }
+    }
     bool _confirmed;
     float _download_ratio;
     AssetBundleDescList _localDescList;

@@ -85,7 +85,7 @@ public class BGMCtrl : MonoBehaviour
         }
     }
 
-    public AudioSource Audio
+    public AudioSource m_BGM
     {
         get { return _audio; }
     }

@@ -34,13 +34,13 @@ public class BeanManager : MonoBehaviour
 		/// <summary>
 		/// The spatial container keys beans by the id sent in BeanInfo.
 		/// </summary>
-		public override uint itemID {
+		public override uint Id {
 			get {
 				return info.id;
 			}
 		}
 
-		public override Vector2 itemPosition {
+		public override Vector2 Pos {
 			get {
 				return pos;
 			}
@@ -95,17 +95,17 @@ public class BeanManager : MonoBehaviour
 
 	void Initialize()
 	{
-        if (!m_Container.initialized)
+        if (!m_Container.Initialized)
 		{
             // A border near zero means no bounds, so a ±1,000,000 box is used. Otherwise the box
             // spans 0 to twice the border, e.g. 500 gives 0..1000.
-            if (InGameScene.Inst.m_InitBoderPixelSize <= 0.01f)
+            if (InGameScene.Inst.RadiusLimit <= 0.01f)
             {
                 m_Container.Initialize(-Vector2.one * 1000000, Vector2.one * 1000000, 8, 8);
             }
             else
             {
-                m_Container.Initialize(Vector2.zero, Vector2.one * InGameScene.Inst.m_InitBoderPixelSize * 2, 8, 8);
+                m_Container.Initialize(Vector2.zero, Vector2.one * InGameScene.Inst.RadiusLimit * 2, 8, 8);
             }
 		}
 	}
@@ -246,12 +246,12 @@ public class BeanManager : MonoBehaviour
 
 	public int beanCount {
 		get {
-			return m_Container.count;
+			return m_Container.Count;
 		}
 	}
 	
 	void Update() {
-		var camRect = PlayerCamera.Inst.rect;
+		var camRect = PlayerCamera.Inst.m_ViewportBounds;
 		camRect.Enlarge(1 + m_BeanRadius * 2);
 		
 		m_Vertexes.Clear();
@@ -294,7 +294,7 @@ public class BeanManager : MonoBehaviour
 					bean.devouredTarget.OnDevoured(bean);
 				}
 				
-				m_Container.Remove(bean.itemID);
+				m_Container.Remove(bean.Id);
 			}
 		}
 		
@@ -368,7 +368,7 @@ public class BeanManager : MonoBehaviour
 		var curve = bean.kill ? m_DevouredSpeedKill : m_DevouredSpeed;
 
 		// The faster slither is, the faster beans merge into it.
-		var velocity = (curve.Evaluate(dt) + target.m_V.magnitude * 0.5f) * direction + target.m_V * cosDot;
+		var velocity = (curve.Evaluate(dt) + target.ServerSpeed.magnitude * 0.5f) * direction + target.ServerSpeed * cosDot;
 		
 		bean.pos += velocity * Time.deltaTime;
 

@@ -43,11 +43,11 @@ public class DebugInfoUI : MonoBehaviour
             show = !show;
         }
         // This is written every frame, so the network manager's flag always follows this overlay.
-        GameNetManager.Inst.debugInfoEnabled = show;
+        GameNetManager.Inst.EnableStatFlow = show;
         if (show)
         {
             sb.Length = 0;
-            sb.Append(string.Format("RoleID:{0}\n", InGameSceneMP.Inst.OriginID));
+            sb.Append(string.Format("RoleID:{0}\n", InGameSceneMP.Inst.NativeLocalPlayerID));
             sb.Append(string.Format("ServerIP/Port:{0}/{1}\n", GameNetManager.Inst.ServerIP, GameNetManager.Inst.ServerPort));
             sb.Append(string.Format("Screen:{0},{1}", Screen.width, Screen.height));
             // Throws if the main camera has no target texture.
@@ -55,21 +55,21 @@ public class DebugInfoUI : MonoBehaviour
             sb.Append("\nFPS:");
             sb.Append((int)m_FPS);
             sb.Append("\nBeans:");
-            sb.Append(BeanManager.Inst.BeanCount);
+            sb.Append(BeanManager.Inst.beanCount);
             sb.Append("\nWidth:");
             sb.Append(GetSlitherWidth().ToString("N2"));
             sb.Append("\nLength:");
             sb.Append(GetSlitherLength().ToString("N2"));
             sb.Append("\nPingGame:");
-            sb.Append(InGameReport.Inst.gamePing + "ms");
+            sb.Append(InGameReport.Inst.NowGameDelayMS + "ms");
             sb.Append("\nPing:");
-            sb.Append(InGameReport.Inst.naivePing + "ms");
+            sb.Append(InGameReport.Inst.NowSystemDelayMS + "ms");
             sb.Append("\nSend:");
-            sb.Append((GameNetManager.Inst.SendBytesPerSecond/1024f).ToString("N1") + "KB/s");
+            sb.Append((GameNetManager.Inst.TotalSendKBytesPerSec/1024f).ToString("N1") + "KB/s");
             sb.Append("\nRecv:");
-            sb.Append((GameNetManager.Inst.ReceivedBytesPerSecond/1024f).ToString("N1") + "KB/s");
+            sb.Append((GameNetManager.Inst.TotalRecvKBytesPerSec/1024f).ToString("N1") + "KB/s");
             sb.Append("\n");
-            sb.Append(GameNetManager.Inst.debugString);
+            sb.Append(GameNetManager.Inst.TotalTrafficFlowStat);
             UpdateText(sb.ToString());
             transform.GetChild(0).gameObject.SetActive(true);
         }
@@ -100,7 +100,7 @@ public class DebugInfoUI : MonoBehaviour
     {
         if (PlayerController.Inst != null)
         {
-            return PlayerController.Inst.m_Slither.finalLength;
+            return PlayerController.Inst.Snake.Length;
         }
         return 0;
     }
@@ -109,7 +109,7 @@ public class DebugInfoUI : MonoBehaviour
     {
         if (PlayerController.Inst != null)
         {
-            return PlayerController.Inst.m_Slither.finalWidth;
+            return PlayerController.Inst.Snake.Radius;
         }
         return 0;
     }

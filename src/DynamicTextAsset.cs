@@ -15,7 +15,7 @@ public class DynamicTextAsset
 
     static AssetBundle m_Bundle = null;
 
-    public string text
+    public string Serialized
     {
         // Needs a resolved asset; check IsNull first.
         get { return textAsset.text; }

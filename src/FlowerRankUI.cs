@@ -45,13 +45,13 @@ public class FlowerRankUI : UIEventListener
     private void RequestPageContent()
     {
         UpdatePageInfo();
-        if (m_PageSelector.totalPageNum > 0)
+        if (m_PageSelector.PageCount > 0)
         {
             var req = new HttpRequestFlowerDetails();
             req.requestRoleID = flowerTargetID != 0 ? flowerTargetID : LocalPlayerDatabase.LoginInfo.roleID;
             // Page numbers start at 1 and IDs are inclusive; with 8 per page, page 3 asks for IDs
             // 17 to 24.
-            req.startID = (m_PageSelector.currentPage - 1)*m_ItemNumPerPage + 1;
+            req.startID = (m_PageSelector.CurrentPage - 1)*m_ItemNumPerPage + 1;
             req.endID = req.startID + m_ItemNumPerPage - 1;
             GameHttpManager.Inst.Send<HttpResponseFlowerDetails>(req, UpdateContent);
            m_Empty.SetActive(false);
@@ -92,7 +92,7 @@ public class FlowerRankUI : UIEventListener
         
         // Ceiling division: 17 senders at 8 per page give 3 pages, and 0 senders give 0 pages.
         int pageNum = (info.flowerSenderNum + m_ItemNumPerPage-1) / m_ItemNumPerPage;
-        m_PageSelector.SetPageNum(m_PageSelector.currentPage, pageNum);
+        m_PageSelector.SetPageNum(m_PageSelector.CurrentPage, pageNum);
         m_PageSelector.gameObject.SetActive(pageNum > 0);
     }
 
@@ -118,7 +118,7 @@ public class FlowerRankUI : UIEventListener
     public override void OnEnterUI()
     {
         ClearItems();
-        m_PageSelector.SetPageNum(1, m_PageSelector.totalPageNum);
+        m_PageSelector.SetPageNum(1, m_PageSelector.PageCount);
         LocalPlayerDatabase.OnPlayerInfoChanged += UpdatePageInfo;
         MarkDirty();
     }

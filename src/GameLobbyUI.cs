@@ -223,7 +223,7 @@ public class GameLobbyUI : GameNetBehaviour
         //每秒剔除拥有列表中的皮肤有效期
         LocalPlayerDatabase.ValidateLocalOwnedSkin();
         //如果当前使用皮肤失效，且拥有其他皮肤
-        if (!m_MsgBoxShowed && playerInfo.currentSkin.expireTime == 0 && playerInfo.skinsOwned.Length > 0 && LocalPlayerDatabase.SkinStoreInfo != null)
+        if (!m_MsgBoxShowed && playerInfo.currentSkin.expiredTime == 0 && playerInfo.skinsOwned.Length > 0 && LocalPlayerDatabase.SkinStoreInfo != null)
         {
             m_MsgBoxShowed = true;
             string msgContent = string.Format(Localization.MsgBoxSkinExpired,

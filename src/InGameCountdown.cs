@@ -17,7 +17,7 @@ public class InGameCountdown : MonoBehaviour
     void FlushTimer()
     {
         // Any negative time left clears the text and stops both timers.
-        int num = (int)InGameScene.Inst.m_LeftTime;
+        int num = (int)InGameScene.Inst.RemainingTime;
         if (num >= 0)
         {
             m_Minute = num / 60;

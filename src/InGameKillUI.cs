@@ -16,13 +16,13 @@ public class InGameKillUI : MonoBehaviour
     {
         if (PlayerController.Inst != null)
         {
-            int continuousKill = PlayerController.Inst.m_Stats.continuousKillCounter;
+            int continuousKill = PlayerController.Inst.Snake.KillCount;
             if (continuousKill != m_ContinuousKillValue)
             {
                 m_ContinuousKill.text = string.Format(Localization.ContinuousKill, continuousKill);
                 m_ContinuousKillValue = continuousKill;
             }
-            int totalKill = PlayerController.Inst.m_Stats.totalKill;
+            int totalKill = PlayerController.Inst.Snake.TotalKill;
             if (totalKill != m_TotalKillValue)
             {
                 m_TotalKill.text = string.Format(Localization.TotalKill, totalKill);

@@ -47,7 +47,7 @@ public class InGameMiniMap : GameNetBehaviour
         {
             GameObject go = m_MiniOthers[i];
             // The local player's own entry is hidden, because m_MiniPlayer draws it in Update.
-            if (msg.slithers[i].id == InGameScene.Inst.OriginID)
+            if (msg.slithers[i].id == InGameScene.Inst.NativeLocalPlayerID)
             {
                 go.SetActive(false);
                 continue;
@@ -56,7 +56,7 @@ public class InGameMiniMap : GameNetBehaviour
             // The position divided by the full map size gives 0..1. For example, a head at (500,
             // 250) on a map with halfMapSize 500 gives (0.5, 0.25), and y is flipped so it is
             // measured down from the top.
-            Vector2 normal = msg.slithers[i].head / (InGameScene.Inst.halfMapSize * 2);
+            Vector2 normal = msg.slithers[i].head / (InGameScene.Inst.RadiusLimit * 2);
             var pos = go.transform.localPosition;
             pos.x = normal.x * m_RecTransform.sizeDelta.x;
             pos.y = (1 - normal.y) * m_RecTransform.sizeDelta.y * -1;
@@ -98,8 +98,8 @@ public class InGameMiniMap : GameNetBehaviour
         {
             m_MiniPlayer.gameObject.SetActive(true);
         }
-        Vector2 head = PlayerController.Inst.m_Slither.m_Head.position;
-        Vector2 normal = head / (InGameScene.Inst.halfMapSize * 2);
+        Vector2 head = PlayerController.Inst.Body.m_Head.position;
+        Vector2 normal = head / (InGameScene.Inst.RadiusLimit * 2);
         var pos = m_MiniPlayer.transform.localPosition;
         pos.x = normal.x * m_RecTransform.sizeDelta.x;
         pos.y = (1 - normal.y) * m_RecTransform.sizeDelta.y * -1;

@@ -27,7 +27,7 @@ public class InGameNameUI : MonoBehaviour
 
     void Update()
     {
-        List<Slither> allSlithers = InGameScene.Inst.AllSlithers;
+        List<Slither> allSlithers = InGameScene.Inst.Slithers;
         ValidateCache(allSlithers);
 
         Rect rect = rectTransform.rect;
@@ -43,8 +43,8 @@ public class InGameNameUI : MonoBehaviour
             Vector2 worldPos = (Vector2)slither.Body.m_Head.position + m_Offset.normalized * slither.Radius * 0.5f + m_Offset;
             Vector2 viewportPos = Camera.main.WorldToViewportPoint(worldPos);
             var group = item.GetComponent<CanvasGroup>();
-            item.SetName(slither.SlitherName);
-            if (slither.SlitherID == InGameScene.Inst.MySlitherID)
+            item.SetName(slither.Name);
+            if (slither.ID == InGameScene.Inst.NativeLocalPlayerID)
             {
                 // The own tag fades only once per PlayerController instance, so a respawn shows
                 // the name again and then hides it after the delay.

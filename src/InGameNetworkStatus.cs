@@ -21,7 +21,7 @@ public class InGameNetworkStatus : MonoBehaviour
 
     void Update()
     {
-        if (InGameSceneMP.Inst==null || InGameSceneMP.Inst.IsGameOver)
+        if (InGameSceneMP.Inst==null || InGameSceneMP.Inst.GameOver)
         {
             m_NetworkImg.enabled = false;
             if (m_Wait != null)
@@ -31,7 +31,7 @@ public class InGameNetworkStatus : MonoBehaviour
 
         m_NetworkImg.enabled = true;
         int i = 0;
-        int rtt = InGameReport.Inst.RTT;
+        int rtt = InGameReport.Inst.NowGameDelayMS;
         // Thresholds must be ascending; each sprite array needs Length + 1 entries, since i can
         // equal Length.
         for ( i = 0; i < m_Threshold.Length; ++i)

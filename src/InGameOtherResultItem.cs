@@ -38,7 +38,7 @@ public class InGameOtherResultItem : MonoBehaviour
         m_MaxLength.text = Mathf.FloorToInt(playerInfo.maxLength).ToString();
         m_Kill.text = playerInfo.totalKillCount.ToString();
         m_AccountName.text = nameInfo.publicInfo.accountName;
-        m_Sex.m_State = nameInfo.publicInfo.sex;
+        m_Sex.state = nameInfo.publicInfo.sex;
 
 
         m_HeadIcon.SetTexture(nameInfo.publicInfo.iconURL, null);

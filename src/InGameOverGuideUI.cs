@@ -102,7 +102,7 @@ public class InGameOverGuideUI : MonoBehaviour
         m_GuideName.text = LocalResources.GuideTable.Get(GameRuntimeMP.GuideID).Name;
         if ((GameRuntimeMP.GuideID == m_GradeGuideID) && (PlayerController.Inst != null))
         {
-            m_SelfRankText.text = string.Format(Localization.RankFormat, PlayerController.Inst.MySlither.m_Rank);
+            m_SelfRankText.text = string.Format(Localization.RankFormat, PlayerController.Inst.Snake.Rank);
         }
     }
 

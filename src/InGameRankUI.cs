@@ -57,15 +57,15 @@ public class InGameRankUI : GameNetBehaviour
     void Update()
     {
         // Rank 0 is taken as no rank yet and shown as a dash.
-        if (PlayerController.Inst == null || PlayerController.Inst.Status.IsDead || PlayerController.Inst.MySlither.m_Rank==0)
+        if (PlayerController.Inst == null || PlayerController.Inst.Body.Dying || PlayerController.Inst.Snake.Rank==0)
         {
             m_MyRankItem.m_Score.text = "-";
             m_MyRankItem.m_Rank.m_Rank = "-";
         }
         else
         {
-            int finalScore = Mathf.FloorToInt(PlayerController.Inst.MySlither.Length);
-            int selfRank = PlayerController.Inst.MySlither.m_Rank;
+            int finalScore = Mathf.FloorToInt(PlayerController.Inst.Snake.Length);
+            int selfRank = PlayerController.Inst.Snake.Rank;
             // When the final server rank exists it replaces the live length and rank.
             var self = InGameOverUI.GetPlayerSummaryInfo(ref selfRank);
             if (self!=null)
@@ -89,7 +89,7 @@ public class InGameRankUI : GameNetBehaviour
         // The name is set once, the first time it is empty.
         if (PlayerController.Inst != null && m_MyRankItem.m_SlitherName.text.Length==0)
         {
-            m_MyRankItem.m_SlitherName.text = PlayerController.Inst.MySlither.SlitherName;
+            m_MyRankItem.m_SlitherName.text = PlayerController.Inst.Snake.Name;
         }
 
     }
@@ -117,11 +117,11 @@ public class InGameRankUI : GameNetBehaviour
                 else
                 {
                     var slither = InGameScene.Inst.FindSlither(m.topRanks[i].id);
-                    m_CacheList[i].m_SlitherName.text = slither!= null ? slither.SlitherName : string.Empty;
+                    m_CacheList[i].m_SlitherName.text = slither!= null ? slither.Name : string.Empty;
                 }
 
                 var item = m_CacheList[i];
-                if (m.topRanks[i].id == InGameScene.Inst.MySlitherID)
+                if (m.topRanks[i].id == InGameScene.Inst.NativeLocalPlayerID)
                 {
                     item.m_Rank.m_Color = item.m_SlitherName.color = item.m_Score.color = Color.green;
                     foundMe = true;

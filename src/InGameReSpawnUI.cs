@@ -44,7 +44,7 @@ public class InGameReSpawnUI : GameNetBehaviour
     void LateUpdate()
     {
         // Closes the panel when the player is alive again or the game is over.
-        if ((PlayerController.Inst != null && !PlayerController.Inst.Status.IsDead) || InGameScene.Inst.IsGameOver)
+        if ((PlayerController.Inst != null && !PlayerController.Inst.Body.Dying) || InGameScene.Inst.GameOver)
         {
             m_Container.SetActive(false);
         }
@@ -82,8 +82,8 @@ public class InGameReSpawnUI : GameNetBehaviour
         
         if (PlayerController.Inst!=null)
         {
-            m_Length.text = Mathf.FloorToInt(PlayerController.Inst.MySlither.Length).ToString();
-            m_Kill.text = PlayerController.Inst.MySlither.TotalKillCount.ToString();
+            m_Length.text = Mathf.FloorToInt(PlayerController.Inst.Snake.Length).ToString();
+            m_Kill.text = PlayerController.Inst.Snake.TotalKill.ToString();
         }
         m_WitnessMode.SetActive(GameRuntimeMP.WitnessMode);
         // Witness mode has no respawn button, which also turns off the countdown in LateUpdate.
@@ -121,7 +121,7 @@ public class InGameReSpawnUI : GameNetBehaviour
         else
         {
             var killer = InGameScene.Inst.FindSlither(killerId);
-            m_KillerTips.text = killer != null ? string.Format(Localization.HitSomeOneTip, killer.SlitherName) : string.Empty;
+            m_KillerTips.text = killer != null ? string.Format(Localization.HitSomeOneTip, killer.Name) : string.Empty;
         }
     }
 

@@ -59,11 +59,11 @@ public abstract class InGameScene : GameNetBehaviour
     {
         if (PlayerController.Inst != null)
         {
-            m_Camera.transform.position = PlayerController.Inst.SelfSlither.m_Head.position;
+            m_Camera.transform.position = PlayerController.Inst.Body.m_Head.position;
 
             // The view size follows the snake's current width through the curve, so the camera
             // zooms out as the snake grows.
-            float view = m_WidthToView.Evaluate(PlayerController.Inst.SelfSlither.CurrWidth);
+            float view = m_WidthToView.Evaluate(PlayerController.Inst.Body.MeshScale);
 
             if (Screen.width > Screen.height)
             {
@@ -123,9 +123,9 @@ public abstract class InGameScene : GameNetBehaviour
     }
 
     /// <summary>
-    /// 房间ID
+    /// 本地玩家ID
     /// </summary>
-    public abstract uint RoomID { get; }
+    public abstract uint NativeLocalPlayerID { get; }
 
     /// <summary>
     /// 游戏是否结束
@@ -150,12 +150,12 @@ public abstract class InGameScene : GameNetBehaviour
     public abstract uint OverlapAnyOtherSlitherBody(SlitherBody part, float extend = 0);
 
     /// <summary>
-    /// 边框高度
+    /// 场地半径
     /// </summary>
-    public abstract float BorderHeight { get; }
+    public abstract float RadiusLimit { get; }
 
     /// <summary>
-    /// 边框宽度
+    /// 剩余时间
     /// </summary>
-    public abstract float BorderWidth { get; }
+    public abstract float RemainingTime { get; }
 }

@@ -44,7 +44,7 @@ public class InGameSceneMP : InGameScene
     public float GameTime { get { return Time.time; } }
 
     public SlitherHeadInfo PlayerHeadInfo { get { return mPlayerHeadInfo; } }
-    public override float ࢸ
+    public override float RemainingTime
     {
         get
         {
@@ -56,13 +56,13 @@ public class InGameSceneMP : InGameScene
         }
     }
 
-    public override float ࡥ { get { return mSceneRadius; } }
-    public override uint xw { get { return mPlayerID; } }
+    public override float RadiusLimit { get { return mSceneRadius; } }
+    public override uint NativeLocalPlayerID { get { return mPlayerID; } }
     public SlitherBodyInfo PlayerBodyInfo { get { return mPlayerBodyInfo; } }
     /// <summary>
     /// Returns the cached base type list built from mSlithers.
     /// </summary>
-    public override List<Slither> ࡖ { get { return UpdateCacheSlithers<SlitherMP>(mSlithers); } }
+    public override List<Slither> Slithers { get { return UpdateCacheSlithers<SlitherMP>(mSlithers); } }
 
     void Awake()
     {
@@ -153,7 +153,7 @@ public class InGameSceneMP : InGameScene
     public override void OnDisconnected()
     {
         Debug.Log("Disconnected");
-        if (!ࢧ && !mRoomClosed)
+        if (!m_GameOver && !mRoomClosed)
         {
             Invoke("ShowRoomClosed", 1.0f);
         }
@@ -211,7 +211,7 @@ public class InGameSceneMP : InGameScene
         {
             var slither = FindSlither(data.slitherIDs[i]);
             BeanManager.Inst.DevoureBean(data.beanIDs[i],
-                                         slither != null ? slither.yr : null,
+                                         slither != null ? slither.Body : null,
                                          data.kill);
         }
     }
@@ -247,15 +247,15 @@ public class InGameSceneMP : InGameScene
         int i = 0;
         while (i < mSlithers.Count)
         {
-            var uid = mSlithers[i].ࡿ;
+            var uid = mSlithers[i].ID;
             if (!ContainesSlitherID(data.slithers, uid))
             {
                 // dead
                 var p = mSlithers[i];
                 // The GameObject is destroyed after the body's die delay, so the death effect can
                 // play before the object goes.
-                Destroy(p.gameObject, p.yr.m_DieDestroyDelay);
-                p.yr.Die();
+                Destroy(p.gameObject, p.Body.m_DieDestroyDelay);
+                p.Body.Die();
                 mSlithers.RemoveAt(i);
             }
             else
@@ -292,7 +292,7 @@ public class InGameSceneMP : InGameScene
                     {
                         // The server may refuse a renamed or reskinned login for this match. The
                         // player is told the change applies later.
-                        if (!s.ys.Equals(GameRuntimeMP.GameLogin.name) || info.skinID != GameRuntimeMP.GameLogin.skinID)
+                        if (!s.Name.Equals(GameRuntimeMP.GameLogin.name) || info.skinID != GameRuntimeMP.GameLogin.skinID)
                         {
                             UILobby.Current.ShowTips(Localization.TipsUseNewNameOrSkinLater, 2.0f);
                         }
@@ -361,7 +361,7 @@ public class InGameSceneMP : InGameScene
         for (int i = 0; i < mSlithers.Count; i++)
         {
             var slither = mSlithers[i];
-            SetSlitherName(slither, slither.ࡿ);
+            SetSlitherName(slither, slither.ID);
         }
     }
 
@@ -372,11 +372,11 @@ public class InGameSceneMP : InGameScene
             // In team mode the team tag comes first, for example "[Red]Bob".
             if (!GameRuntimeMP.TeamMode)
             {
-                slither.ys = mNames[id].name;
+                slither.Name = mNames[id].name;
             }
             else
             {
-                slither.ys = string.Format("[{0}]{1}", mNames[id].teamName, mNames[id].name);
+                slither.Name = string.Format("[{0}]{1}", mNames[id].teamName, mNames[id].name);
             }
         }
     }
@@ -390,21 +390,21 @@ public class InGameSceneMP : InGameScene
         Vector2 headPos = body.m_Head.position + body.m_Head.up * offset;
         for (int i = 0; i < mSlithers.Count; i++)
         {
-            var another = mSlithers[i].yr;
-            if (another == body || another.ࢨ)
+            var another = mSlithers[i].Body;
+            if (another == body || another.Dying)
             { 
                 continue;
             }
             // Cheap bounds test before the point-by-point distance check.
-            if (!another.yz.Contains(headPos))
+            if (!another.BoundingBox.Contains(headPos))
             {
                 continue;
             }
             // Compares squared distances to avoid a square root. Example: widths 2 and 4 with
             // threshold 1 give 3, compared against 9.
-            float threhold = (another.ࠑ + body.ࠑ) * 0.5f * m_CollisionThreshold;
+            float threhold = (another.MeshScale + body.MeshScale) * 0.5f * m_CollisionThreshold;
             threhold *= threhold;
-            var points = another.yt;
+            var points = another.RenderPoints;
             // Skips the body points nearest the other snake's head, up to collisionDistance.
             // Example: 2 / 0.5 skips 4 points, so only body hits count.
             int e = (int)(GameRuntimeMP.SceneInitialize.collisionDistance / body.m_DensityInterval);
@@ -413,7 +413,7 @@ public class InGameSceneMP : InGameScene
                 float sqrDistance = (points[j] - headPos).sqrMagnitude;
                 if (sqrDistance < threhold)
                 { 
-                    return mSlithers[i].ࡿ;
+                    return mSlithers[i].ID;
                 }
             }
         }
@@ -425,7 +425,7 @@ public class InGameSceneMP : InGameScene
         Vector2 headPos = body.m_Head.position + body.m_Head.up * offset;
         // Adds a share of the width set by the threshold minus 0.5, so the edge of the body, not
         // its centre, meets the border.
-        float distance = Vector3.Distance(headPos, m_Border.transform.position) + body.ࠑ * (m_CollisionThreshold - 0.5f);
+        float distance = Vector3.Distance(headPos, m_Border.transform.position) + body.MeshScale * (m_CollisionThreshold - 0.5f);
         if (distance >= GameRuntimeMP.SceneInitialize.sceneRadius)
         { 
             return true;
@@ -485,7 +485,7 @@ public class InGameSceneMP : InGameScene
     {
         for (int i = 0; i < mSlithers.Count; i++)
         {
-            if (mSlithers[i].ys == name)
+            if (mSlithers[i].Name == name)
             {
                 return mSlithers[i];
             }
@@ -502,7 +502,7 @@ public class InGameSceneMP : InGameScene
     {
         for (int i = 0; i < mSlithers.Count; i++)
         {
-            if (mSlithers[i].ࡿ == id)
+            if (mSlithers[i].ID == id)
             {
                 return mSlithers[i];
             }
@@ -556,7 +556,7 @@ public class InGameSceneMP : InGameScene
     void OnGameRewards(HttpResponseGameRewards data)
     {
         GameRuntimeMP.GameRewards = data;
-        OnGameEnd();
+        OnGameEnd.Invoke();
         Debug.Log("OnGameRewards");
     }
 

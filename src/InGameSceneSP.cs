@@ -150,14 +150,14 @@ public class InGameSceneSP : InGameScene
 		for (int i=0; i < m_Slithers.Count; ++i)
 		{
 			var other = m_Slithers[i].Body;
-			if (other == body || other.IsDie)
+			if (other == body || other.Dying)
 				continue;
 
 			// The cheap bounding box test runs before the per-point distance test.
 			if (!other.BoundingBox.Contains(point))
 				continue;
 
-			if (OverlapSlitherBody(point, body.Radius, other))
+			if (OverlapSlitherBody(point, body.MeshScale, other))
 				return m_Slithers[i].ID;
 		}
 
@@ -172,7 +172,7 @@ public class InGameSceneSP : InGameScene
 		Vector2 point = body.m_Head.position + body.m_Head.up * offsetX;
 		// Threshold values above 0.5 pull the edge inward; for example with threshold 1 and body
 		// radius 2, death comes 1 unit before the head centre reaches the border.
-		float radius = Vector3.Distance(point, m_Border.transform.position) + body.Radius * (m_CollisionThreshold - 0.5f);
+		float radius = Vector3.Distance(point, m_Border.transform.position) + body.MeshScale * (m_CollisionThreshold - 0.5f);
 
 		return radius >= m_Radius;
 	}
@@ -181,10 +181,10 @@ public class InGameSceneSP : InGameScene
 	{
 		// Compared against squared distances, so the limit is squared once here rather than taking
 		// a root per point.
-		float radiusB = (b.Radius + radiusA) * 0.5f * m_CollisionThreshold;
+		float radiusB = (b.MeshScale + radiusA) * 0.5f * m_CollisionThreshold;
 		radiusB *= radiusB;
 
-		var points = b.Points;
+		var points = b.ServerPoints;
 
 		// The last m_HeadTestEnd points are never tested, so touching the very tip of a tail is
 		// harmless.
@@ -197,7 +197,7 @@ public class InGameSceneSP : InGameScene
 				// Hitting one of the first m_HeadTestStart points is a head-on contact: only the
 				// thinner snake dies.
 				if (i < m_HeadTestStart)
-					return radiusA < b.Radius;
+					return radiusA < b.MeshScale;
 				else
 					return true;
 			}
@@ -242,7 +242,7 @@ public class InGameSceneSP : InGameScene
 
 			if (local)
 			{
-				Transform head = PlayerController.Inst.m_Slither.m_Head;
+				Transform head = PlayerController.Inst.Body.m_Head;
 				p = head.position + p.x * head.right + p.y * head.up + p.z * head.forward;
 			}
 
@@ -399,7 +399,7 @@ public class InGameSceneSP : InGameScene
 		get
 		{
 			// 0 when there is no player controller, which matches no snake since IDs start at 1.
-			return (uint)(PlayerController.Inst != null ? PlayerController.Inst.Slither.ID : 0);
+			return (uint)(PlayerController.Inst != null ? PlayerController.Inst.Snake.ID : 0);
 		}
 	}
 } 

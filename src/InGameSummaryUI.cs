@@ -33,7 +33,7 @@ public class InGameSummaryUI : MonoBehaviour
         InGameSceneMP.Inst.gameObject.SetActive(false);
         m_ResultItemTemplate.gameObject.SetActive(false);
 
-        uint myID = InGameSceneMP.Inst.MyID;
+        uint myID = InGameSceneMP.Inst.NativeLocalPlayerID;
         GameMessages.NameInfo self = InGameSceneMP.Inst.GetNameInfo(myID);
 
         StatisticsReport.Inst.ActiveStat("InGameUI_Summary");
@@ -41,7 +41,7 @@ public class InGameSummaryUI : MonoBehaviour
         m_MyName.text = self.name;
         
         // Every stat shows the waiting text until a self rank arrives; without one they keep it.
-        m_MyRank.m_SuffixStr = m_Waiting;
+        m_MyRank.m_Rank = m_Waiting;
 
         m_MyLength.text = m_Waiting;
         m_MyMaxLength.text = m_Waiting;
@@ -89,7 +89,7 @@ public class InGameSummaryUI : MonoBehaviour
         if (GameRuntimeMP.GameOverSelfRank != null)
         {
             GameMessages.PlayerSummaryInfo self2 = GameRuntimeMP.GameOverSelfRank.rank;
-            m_MyRank.m_SuffixStr = string.Format( Localization.RankFormat, self2.rank);
+            m_MyRank.m_Rank = string.Format( Localization.RankFormat, self2.rank);
 
             // Lengths are floored for display, so 12.9 shows as 12.
             m_MyLength.text = Mathf.FloorToInt(self2.length).ToString();

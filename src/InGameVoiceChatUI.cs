@@ -119,7 +119,7 @@ public class InGameVoiceChatUI : GameNetBehaviour
 
     void UpdateVolume()
     {
-        m_Volume.SetVolume(GetComponent<SoundRecoder>().CurDezibel);
+        m_Volume.SetVolume(GetComponent<SoundRecoder>().inputLevel);
     }
 
     public void OnClickBan()
@@ -269,7 +269,7 @@ public class InGameVoiceChatUI : GameNetBehaviour
             }
 
             GameMessages.CmdVoiceChat msg = new GameMessages.CmdVoiceChat();
-            msg.id = InGameSceneMP.Inst.MyID;
+            msg.id = InGameSceneMP.Inst.NativeLocalPlayerID;
             msg.data = new byte[chunk_last - chunk_begin + 1];
             msg.seq = seq;
             msg.end = false;
@@ -299,7 +299,7 @@ public class InGameVoiceChatUI : GameNetBehaviour
             Debug.LogError("SendCount != bs_compressed.Length");
         }
 
-        Debug.Log("send totol len:" + bs_compressed.Length + ", duration:" + GetComponent<SoundRecoder>().GetRecordTimeSec() + ", sample rate:" + GetComponent<SoundRecoder>().m_ReqSampleRate);
+        Debug.Log("send totol len:" + bs_compressed.Length + ", duration:" + GetComponent<SoundRecoder>().GetRecordTimeSec() + ", sample rate:" + GetComponent<SoundRecoder>().samplingRate);
         UILobby.Current.ShowTips(Localization.VoiceSend, 1f);
         // Releases the channel after the recorded duration, roughly when listeners finish
         // playback.

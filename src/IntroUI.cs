@@ -54,9 +54,9 @@ public class IntroUI : MonoBehaviour {
 
         // Scales down toward the target DPI, never up; e.g. 320 over a 480 DPI screen gives 0.667,
         // so 1080x1920 becomes 720x1280.
-        float scaleRatio = Mathf.Clamp(dpi / ScreenResolution.DPI, 0.2f, 1f);
-        int width = (int)(scaleRatio * ScreenResolution.realWidth);
-        int height = (int)(scaleRatio * ScreenResolution.realHeight);
+        float scaleRatio = Mathf.Clamp(dpi / ScreenResolution.dpi, 0.2f, 1f);
+        int width = (int)(scaleRatio * ScreenResolution.width);
+        int height = (int)(scaleRatio * ScreenResolution.height);
 
         ScreenResolution.SetResolution(width, height);
 

@@ -356,7 +356,7 @@ public static class LocalPlayerDatabase
         bool remove = false;
         for ( int i = 0; i < PlayerInfo.skinsOwned.Length; )
         {
-            if (PlayerInfo.skinsOwned[i].RemainingTime == 0)
+            if (PlayerInfo.skinsOwned[i].expiredTime == 0)
             {
                 remove = true;
                 ArrayUtility.RemoveAt<GameMessages.SkinInfo>(ref PlayerInfo.skinsOwned, i);

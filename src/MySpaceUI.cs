@@ -74,13 +74,13 @@ public class MySpaceUI : MonoBehaviour
             m_PlayerInfoUI.gameObject.SetActive(true);
 
             // A rank of 0 means unranked and is shown as the not-in-rank text.
-            m_GradeRank.m_RankValue = (playerInfo.gradeRank == 0 ? Localization.NotInRank : playerInfo.gradeRank.ToString());
+            m_GradeRank.m_Rank = (playerInfo.gradeRank == 0 ? Localization.NotInRank : playerInfo.gradeRank.ToString());
             m_TrophyCount.text = playerInfo.trophyCount.ToString();
-            m_TrophyRank.m_RankValue = (playerInfo.trophyRank == 0 ? Localization.NotInRank : playerInfo.trophyRank.ToString());
+            m_TrophyRank.m_Rank = (playerInfo.trophyRank == 0 ? Localization.NotInRank : playerInfo.trophyRank.ToString());
             m_HistoryScore.text = string.Format(Localization.ScoreFormat, playerInfo.historyScore);
-            m_ScoreRank.m_RankValue = (playerInfo.scoreRank == 0 ? Localization.NotInRank : playerInfo.scoreRank.ToString());
+            m_ScoreRank.m_Rank = (playerInfo.scoreRank == 0 ? Localization.NotInRank : playerInfo.scoreRank.ToString());
             m_KillCount.text = playerInfo.killCount.ToString();
-            m_KillRank.m_RankValue = (playerInfo.killRank == 0 ? Localization.NotInRank : playerInfo.killRank.ToString());
+            m_KillRank.m_Rank = (playerInfo.killRank == 0 ? Localization.NotInRank : playerInfo.killRank.ToString());
             m_MaxContinueKill.text = playerInfo.maxContinueKill.ToString();
             m_ChampionCount.text = playerInfo.championCount.ToString();
             m_Follow.text = string.Format(Localization.FollowNumFormat, playerInfo.followNum);
@@ -90,7 +90,7 @@ public class MySpaceUI : MonoBehaviour
             {
                 m_WatchAndJoin.gameObject.SetActive(m_OtherPlayerID != 0);
                 // State 1 when the player is in a game and 0 otherwise.
-                m_WatchAndJoin.m_State = (playerInfo.isInGame ? (1) : (0));
+                m_WatchAndJoin.State = (playerInfo.isInGame ? (1) : (0));
             }
 
             if (m_FollowStatus != null)

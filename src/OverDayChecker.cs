@@ -23,7 +23,7 @@ public class OverDayChecker : MonoBehaviour
     void CheckOverDay()
     {
         var info = LocalPlayerDatabase.PlayerInfo;
-        if (info != null && UtcTimeStamp.aam > info.serverOverDayTimeStamp + m_Threshold)
+        if (info != null && UtcTimeStamp.Now > info.serverOverDayTimeStamp + m_Threshold)
         {
             GameLobbyUI.Inst.RefreshOverDayInfo();
             CancelInvoke("CheckOverDay");

@@ -23,5 +23,5 @@ public class PlayerCamera : MonoBehaviour
         cameraWorldAABBCache = MathUtility.Camra2DWorldAABB(cameraCache);
     }
 
-    public AABB WorldAABB { get { return cameraWorldAABBCache; } }
+    public AABB m_ViewportBounds { get { return cameraWorldAABBCache; } }
 }

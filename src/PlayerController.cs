@@ -13,11 +13,11 @@ public abstract class PlayerController : SlitherController
     bool spawned;
     bool dead;
 
-    protected void Awake()
+    protected virtual void Awake()
     {
         base.Awake();
         Inst = this;
-        ࡲ.yy = true;
+        Body.ForceRender = true;
         spawned = false;
         dead = false;
         InGameUI.Inst.SetBlack();
@@ -27,14 +27,14 @@ public abstract class PlayerController : SlitherController
     {
         // The screen stays black until the body has more than one point, which means the server
         // has sent its shape.
-        if (!spawned && ࡲ.yu != null && ࡲ.yu.Length > 1)
+        if (!spawned && Body.ServerPoints != null && Body.ServerPoints.Length > 1)
         {
             InGameUI.Inst.FadeScreen();
             spawned = true;
         }
 
         // The dead flag makes the FSM event and OnDie fire only once per controller.
-        if (!dead && ࡲ.ࢨ)
+        if (!dead && Body.Dying)
         {
             PlayMakerFSM inGameFSM = InGameScene.Inst.GetComponent<PlayMakerFSM>();
             if (inGameFSM != null)

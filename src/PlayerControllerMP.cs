@@ -44,7 +44,7 @@ public class PlayerControllerMP : PlayerController
     {
         if (!mDead)
         {
-            var body = ࡲ;
+            var body = Body;
             if (InGameSceneMP.Inst.OverlapBorder(body, 0))
             {
                 Die(0);
@@ -65,7 +65,7 @@ public class PlayerControllerMP : PlayerController
         var cmd = new CmdDie();
         cmd.killer = killerID;
         GameNetManager.Inst.Send(cmd);
-        ࡲ.Die();
+        Body.Die();
         mDead = true;
         Debug.Log("Die");
     }

@@ -12,6 +12,7 @@ public class PlayerControllerSP : PlayerController
 		Inst = this;
 
 		IsDead = false;
+		JoystickEmpty = true;
 
 		m_SlitherSP = gameObject.GetComponent<SlitherSP>();
 
@@ -25,7 +26,7 @@ public class PlayerControllerSP : PlayerController
 	{
 		// Captured before the base handler runs so the death position is available to readers of
 		// DiePoint.
-		DiePoint = m_Slither.m_Head.position;
+		DiePoint = Body.m_Head.position;
 		IsDead = true;
 
 		base.OnDie();
@@ -41,4 +42,44 @@ public class PlayerControllerSP : PlayerController
 
 	public static bool IsDead { get; set; }
 	public static Vector2 DiePoint{ get; set; }
+
+	/// <summary>
+	/// True once a player has lived without any steering input; a new player starts empty and the
+	/// first swipe clears it. Before any player exists it is false.
+	/// </summary>
+	public static bool JoystickEmpty { get; private set; }
+
+	public override void SetTargetDirection(Vector2 direction, bool immediate)
+	{
+		JoystickEmpty = false;
+		base.SetTargetDirection(direction, immediate);
+	}
+
+	/// <summary>
+	/// Head of the main computer snake: the living non-player snake with the highest score. The
+	/// arena centre when there is none.
+	/// </summary>
+	public static Vector2 MainAIPosition
+	{
+		get
+		{
+			if (InGameSceneSP.Inst == null)
+				return Vector2.zero;
+			Vector2 pos = InGameSceneSP.Inst.m_Border.position;
+			float best = float.MinValue;
+			var slithers = InGameSceneSP.Inst.Slithers;
+			for (int i = 0; i < slithers.Count; i++)
+			{
+				Slither s = slithers[i];
+				if (s == null || s.GetComponent<PlayerController>() != null || s.Body == null || s.Body.Dying)
+					continue;
+				if (s.Score > best)
+				{
+					best = s.Score;
+					pos = s.Body.m_Head.position;
+				}
+			}
+			return pos;
+		}
+	}
 }

@@ -12,7 +12,7 @@ public class PlayerDetailUI : MonoBehaviour
     /// Follow and flower buttons appear only for other players who are not in the room; the space
     /// button is hidden while an in-game scene exists.
     /// </summary>
-    public void SetInfo(GameMessages.PlayerPublicInfo info, uint roleId, bool isInRoom)
+    public void SetInfo(GameMessages.PlayerPublicInfo info, uint roleId, bool isInRoom = false)
     {
         var shouldActiveBtns = (roleId != LocalPlayerDatabase.LoginInfo.roleID && !isInRoom);
         m_FollowStateItem.gameObject.SetActive(shouldActiveBtns);

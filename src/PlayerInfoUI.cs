@@ -64,7 +64,7 @@ public class PlayerInfoUI : MonoBehaviour
         }
         if (m_SexImage != null)
         {
-            m_SexImage.m_State = publicInfo.sex;
+            m_SexImage.state = publicInfo.sex;
         }
         if (m_AgeText != null)
         {

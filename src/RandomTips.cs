@@ -11,7 +11,7 @@ public class RandomTips : MonoBehaviour
 
 	void Start () 
 	{
-		string[] strs = m_TipsText.text.Split(new char[]{'\n'}, System.StringSplitOptions.RemoveEmptyEntries);
+		string[] strs = m_TipsText.Serialized.Split(new char[]{'\n'}, System.StringSplitOptions.RemoveEmptyEntries);
 		// Integer Random.Range excludes its maximum, so the index stays below strs.Length.
 		GetComponent<Text>().text = strs[Random.Range(0, strs.Length)];
 	}

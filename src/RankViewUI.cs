@@ -212,11 +212,11 @@ public class RankViewUI : UIEventListener
             int selfRank = info.selfRank;
             if (selfRank == 0)
             {
-                itemParams.m_Rank.m_IntValue = Localization.NotInRank;
+                itemParams.m_Rank.m_Rank = Localization.NotInRank;
             }
             else
             {
-                itemParams.m_Rank.m_IntValue = selfRank.ToString();
+                itemParams.m_Rank.m_Rank = selfRank.ToString();
             }
 
             if (m_SelfNotInRankParam1 != null)
@@ -231,10 +231,10 @@ public class RankViewUI : UIEventListener
         {
             // Rank is shown from list position. This relies on the rows arriving in order and
             // being added one by one.
-            itemParams.m_Rank.m_IntValue = (otherItems.Count + 1).ToString();
+            itemParams.m_Rank.m_Rank = (otherItems.Count + 1).ToString();
         }
         itemParams.m_Account.text = info.names[i];
-        itemParams.m_Sex.m_StateIndex = info.sex[i];
+        itemParams.m_Sex.state = info.sex[i];
         string iconURL;
         // The local player's icon comes from local data rather than the response.
         if (info.roleID[i] == LocalPlayerDatabase.LoginInfo.roleID)

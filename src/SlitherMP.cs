@@ -29,11 +29,11 @@ public class SlitherMP : Slither
         m_Body.SetBody(info.points);
     }
 
-    public override float yn { get { return mHeadInfo != null ? mHeadInfo.width : 0; } }
-    public override float ࠍ { get { return mHeadInfo != null ? mHeadInfo.length : 0; } }
-    public override float yo { get { return mHeadInfo != null ? mHeadInfo.score : 0; } }
-    public override int ࣅ { get { return mHeadInfo != null ? mHeadInfo.playerRank : 0; } }   
-    public override int yp { get { return mHeadInfo != null ? mHeadInfo.continueKillCount : 0; } }
-    public override int yq { get { return mHeadInfo != null ? mHeadInfo.totalKillCount : 0; } }
-    public override uint ࡿ { get { return mHeadInfo != null ? mHeadInfo.id : 0; } }
+    public override float Radius { get { return mHeadInfo != null ? mHeadInfo.width : 0; } }
+    public override float Length { get { return mHeadInfo != null ? mHeadInfo.length : 0; } }
+    public override float Score { get { return mHeadInfo != null ? mHeadInfo.score : 0; } }
+    public override int Rank { get { return mHeadInfo != null ? mHeadInfo.playerRank : 0; } }   
+    public override int KillCount { get { return mHeadInfo != null ? mHeadInfo.continueKillCount : 0; } }
+    public override int TotalKill { get { return mHeadInfo != null ? mHeadInfo.totalKillCount : 0; } }
+    public override uint ID { get { return mHeadInfo != null ? mHeadInfo.id : 0; } }
 }

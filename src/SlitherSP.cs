@@ -94,7 +94,7 @@ public class SlitherSP : Slither {
 
 	private void Update()
 	{
-		if (!m_Body.IsDie && !InGameScene.Inst.IsFinishGame)
+		if (!m_Body.Dying && !InGameScene.Inst.GameOver)
 		{
 			UpdateBodyPoints();
 			UpdateCollision();
@@ -129,7 +129,7 @@ public class SlitherSP : Slither {
 	{
 		bool isChanged = false;
 
-		if (m_Body.IsAccelarating)
+		if (m_Body.Accelarating)
 		{
 			// Drains ratio times the dropped bean value per interval; with defaults 2 * 0.3 / 0.3
 			// = 2 units per second while one 0.3 bean drops every 0.3 seconds.
@@ -147,7 +147,7 @@ public class SlitherSP : Slither {
 			isChanged = true;
 		}
 
-		Vector2 linearVel = m_Body.Velocity;
+		Vector2 linearVel = m_Body.ServerSpeed;
 
 		float time = Time.time - m_StartTime;
 		// The step shrinks as speed rises so each step covers the same distance as at normal
@@ -174,7 +174,7 @@ public class SlitherSP : Slither {
 
 		if (isChanged)
 		{
-			m_Body.SetHead(Radius, Length, m_Points[0], linearVel.normalized, m_Body.m_SkinID, m_Body.IsAccelarating);
+			m_Body.SetHead(Radius, Length, m_Points[0], linearVel.normalized, m_Body.m_SkinID, m_Body.Accelarating);
 			m_Body.SetBody(m_Points.ToArray());
 		}
 	}

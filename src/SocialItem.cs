@@ -37,12 +37,12 @@ public class SocialItem : MonoBehaviour
         }
         m_Icon.SetTexture(iconURL);
         m_Grade.SetGrade(info.grade[i]);
-        m_Sex.m_StateIndex = info.sex[i];
+        m_Sex.state = info.sex[i];
         m_PlayerSpaceButton.SetPlayerID(m_RoleID, index);
         m_Index = index;
         if(m_OnlineStatus != null)
         {
-            m_OnlineStatus.m_StateIndex = info.status[i];
+            m_OnlineStatus.State = info.status[i];
         }
         if(m_FriendFlag != null)
         {

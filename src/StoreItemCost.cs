@@ -22,17 +22,17 @@ public class StoreItemCost : MonoBehaviour
         if (info.costCoin > 0)
         {
             text.text = info.costCoin.ToString();
-            image.State = CostCoinState;
+            image.state = CostCoinState;
         }
         else if (info.costDiamond > 0)
         {
             text.text = info.costDiamond.ToString();
-            image.State = CostDiamondState;
+            image.state = CostDiamondState;
         }
         else if (info.costCoupon > 0)
         {
             text.text = info.costCoupon.ToString();
-            image.State = CostCouponState;
+            image.state = CostCouponState;
         }
     }
 }

@@ -65,7 +65,7 @@ public class StoreSkinItem : MonoBehaviour
         m_Library = library;
         m_PreviewSkin = skin;
 
-        LocalResources.SkinData skinData = LocalResources.SkinTable.Get(skin.skinID);
+        SkinInfo skinData = LocalResources.SkinTable.Get(skin.skinID);
         m_SkinName.text = skinData.Name;
         // Checked before ownership so a skin that is in use shows the using state and not just
         // owned.
@@ -137,7 +137,7 @@ public class StoreSkinItem : MonoBehaviour
         {
             if (ownedSkins[i].skinID == m_PreviewSkin.skinID)
             {
-                return ownedSkins[i].timeLeft;
+                return ownedSkins[i].expiredTime;
             }
         }
         return m_PreviewSkin.expiredTime;

@@ -275,7 +275,7 @@ public class SwipeController : UIPointerBehaviour
         if(PlayerController.Inst != null && Camera.main != null)
         {
             float viewWidth = Camera.main.aspect * Camera.main.orthographicSize * 2.0f;
-            return PlayerController.Inst.m_HeadMesh.m_Radius * 0.5f / viewWidth;
+            return PlayerController.Inst.Body.MeshScale * 0.5f / viewWidth;
         }
         return 0.0f;
     }

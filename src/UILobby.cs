@@ -95,7 +95,7 @@ public class UILobby : MonoBehaviour
             var et = comp.GetComponent<UITweenElement>();
             if ( et != null )
             {
-                return et.Active;
+                return et.IsActive;
             }
             else
             {
@@ -544,7 +544,7 @@ public class UILobby : MonoBehaviour
     /// With no message box the confirm callback runs immediately, or cancel if confirm is null. An
     /// empty message with a message box does nothing.
     /// </summary>
-    public void ShowMessageBoxYesNo( string message, string yes, string no, string title, Delegates.VoidCallback onConfirm, Delegates.VoidCallback onCancel)
+    public void ShowMessageBoxYesNo( string message, string yes, string no, string title, Delegates.VoidCallback onConfirm, Delegates.VoidCallback onCancel = null)
     {
         if( m_MessageBox != null && !string.IsNullOrEmpty( message ) )
         {
@@ -572,7 +572,7 @@ public class UILobby : MonoBehaviour
         }
     }
 
-    public void ShowMessageBoxOK( string message, string ok, string title, Delegates.VoidCallback onConfirm)
+    public void ShowMessageBoxOK( string message, string ok, string title, Delegates.VoidCallback onConfirm = null)
     {
         if( m_MessageBox != null && !string.IsNullOrEmpty( message ) )
         {

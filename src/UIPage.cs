@@ -6,7 +6,7 @@ public class UIPage : UILobbyElement {
 	/// Only pops when this page is on top, so a stale call does not close another page.
 	/// </summary>
 	public void GoBack() {
-        var lobby = (parentLobby == null) ? UILobby.Current : parentLobby;
+        var lobby = (this.lobby == null) ? UILobby.Current : this.lobby;
         if (lobby.IsCurrentPage(this)) {
             lobby.GoBack();
         }

@@ -33,11 +33,11 @@ public class UIPageSelector : MonoBehaviour {
         }
     }
 
-    public int CurPage {
+    public int CurrentPage {
         get { return m_CurPage; }
     }
 
-    public int PageNum {
+    public int PageCount {
         get { return m_PageNum; }
     }
 

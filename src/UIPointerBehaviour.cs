@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// Tracks one pointer at a time from press to release; blockPressed and blockReleased are true only
+/// Tracks one pointer at a time from press to release; m_IsDown and m_IsUp are true only
 /// for the frame of that event, cleared in LateUpdate.
 /// </summary>
 public class UIPointerBehaviour : MonoBehaviour, IPointerDownHandler, IPointerUpHandler {
@@ -14,19 +14,19 @@ public class UIPointerBehaviour : MonoBehaviour, IPointerDownHandler, IPointerUp
     private int m_Key;
     private Vector2 m_Position;
 
-    public bool isPressed {
+    public bool m_IsDowning {
         get { return m_IsPressed; }
     }
 
-    public bool blockReleased {
+    public bool m_IsUp {
         get { return m_BlockReleased; }
     }
 
-    public bool blockPressed {
+    public bool m_IsDown {
         get { return m_BlockPressed; }
     }
 
-    public Vector2 pointerPosition {
+    public Vector2 m_InputPos {
         get {
             // For touch, follows the finger with the stored id; once it is gone, returns the last
             // recorded position.

@@ -5,7 +5,7 @@ public class UIPopup : UILobbyElement {
 	/// Only pops when this popup is on top.
 	/// </summary>
 	public void GoBack() {
-        var lobby = (parentLobby == null) ? UILobby.Current : parentLobby;
+        var lobby = (this.lobby == null) ? UILobby.Current : this.lobby;
         if (lobby.IsCurrentPopup(this)) {
             lobby.GoBack();
         }

@@ -16,12 +16,12 @@ public class UIRankText : MonoBehaviour {
         UpdateContent();
     }
 
-    public Color color {
+    public Color m_Color {
         get { return m_Text.color; }
         set { m_Text.color = value; }
     }
 
-    public string text {
+    public string m_Rank {
         get { return m_Text.text; }
         set {
             // Equal text is skipped to avoid needless sprite updates.

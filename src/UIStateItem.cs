@@ -6,7 +6,7 @@ public class UIStateItem : MonoBehaviour {
 
     private int m_State;
 
-    public int state {
+    public int State {
         get { return m_State; }
         // Only the item at the index is active; an out of range value hides all of them.
         set {

@@ -22,7 +22,7 @@ public class UITabButton : UISelectableButton {
             if (tweenOn != null) {
                 // Tweening goes through the lobby's group tween so it can be suppressed as a
                 // group.
-                tweenOn.SetActiveUI(m_TabPage.parentLobby.groupTween, val);
+                tweenOn.SetActiveUI(m_TabPage.lobby.m_NotifyUITweenManager, val);
             } else {
                 m_TabContent.gameObject.SetActive(val);
             }

@@ -48,14 +48,14 @@ public class UITabPage : UILobbyElement {
             }
             // Other tabs are deselected with tweening off so they snap off; only the selected tab
             // animates in.
-            parentLobby.groupTween.PushDisableTweening(true);
+            lobby.m_NotifyUITweenManager.PushDisableTweening(true);
             for (int i = 0; i < m_Buttons.Count; ++i) {
                 var button = m_Buttons[i];
                 if (m_SelectedButton != button) {
                     button.Select(false);
                 }
             }
-            parentLobby.groupTween.PopDisableTweening();
+            lobby.m_NotifyUITweenManager.PopDisableTweening();
             m_SelectedButton.Select(true);
         }
     }

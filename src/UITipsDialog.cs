@@ -58,8 +58,8 @@ public class UITipsDialog : UILobbyElement {
 		UITweenElement te = GetComponent<UITweenElement>();
 		// Deactivating first restarts the appear animation even when the tip is already shown.
 		if (te != null) {
-			te.DeActiveUI(Lobby.TweenManager);
-			te.ActiveUI(Lobby.TweenManager);
+			te.DeActiveUI(lobby.m_NotifyUITweenManager);
+			te.ActiveUI(lobby.m_NotifyUITweenManager);
 		} else {
 			GetComponent<CanvasGroup>().alpha = 1.0f;
 		}
@@ -108,7 +108,7 @@ public class UITipsDialog : UILobbyElement {
 	public void Hide() {
 		UITweenElement te = GetComponent<UITweenElement>();
 		if (te != null) {
-			te.DeActiveUI(Lobby.TweenManager);
+			te.DeActiveUI(lobby.m_NotifyUITweenManager);
 		} else {
 			gameObject.SetActive(false);
 		}

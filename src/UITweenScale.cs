@@ -31,7 +31,7 @@ public class UITweenScale : UITweener
         {
             t.OnComplete(() =>
             {
-                if (!te.m_DeActiveFallback)
+                if (!te.IsActive)
                 {
                     gameObject.SetActive(false);
                 }

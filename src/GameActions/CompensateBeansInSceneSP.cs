@@ -48,12 +48,12 @@ namespace GameActions
                 return;
             }
             m_LastTime = Time.time;
-            List<Slither> slithers = InGameSceneSP.Inst.m_Slithers;
+            List<Slither> slithers = InGameSceneSP.Inst.Slithers;
             for (int i = 0; i < slithers.Count; i++)
             {
-                if (slithers[i].m_Score < compensateSlitherScore.Value)
+                if (slithers[i].Score < compensateSlitherScore.Value)
                 {
-                    Vector2 vector = slithers[i].m_Controller.m_Head.position;
+                    Vector2 vector = slithers[i].Body.m_Head.position;
                     // Unit direction from the arena centre out to the head; zero if the head sits
                     // exactly on the centre.
                     Vector2 vector2 = (vector - (Vector2)InGameSceneSP.Inst.m_Border.position).normalized;

@@ -48,7 +48,7 @@ namespace GameActions
                 return;
             }
             m_LastTime = Time.time;
-            List<Slither> slithers = InGameSceneSP.Inst.m_Slithers;
+            List<Slither> slithers = InGameSceneSP.Inst.Slithers;
             // Only one snake per interval, so refilling from empty to 20 takes about 20 intervals
             // at the default of 1 second.
             if (slithers.Count < compensateCount.Value)
@@ -72,10 +72,10 @@ namespace GameActions
                 // An empty skin list leaves the prefab's own skin.
                 if (skinIds.Length > 0)
                 {
-                    component.m_Controller.m_SkinID = (int)skinIds.Get(Random.Range(0, skinIds.Length));
+                    component.Body.m_SkinID = (int)skinIds.Get(Random.Range(0, skinIds.Length));
                 }
                 component.Initialize(vector, v2);
-                component.m_Name = LocalResources.RandomNameTable[Random.Range(0, LocalResources.RandomNameTable.Count)].Name;
+                component.Name = LocalResources.RandomNameTable[Random.Range(0, LocalResources.RandomNameTable.Count)].Name;
             }
         }
 
@@ -89,7 +89,7 @@ namespace GameActions
             {
                 return true;
             }
-            Bounds bounds = PlayerController.Inst.m_Controller.m_Bounds;
+            Bounds bounds = PlayerController.Inst.Body.BoundingBox;
             // Bounds.Expand grows total size, so each side moves out by half of bestFitSpace.
             bounds.Expand(bestFitSpace.Value);
             return !bounds.Contains(position);

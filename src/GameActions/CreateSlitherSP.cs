@@ -57,7 +57,7 @@ namespace GameActions
                 if (playerRelative.Value)
                 {
                     // Player controller must exist when playerRelative is set; no null check here.
-                    Transform head = PlayerController.Inst.m_Controller.m_Head;
+                    Transform head = PlayerController.Inst.Body.m_Head;
                     vector2 = head.position + vector2.x * head.right + vector2.y * head.up;
                     vector = (vector.x * head.right + vector.y * head.up).normalized;
                 }
@@ -67,7 +67,7 @@ namespace GameActions
                 // An empty or null name keeps the name set by the prefab or Initialize.
                 if (!string.IsNullOrEmpty(slitherName.Value))
                 {
-                    component.m_Name = slitherName.Value;
+                    component.Name = slitherName.Value;
                 }
                 store.Value = gameObject;
             }

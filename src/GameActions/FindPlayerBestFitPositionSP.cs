@@ -41,7 +41,7 @@ namespace GameActions
             Vector2 vector = ((!PlayerControllerSP.JoystickEmpty) ? optimalPosition.Value : PlayerControllerSP.MainAIPosition);
             int num = 0;
             Vector2 vector2 = vector;
-            List<Slither> slithers = InGameSceneSP.Inst.m_Slithers;
+            List<Slither> slithers = InGameSceneSP.Inst.Slithers;
             // If no try fits, the last sampled point is still stored; a limit of zero or less
             // stores the base point unchanged.
             while (num++ < tryLimitCount.Value)
@@ -63,7 +63,7 @@ namespace GameActions
         /// </summary>
         private Vector2 ConfineInBorder(Vector2 position)
         {
-            float num = InGameSceneSP.Inst.m_CurrentRadius * safeBorderFactor.Value;
+            float num = InGameSceneSP.Inst.m_Radius * safeBorderFactor.Value;
             // A zero or negative limit leaves the point as is.
             if (num <= 0f)
             {
@@ -86,7 +86,7 @@ namespace GameActions
         {
             for (int i = 0; i < slithers.Count; i++)
             {
-                Bounds bounds = slithers[i].m_Controller.m_Bounds;
+                Bounds bounds = slithers[i].Body.BoundingBox;
                 bounds.Expand(bestFitSpace.Value);
                 if (bounds.Contains(position))
                 {

@@ -35,7 +35,7 @@ namespace GameActions
             {
                 if (PlayerController.Inst != null)
                 {
-                    slither = PlayerController.Inst.m_Player;
+                    slither = PlayerController.Inst.Snake;
                 }
             }
             else if (InGameScene.Inst != null)

@@ -51,7 +51,7 @@ namespace GameActions
         {
             if (target != null)
             {
-                store.Value = target.m_Controller.m_Head.position;
+                store.Value = target.Body.m_Head.position;
             }
         }
     }

@@ -59,7 +59,7 @@ namespace GameActions
         {
             if (target != null && UILobby.Current != null)
             {
-                Vector3 position = target.m_Controller.m_Head.position;
+                Vector3 position = target.Body.m_Head.position;
                 // Viewport coordinates run from 0 to 1 across the camera view.
                 position = Camera.main.WorldToViewportPoint(position);
                 rectTransform.GetWorldCorners(worldCorners);

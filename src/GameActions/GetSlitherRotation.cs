@@ -50,7 +50,7 @@ namespace GameActions
             if (target != null)
             {
                 // Euler angles come back in the 0 to 360 range.
-                store.Value = target.m_Controller.m_Head.rotation.eulerAngles;
+                store.Value = target.Body.m_Head.rotation.eulerAngles;
             }
         }
     }

@@ -51,7 +51,7 @@ namespace GameActions
         {
             if (target != null)
             {
-                store.Value = target.m_Score;
+                store.Value = target.Score;
             }
         }
     }

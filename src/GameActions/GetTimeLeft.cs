@@ -23,7 +23,7 @@ namespace GameActions
 
         public override void OnEnter()
         {
-            store.Value = InGameScene.Inst.m_TimeLeft;
+            store.Value = InGameScene.Inst.RemainingTime;
             if (!everyFrame)
             {
                 Finish();
@@ -32,7 +32,7 @@ namespace GameActions
 
         public override void OnUpdate()
         {
-            store.Value = InGameScene.Inst.m_TimeLeft;
+            store.Value = InGameScene.Inst.RemainingTime;
         }
     }
 }

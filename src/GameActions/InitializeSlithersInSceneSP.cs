@@ -49,11 +49,11 @@ namespace GameActions
                     component.transform.SetParent(InGameSceneSP.Inst.transform, false);
                     if (skinIds.Length > 0)
                     {
-                        component.m_Controller.m_SkinID = (int)skinIds.Get(Random.Range(0, skinIds.Length));
+                        component.Body.m_SkinID = (int)skinIds.Get(Random.Range(0, skinIds.Length));
                     }
                     component.Initialize(position, v3);
                     // The name table must not be empty, or the random index has no valid entry.
-                    component.m_Name = LocalResources.RandomNameTable[Random.Range(0, LocalResources.RandomNameTable.Count)].Name;
+                    component.Name = LocalResources.RandomNameTable[Random.Range(0, LocalResources.RandomNameTable.Count)].Name;
                 }
             }
             Finish();

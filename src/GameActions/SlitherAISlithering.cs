@@ -37,7 +37,7 @@ namespace GameActions
 
 				// Both bounds come from the heading at entry, so the sweep does not follow later
 				// turns of the head.
-				var currentDirection = m_Controller.m_Body.m_Head.up;
+				var currentDirection = m_Controller.Body.m_Head.up;
 				Vector2 dleft = Quaternion.AngleAxis(directionAngleLeft.Value, Vector3.forward) * currentDirection;
 				Vector2 dright = Quaternion.AngleAxis(directionAngleRight.Value, Vector3.forward) * currentDirection;
 
@@ -63,7 +63,7 @@ namespace GameActions
 				return;
 			}
 			
-			if (m_Controller.m_Body.m_ItemDied)
+			if (m_Controller.Body.Dying)
 			{
 				Finish();
 				return;

@@ -30,7 +30,7 @@ namespace GameActions
 				m_Controller = go.GetComponent<SlitherController>();
 				if (m_Controller != null)
 				{
-					var currentDirection = m_Controller.m_Body.m_Head.up;
+					var currentDirection = m_Controller.Body.m_Head.up;
 					// The target is fixed at entry: positive degrees about Z rotate
 					// counterclockwise, so the default 90 is a quarter turn left.
 					m_TargetDirection = Quaternion.AngleAxis(directionAngleRange.Value, Vector3.forward) * currentDirection;
@@ -52,7 +52,7 @@ namespace GameActions
 				return;
 			}
 			
-			if (m_Controller.m_Body.m_ItemDied)
+			if (m_Controller.Body.Dying)
 			{
 				Finish();
 				return;

@@ -51,7 +51,7 @@ namespace GameActions
 				return;
 			}
 			
-			if (m_Controller.m_Body.m_ItemDied)
+			if (m_Controller.Body.Dying)
 			{
 				Finish();
 				return;
@@ -61,7 +61,7 @@ namespace GameActions
 			// fires at once.
 			if (Time.time - m_LastThinkTime > m_ThinkInterval)
 			{
-				var currentDirection = m_Controller.m_Body.m_Head.up;
+				var currentDirection = m_Controller.Body.m_Head.up;
 				// Float Random.Range can return any angle between the bounds; the default 360
 				// covers a full turn either way.
 				var trackDirection = Quaternion.AngleAxis(UnityEngine.Random.Range(-directionAngleRange.Value, directionAngleRange.Value), Vector3.forward) * currentDirection;

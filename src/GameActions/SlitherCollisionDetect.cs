@@ -52,7 +52,7 @@ namespace GameActions
 				return;
 			}
 			
-			if (m_Body.m_ItemDied)
+			if (m_Body.Dying)
 			{
 				Finish();
 				return;

@@ -36,7 +36,7 @@ public class GameHttpManager : MonoBehaviour
 
     private bool m_IsReLogining = false;
     private string m_HttpServer;
-    public string httpServer { get { return m_HttpServer; } set { m_HttpServer = value; ValidateHistoryAccounts(); } }
+    public string URL { get { return m_HttpServer; } set { m_HttpServer = value; ValidateHistoryAccounts(); } }
 
     void Awake()
     {
@@ -91,7 +91,7 @@ public class GameHttpManager : MonoBehaviour
     /// onSuccess/onFailure after the call.
     /// </summary>
     public HttpAsyncCallback Send<R>(HttpRequestBase<R> request,
-        ObjectCallback<R> onResponse,
+        ObjectCallback<R> onResponse = null,
         VoidCallback onSuccess = null,
         VoidCallback onFailure = null)
         where R : HttpResponseBase, new()

@@ -64,20 +64,20 @@ namespace LightNet
 		}
 		private int GetSendRate(LightClient client)
 		{
-			return client != null ? client.SendKBytesPerSec : 0;
+			return client != null ? client.SendFlow : 0;
 		}
 		private int GetRecvRate(LightClient client)
 		{
-			return client != null ? client.RecvKBytesPerSec : 0;
+			return client != null ? client.RecvFlow : 0;
 		}
 		private string GetStateFlow(LightClient client)
 		{
-			return client != null ? client.StateFlow : string.Empty;
+			return client != null ? client.StatFlowResult : string.Empty;
 		}
 		private void SetStateFlow(LightClient client,bool value)
 		{
 			if (client != null)
-				client.EnableStatFlow = value;
+				client.NeedStatFlow = value;
 		}
 		public int TotalSendKBytesPerSec{get{return GetSendRate(m_TcpClient)+GetSendRate(m_UdpClient);}}
 		public int TotalRecvKBytesPerSec{get{return GetRecvRate(m_TcpClient)+GetRecvRate(m_UdpClient);}}
@@ -97,9 +97,9 @@ namespace LightNet
 				m_EnableStatFlow =value;
 			}
 		}
-		public bool ConnectState{get{return m_TcpClient != null ? m_TcpClient.IsConnected : false;}}
-		public string Host{get{ return m_Host; }}
-		public int Port{get{ return m_Port; }}
+		public bool ConnectState{get{return m_TcpClient != null ? m_TcpClient.isConnected : false;}}
+		public string ServerIP{get{ return m_Host; }}
+		public int ServerPort{get{ return m_Port; }}
 
 		public void AddListener(T listener)
 		{

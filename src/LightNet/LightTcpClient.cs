@@ -243,6 +243,7 @@ namespace LightNet
                     return;
                 }
 
+                long curTime = timeStampMS;
                 if (curTime - lastReConnectTime < 1000)
                 {
                     return;

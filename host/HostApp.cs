@@ -1,0 +1,196 @@
+// The host, in place of the Unity player: fills the engine's settings and build list, runs frames
+// and turns typed commands into taps, typing and touches.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class HostApp
+    {
+        public static HostSettings Settings;
+        public static bool Quit;
+        // Milliseconds slept after each frame: real time for a user, less in tests.
+        public static int FrameSleepMs = 33;
+
+        public static void Configure(HostSettings s)
+        {
+            Settings = s;
+            var e = EngineHost.Settings;
+            e.Version = s.Version;
+            e.BundleIdentifier = s.BundleIdentifier;
+            e.PersistentDataPath = Path.GetFullPath(s.DataFolder);
+            e.StreamingAssetsPath = Path.Combine(e.PersistentDataPath, "StreamingAssets");
+            Directory.CreateDirectory(e.PersistentDataPath);
+            e.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), s.Platform);
+            e.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            e.ScreenWidth = s.ScreenWidth;
+            e.ScreenHeight = s.ScreenHeight;
+            e.Dpi = s.Dpi;
+            e.HostMap = s.OutsideHosts.ToDictionary(h => h, h => s.ServerHost + ":" + s.HttpPort);
+            e.Scenes = Scenes.BuildList();
+            e.SceneBuilder = Scenes.Build;
+            AndroidUpdater.InstalledVersionCode = s.VersionCode;
+            AndroidImagePicker.ImagePath = s.PickerImage;
+        }
+
+        public static void Boot()
+        {
+            SceneManager.LoadScene(0);
+            Step();
+        }
+
+        public static void Step()
+        {
+            EngineHost.RunFrame(1f / Settings.FrameRate);
+            if (FrameSleepMs > 0)
+                Thread.Sleep(FrameSleepMs);
+        }
+
+        public static void Wait(float seconds)
+        {
+            for (int i = 0, n = (int)(seconds * Settings.FrameRate); i < n && !Quit; i++)
+                Step();
+        }
+
+        /// <summary>Runs frames until the condition holds; false after the timeout (game seconds).</summary>
+        public static bool WaitUntil(Func<bool> condition, float timeout = 20f)
+        {
+            for (int i = 0, n = (int)(timeout * Settings.FrameRate); i < n; i++)
+            {
+                if (condition())
+                    return true;
+                Step();
+            }
+            return condition();
+        }
+
+        /// <summary>Reads commands from input while running frames in real time.</summary>
+        public static void Run(TextReader input)
+        {
+            var lines = new BlockingCollection<string>();
+            new Thread(() => { string l; while ((l = input.ReadLine()) != null) lines.Add(l); lines.Add("quit"); }) { IsBackground = true }.Start();
+            while (!Quit)
+            {
+                string line;
+                while (!Quit && lines.TryTake(out line))
+                    Console.WriteLine(Execute(line));
+                Step();
+            }
+        }
+
+        public static string Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return "";
+            try
+            {
+                switch (parts[0])
+                {
+                    case "tap": return Tap(parts[1], parts.Skip(2).ToArray());
+                    case "type": return Type(parts[1], parts.Length > 2 ? string.Join(" ", parts.Skip(2)) : "");
+                    case "touch": return Touch(parts[1], float.Parse(parts[2]), float.Parse(parts[3]));
+                    case "wait": Wait(float.Parse(parts[1])); return "";
+                    case "show": return Show();
+                    case "quit": Quit = true; return "bye";
+                }
+                return "unknown command: " + parts[0];
+            }
+            catch (Exception ex)
+            {
+                return "error: " + (ex.InnerException ?? ex).Message;
+            }
+        }
+
+        static System.Type GameType(string name)
+        {
+            return typeof(GameSettings).Assembly.GetTypes().Concat(typeof(Text).Assembly.GetTypes())
+                .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
+        }
+
+        /// <summary>The active component of that type; the topmost one when several are active.</summary>
+        public static Component Find(string typeName)
+        {
+            var t = GameType(typeName);
+            if (t == null)
+                return null;
+            return UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().LastOrDefault(c => c.gameObject.activeInHierarchy);
+        }
+
+        static string Tap(string target, string[] args)
+        {
+            int dot = target.LastIndexOf('.');
+            var comp = Find(target.Substring(0, dot));
+            if (comp == null)
+                return "no active " + target.Substring(0, dot);
+            var m = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Where(x => x.Name == target.Substring(dot + 1) && x.GetParameters().Length == args.Length).FirstOrDefault();
+            if (m == null)
+                return "no method " + target;
+            var ps = m.GetParameters();
+            var values = new object[args.Length];
+            for (int i = 0; i < args.Length; i++)
+                values[i] = ps[i].ParameterType.IsEnum ? Enum.Parse(ps[i].ParameterType, args[i]) : Convert.ChangeType(args[i], ps[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+            m.Invoke(comp, values);
+            Step();
+            return "ok";
+        }
+
+        static string Type(string target, string text)
+        {
+            int dot = target.LastIndexOf('.');
+            var comp = Find(target.Substring(0, dot));
+            if (comp == null)
+                return "no active " + target.Substring(0, dot);
+            var f = comp.GetType().GetField(target.Substring(dot + 1), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (f == null)
+                return "no field " + target;
+            var value = f.GetValue(comp);
+            if (value is InputField)
+                ((InputField)value).text = text;
+            else if (value is Text)
+                ((Text)value).text = text;
+            else
+                f.SetValue(comp, text);
+            Step();
+            return "ok";
+        }
+
+        static string Touch(string phase, float x, float y)
+        {
+            Pointer.Touch(phase, new Vector2(x, y));
+            Step();
+            return "ok";
+        }
+
+        /// <summary>The scene, the open pages and popups, and every text on screen.</summary>
+        public static string Show()
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("scene: " + SceneManager.GetActiveScene().name);
+            if (UILobby.Current != null)
+            {
+                sb.AppendLine("page: " + (UILobby.Current.CurrentPage() != null ? UILobby.Current.CurrentPage().name : "-"));
+                sb.AppendLine("popup: " + (UILobby.Current.CurrentPopup() != null ? UILobby.Current.CurrentPopup().name : "-"));
+            }
+            foreach (var text in UnityEngine.Object.FindObjectsOfType<Text>())
+                if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
+                    sb.AppendLine("  " + Path(text.transform) + ": " + text.text.Replace("\n", " | "));
+            return sb.ToString().TrimEnd();
+        }
+
+        public static string Path(Transform t)
+        {
+            return t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+        }
+    }
+}

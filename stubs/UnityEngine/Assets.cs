@@ -1,0 +1,119 @@
+// Engine stand-in: TextAsset, Resources (a registry the host fills), AssetBundle (a ZIP archive), Hash128.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        byte[] m_Bytes;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+        public string text { get { return Encoding.UTF8.GetString(m_Bytes); } }
+        public byte[] bytes { get { return m_Bytes; } }
+        public override string ToString() { return text; }
+    }
+
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
+        // Host entry: makes an asset loadable under a Resources path (no extension).
+        public static void Register(string path, Object asset) { s_Assets[path] = asset; }
+        public static void Clear() { s_Assets.Clear(); }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+        public static Object Load(string path, Type type)
+        {
+            Object a;
+            if (path == null || !s_Assets.TryGetValue(path, out a) || a == null) return null;
+            if (type.IsInstanceOfType(a)) return a;
+            var tex = a as Texture2D;
+            if (type == typeof(Sprite) && tex != null) return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+            var go = a as GameObject;
+            if (go != null && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            return null;
+        }
+    }
+
+    public class AssetBundle : Object
+    {
+        readonly Dictionary<string, byte[]> m_Entries = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, string> m_Ext = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        // The stand-in's bundle format: a ZIP archive; null when the bytes are not one.
+        internal static AssetBundle FromBytes(byte[] data)
+        {
+            try
+            {
+                var b = new AssetBundle();
+                using (var zip = new ZipArchive(new MemoryStream(data), ZipArchiveMode.Read))
+                    foreach (var e in zip.Entries)
+                    {
+                        if (e.FullName.EndsWith("/")) continue;
+                        var ms = new MemoryStream();
+                        using (var s = e.Open()) s.CopyTo(ms);
+                        string key = Path.GetFileNameWithoutExtension(e.Name);
+                        b.m_Entries[key] = ms.ToArray();
+                        b.m_Ext[key] = Path.GetExtension(e.Name).ToLowerInvariant();
+                    }
+                return b;
+            }
+            catch (InvalidDataException) { return null; }
+        }
+
+        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
+        public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
+        public Object LoadAsset(string name, Type type)
+        {
+            string key = Path.GetFileNameWithoutExtension(name ?? "");
+            byte[] data;
+            if (!m_Entries.TryGetValue(key, out data)) return null;
+            string ext = m_Ext[key];
+            bool image = ext == ".png" || ext == ".jpg" || ext == ".jpeg";
+            string kind = image ? (type == typeof(Sprite) ? "sprite" : type.IsAssignableFrom(typeof(Texture2D)) ? "tex" : null)
+                                : (type.IsAssignableFrom(typeof(TextAsset)) ? "text" : null);
+            if (kind == null) return null;
+            Object o;
+            if (m_Loaded.TryGetValue(kind + ":" + key, out o)) return o;
+            if (kind == "text") o = new TextAsset(data);
+            else
+            {
+                var tex = new Texture2D(2, 2);
+                tex.LoadImage(data);
+                o = tex;
+                if (kind == "sprite") o = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+            }
+            o.name = key;
+            m_Loaded[kind + ":" + key] = o;
+            return o;
+        }
+
+        public void Unload(bool unloadAllLoadedObjects) { m_Entries.Clear(); m_Loaded.Clear(); }
+    }
+
+    public struct Hash128 : IEquatable<Hash128>
+    {
+        readonly string m_Hex;
+        Hash128(string hex) { m_Hex = hex; }
+        public static Hash128 Parse(string hashString)
+        {
+            var sb = new StringBuilder();
+            foreach (char c in (hashString ?? "").ToLowerInvariant()) if (Uri.IsHexDigit(c) && sb.Length < 32) sb.Append(c);
+            return new Hash128(sb.ToString().PadRight(32, '0'));
+        }
+        public bool isValid { get { return m_Hex != null && m_Hex.Trim('0').Length > 0; } }
+        public bool Equals(Hash128 o) { return ToString() == o.ToString(); }
+        public override bool Equals(object o) { return o is Hash128 && Equals((Hash128)o); }
+        public override int GetHashCode() { return ToString().GetHashCode(); }
+        public override string ToString() { return m_Hex ?? new string('0', 32); }
+        public static bool operator ==(Hash128 a, Hash128 b) { return a.Equals(b); }
+        public static bool operator !=(Hash128 a, Hash128 b) { return !a.Equals(b); }
+    }
+}

@@ -1,0 +1,42 @@
+// Engine stand-in: layout groups (hold settings; no automatic layout) and mesh effects with VertexHelper.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public abstract class LayoutGroup : UIBehaviour { }
+
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing;
+        public bool childForceExpandWidth = true, childForceExpandHeight = true;
+    }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class VertexHelper : System.IDisposable
+    {
+        readonly List<UIVertex> m_Verts = new List<UIVertex>();
+        readonly List<int> m_Indices = new List<int>();
+
+        public int currentVertCount { get { return m_Verts.Count; } }
+        public int currentIndexCount { get { return m_Indices.Count; } }
+
+        public void Clear() { m_Verts.Clear(); m_Indices.Clear(); }
+        public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_Verts[i]; }
+        public void SetUIVertex(UIVertex vertex, int i) { m_Verts[i] = vertex; }
+        public void AddVert(UIVertex v) { m_Verts.Add(v); }
+        public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { m_Verts.Add(new UIVertex { position = position, color = color, uv0 = uv0 }); }
+        public void AddTriangle(int a, int b, int c) { m_Indices.Add(a); m_Indices.Add(b); m_Indices.Add(c); }
+        public void Dispose() { }
+    }
+
+    public interface IMeshModifier { void ModifyMesh(VertexHelper verts); }
+
+    public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
+    {
+        public Graphic graphic { get { return GetComponent<Graphic>(); } }
+        public abstract void ModifyMesh(VertexHelper vh);
+    }
+}
