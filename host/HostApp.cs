@@ -27,8 +27,8 @@ namespace Host
             var e = EngineHost.Settings;
             e.Version = s.Version;
             e.BundleIdentifier = s.BundleIdentifier;
-            e.PersistentDataPath = Path.GetFullPath(s.DataFolder);
-            e.StreamingAssetsPath = Path.Combine(e.PersistentDataPath, "StreamingAssets");
+            e.PersistentDataPath = System.IO.Path.GetFullPath(s.DataFolder);
+            e.StreamingAssetsPath = System.IO.Path.Combine(e.PersistentDataPath, "StreamingAssets");
             Directory.CreateDirectory(e.PersistentDataPath);
             e.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), s.Platform);
             e.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;

@@ -11,7 +11,6 @@ namespace Host
         {
             string path = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "settings.json");
             HostApp.Configure(HostSettings.Load(path));
-            UnityEngine.Application.logMessageReceived += (message, stack, type) => Console.WriteLine("[" + type + "] " + message);
             HostApp.Boot();
             HostApp.Run(Console.In);
         }

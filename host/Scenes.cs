@@ -7,13 +7,13 @@ using UnityEngine.UI;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public static List<string> BuildList()
         {
             var list = new List<string> { "Intro", "Loading", "Lobby", "Game" };
             // The tutorial scenes are the ones the guide table names.
-            foreach (var line in File.ReadAllLines(Path.Combine(Build.TablesFolder, "GuideTable.csv")).Skip(1))
+            foreach (var line in File.ReadAllLines(Path.Combine(Host.Build.TablesFolder, "GuideTable.csv")).Skip(1))
             {
                 var cells = CSVReader.SplitCsvLine(line);
                 if (cells.Length > 4 && !string.IsNullOrEmpty(cells[4]) && !list.Contains(cells[4].Trim()))
@@ -29,6 +29,8 @@ namespace Host
                 case "Intro": Intro(); break;
                 case "Loading": Loading(); break;
                 case "Lobby": Lobby(); break;
+                case "Game": Match(); break;
+                default: Tutorial(scene); break;
             }
             Host.Build.Activate();
         }
@@ -40,7 +42,7 @@ namespace Host
         }
 
         /// <summary>The singletons that live from the loading scene on (each keeps itself alive).</summary>
-        static void Managers()
+        public static void Managers()
         {
             var settings = Host.Build.Add<GameSettings>(Host.Build.Root("GameSettings"));
             settings.m_SkinTable = Host.Build.Table("SkinTable");
@@ -61,7 +63,7 @@ namespace Host
         }
 
         /// <summary>A UILobby with its message box, tips and dimmer, for any scene that shows them.</summary>
-        static UILobby Lobby(GameObject root)
+        public static UILobby Lobby(GameObject root)
         {
             var pages = Host.Build.Go("Pages", root.transform);
             var popups = Host.Build.Go("Popups", root.transform);
@@ -100,14 +102,6 @@ namespace Host
             slither.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Slither/Loading"));
             slither.AddComponent<ShapeSampler>();
             ui.m_LoadingSlither = Host.Build.Add<LoadingSlither>(slither);
-        }
-
-        static void Lobby()
-        {
-            var root = Host.Build.Root("LobbyCanvas");
-            var lobby = Lobby(root);
-            Host.Build.Add<GameLobbyUI>(root);
-            root.AddComponent<BGMCtrl>();
         }
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         // Host entry: makes an asset loadable under a Resources path (no extension).
         public static void Register(string path, Object asset) { s_Assets[path] = asset; }
-        public static void Clear() { s_Assets.Clear(); }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
@@ -108,7 +107,6 @@ namespace UnityEngine
             foreach (char c in (hashString ?? "").ToLowerInvariant()) if (Uri.IsHexDigit(c) && sb.Length < 32) sb.Append(c);
             return new Hash128(sb.ToString().PadRight(32, '0'));
         }
-        public bool isValid { get { return m_Hex != null && m_Hex.Trim('0').Length > 0; } }
         public bool Equals(Hash128 o) { return ToString() == o.ToString(); }
         public override bool Equals(object o) { return o is Hash128 && Equals((Hash128)o); }
         public override int GetHashCode() { return ToString().GetHashCode(); }

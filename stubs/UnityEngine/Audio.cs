@@ -41,12 +41,12 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, time;
+        public float volume = 1f, pitch = 1f;
         public bool loop, mute, playOnAwake = true;
         public bool isPlaying { get; private set; }
         bool m_Paused;
 
-        public void Play() { isPlaying = true; m_Paused = false; time = 0; }
+        public void Play() { isPlaying = true; m_Paused = false; }
         public void Stop() { isPlaying = false; m_Paused = false; }
         public void Pause() { if (isPlaying) { isPlaying = false; m_Paused = true; } }
         public void UnPause() { if (m_Paused) { isPlaying = true; m_Paused = false; } }

@@ -24,7 +24,6 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         public int pixelDragThreshold = 5;
-        public GameObject currentSelectedGameObject { get; private set; }
 
         public static EventSystem current
         {
@@ -33,25 +32,21 @@ namespace UnityEngine.EventSystems
 
         protected override void Awake() { if (!s_Systems.Contains(this)) s_Systems.Add(this); }
         protected override void OnDestroy() { s_Systems.Remove(this); }
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
     }
 
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public int pointerId, clickCount;
+        public int pointerId;
         public Vector2 position, delta, pressPosition;
         public InputButton button;
-        public bool dragging, eligibleForClick;
-        public GameObject pointerEnter, pointerPress;
+        public bool dragging;
     }
 
     // Forwards pointer events to virtual methods (a base the game's listener scripts override).

@@ -6,8 +6,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled = true;
-        public int sortingOrder;
-        public string sortingLayerName = "Default";
         [SerializeField] Material m_Material;
         [System.NonSerialized] bool m_Instanced;
         public Material sharedMaterial { get { return m_Material; } set { m_Material = value; m_Instanced = false; } }
@@ -38,14 +36,12 @@ namespace UnityEngine
         public Color[] colors = new Color[0];
         public int[] triangles = new int[0];
         public Bounds bounds;
-        public int vertexCount { get { return vertices.Length; } }
 
         public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
         public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
         public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv = v.ToArray(); }
         public void SetColors(List<Color> v) { colors = v.ToArray(); }
         public void SetTriangles(List<int> t, int submesh) { triangles = t.ToArray(); }
-        public void SetTriangles(int[] t, int submesh) { triangles = (int[])t.Clone(); }
         public void RecalculateBounds()
         {
             if (vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
@@ -73,8 +69,6 @@ namespace UnityEngine
     public class Material : Object
     {
         public Shader shader;
-        public Texture mainTexture;
-        public Color color = new Color(1, 1, 1, 1);
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
         readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
@@ -83,7 +77,7 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
-            shader = source.shader; mainTexture = source.mainTexture; color = source.color; name = source.name;
+            shader = source.shader; name = source.name;
             m_Floats = new Dictionary<string, float>(source.m_Floats); m_Vectors = new Dictionary<string, Vector4>(source.m_Vectors);
             m_Colors = new Dictionary<string, Color>(source.m_Colors); m_Keywords = new HashSet<string>(source.m_Keywords);
         }
@@ -103,12 +97,10 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+            return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
         }
     }
 
@@ -116,7 +108,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = new Color(1, 1, 1, 1);
-        public bool flipX, flipY;
     }
 
     public class Texture : Object
@@ -147,16 +138,12 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius) { }
     }
 
-    public class Canvas : Behaviour
-    {
-        public int sortingOrder;
-        public Camera worldCamera;
-    }
+    public class Canvas : Behaviour { }
 
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+        public bool interactable = true, blocksRaycasts = true;
     }
 
     public struct UIVertex
@@ -176,7 +163,6 @@ namespace UnityEngine
         public void SetBool(string n, bool v) { m_Params[n] = v; }
         public bool GetBool(string n) { return Get<bool>(n); }
         public void SetTrigger(string n) { m_Params[n] = true; }
-        public void ResetTrigger(string n) { m_Params[n] = false; }
         public void SetInteger(string n, int v) { m_Params[n] = v; }
         public int GetInteger(string n) { return Get<int>(n); }
         public void SetFloat(string n, float v) { m_Params[n] = v; }

@@ -74,8 +74,6 @@ namespace UnityEngine
             if (colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
             for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i];
         }
-        public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
-        public void SetPixels32(Color32[] colors) { Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
 
         int Wrap(int v, int n) { return wrapMode == TextureWrapMode.Clamp ? Mathf.Clamp(v, 0, n - 1) : ((v % n) + n) % n; }
         public Color GetPixel(int x, int y)
@@ -101,7 +99,6 @@ namespace UnityEngine
         }
 
         public bool Resize(int w, int h) { Alloc(w, h); return true; }
-        public bool Resize(int w, int h, TextureFormat fmt, bool mipmap) { format = fmt; Alloc(w, h); return true; }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 }

@@ -99,10 +99,8 @@ namespace UnityEngine
 
         public string url { get; private set; }
         public string error { get; private set; }
-        public Dictionary<string, string> responseHeaders { get; private set; }
         public bool isDone { get { return m_Done; } }
         public float progress { get { return m_Done ? 1f : m_Total > 0 ? (float)m_Read / m_Total : 0f; } }
-        public int bytesDownloaded { get { return (int)m_Read; } }
         public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
         public string text
         {
@@ -135,14 +133,10 @@ namespace UnityEngine
 
         public WWW(string url) { Start(url, null, null); }
         public WWW(string url, WWWForm form) { Start(url, form.data, form.headers); }
-        public WWW(string url, byte[] postData) { Start(url, postData, null); }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) { Start(url, postData, headers); }
 
         public static WWW LoadFromCacheOrDownload(string url, Hash128 hash) { return new WWW(url); }
-        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 
         public static string EscapeURL(string s) { return System.Web.HttpUtility.UrlEncode(s ?? "", Encoding.UTF8); }
-        public static string UnEscapeURL(string s) { return System.Web.HttpUtility.UrlDecode(s ?? "", Encoding.UTF8); }
 
         void Start(string u, byte[] post, Dictionary<string, string> headers)
         {
@@ -171,10 +165,6 @@ namespace UnityEngine
                         using (var s = await resp.Content.ReadAsStreamAsync())
                             for (int n; (n = await s.ReadAsync(buf, 0, buf.Length)) > 0; m_Read += n) ms.Write(buf, 0, n);
                         m_Bytes = ms.ToArray();
-                        var rh = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { { "STATUS", "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase } };
-                        foreach (var h in resp.Headers) rh[h.Key] = string.Join(",", h.Value);
-                        foreach (var h in resp.Content.Headers) rh[h.Key] = string.Join(",", h.Value);
-                        responseHeaders = rh;
                         error = WebCore.StatusError(resp);
                     }
                 }
@@ -192,13 +182,12 @@ namespace UnityEngine
     // Loopback (or host-mapped) addresses answer at once with a small time; no other address is contacted.
     public class Ping
     {
-        public string ip { get; private set; }
         public bool isDone { get; private set; }
         public int time { get; private set; }
 
         public Ping(string address)
         {
-            ip = address; time = -1;
+            time = -1;
             string a = address ?? "";
             var map = EngineHost.Settings != null ? EngineHost.Settings.HostMap : null;
             string mapped;
@@ -206,8 +195,6 @@ namespace UnityEngine
             IPAddress addr;
             if (a == "localhost" || (IPAddress.TryParse(a, out addr) && IPAddress.IsLoopback(addr))) { isDone = true; time = 1; }
         }
-
-        public void DestroyPing() { }
     }
 }
 
@@ -226,7 +213,6 @@ namespace UnityEngine.Experimental.Networking
     public abstract class UploadHandler : IDisposable
     {
         public byte[] data { get; protected set; }
-        public string contentType { get; set; }
         public void Dispose() { }
     }
 
@@ -247,15 +233,11 @@ namespace UnityEngine.Experimental.Networking
         public bool useHttpContinue { get; set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isError { get { return error != null; } }
-        public bool isDone { get { return m_Op != null && m_Op.isDone; } }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
             this.url = url; this.method = method; this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
         }
-        public UnityWebRequest(string url, string method) : this(url, method, null, null) { }
-        public UnityWebRequest(string url) : this(url, "GET", null, null) { }
 
         public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
 
@@ -273,7 +255,6 @@ namespace UnityEngine.Experimental.Networking
                     if (uploadHandler != null && uploadHandler.data != null)
                     {
                         req.Content = new ByteArrayContent(uploadHandler.data);
-                        if (uploadHandler.contentType != null) req.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
                     }
                     foreach (var h in m_Headers)
                         if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null)
@@ -291,7 +272,6 @@ namespace UnityEngine.Experimental.Networking
             return m_Op;
         }
 
-        public void Abort() { }
         public void Dispose() { }
     }
 }

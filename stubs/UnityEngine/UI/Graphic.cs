@@ -7,7 +7,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] Color m_Color = new Color(1, 1, 1, 1);
         [SerializeField] Material m_Material;
-        public bool raycastTarget = true;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public virtual Material material { get { return m_Material; } set { m_Material = value; } }
@@ -20,29 +19,22 @@ namespace UnityEngine.UI
         public virtual void SetMaterialDirty() { }
     }
 
-    public class MaskableGraphic : Graphic
-    {
-        public bool maskable = true;
-    }
+    public class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1f;
-        public Sprite overrideSprite;
         public Type type;
-        public FillMethod fillMethod = FillMethod.Radial360;
-        public bool preserveAspect;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 
         public override void SetNativeSize()
         {
-            var s = overrideSprite ?? m_Sprite; var rt = rectTransform;
+            var s = m_Sprite; var rt = rectTransform;
             if (s != null && rt != null) rt.sizeDelta = new Vector2(s.rect.width, s.rect.height);
         }
     }

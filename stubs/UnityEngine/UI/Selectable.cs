@@ -9,7 +9,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
     {
         [SerializeField] bool m_Interactable = true;
-        public Graphic targetGraphic;
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public virtual bool IsInteractable() { return m_Interactable; }
 
@@ -98,8 +97,8 @@ namespace UnityEngine.UI
 
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
-        public Text captionText, itemText;
-        public Image captionImage, itemImage;
+        public Text captionText;
+        public Image itemImage;
         public DropdownEvent onValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
@@ -120,7 +119,6 @@ namespace UnityEngine.UI
         {
             var d = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)] : new OptionData();
             if (captionText != null) captionText.text = d.text ?? "";
-            if (captionImage != null) captionImage.sprite = d.image;
         }
 
         public void AddOptions(List<string> opts) { foreach (var o in opts) m_Options.Add(new OptionData(o)); RefreshShownValue(); }
@@ -132,12 +130,8 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true, inertia = true;
+        public bool horizontal = true, vertical = true;
         public float elasticity = 0.1f;
-        public Vector2 velocity;
-        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        public void StopMovement() { velocity = new Vector2(0, 0); }
     }
 }
