@@ -31,7 +31,7 @@ namespace Host
             e.StreamingAssetsPath = System.IO.Path.Combine(e.PersistentDataPath, "StreamingAssets");
             Directory.CreateDirectory(e.PersistentDataPath);
             e.Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), s.Platform);
-            e.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            e.InternetReachability = (NetworkReachability)Enum.Parse(typeof(NetworkReachability), s.Reachability);
             e.ScreenWidth = s.ScreenWidth;
             e.ScreenHeight = s.ScreenHeight;
             e.Dpi = s.Dpi;
@@ -61,10 +61,11 @@ namespace Host
                 Step();
         }
 
-        /// <summary>Runs frames until the condition holds; false after the timeout (game seconds).</summary>
+        /// <summary>Runs frames until the condition holds; false after the timeout (real seconds).</summary>
         public static bool WaitUntil(Func<bool> condition, float timeout = 20f)
         {
-            for (int i = 0, n = (int)(timeout * Settings.FrameRate); i < n; i++)
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < timeout)
             {
                 if (condition())
                     return true;
@@ -117,13 +118,33 @@ namespace Host
                 .FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
         }
 
-        /// <summary>The active component of that type; the topmost one when several are active.</summary>
+        /// <summary>
+        /// The active component of that type, the topmost one when several are active ("Name:Type" picks
+        /// the object of that name); else one on the lobby's hidden pages and popups, which a button can reach.
+        /// </summary>
         public static Component Find(string typeName)
         {
-            var t = GameType(typeName);
+            int colon = typeName.IndexOf(':');
+            string name = colon < 0 ? null : typeName.Substring(0, colon);
+            var t = GameType(typeName.Substring(colon + 1));
             if (t == null)
                 return null;
-            return UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().LastOrDefault(c => c.gameObject.activeInHierarchy);
+            System.Func<Component, bool> named = c => name == null || c.gameObject.name == name;
+            return UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().LastOrDefault(c => c.gameObject.activeInHierarchy && named(c))
+                ?? (UILobby.Current == null ? null : UILobby.Current.GetComponentsInChildren<Component>(true).LastOrDefault(c => t.IsInstanceOfType(c) && named(c)));
+        }
+
+        /// <summary>A component argument: the object of that name; a Text one not found is a label with that text (a list row's).</summary>
+        static object Arg(System.Type type, string arg)
+        {
+            var c = Find(arg + ":" + type.Name);
+            if (c != null || type != typeof(Text))
+                return c;
+            EngineHost.CreatingPrefabs = true;
+            var label = new GameObject(arg).AddComponent<Text>();
+            EngineHost.CreatingPrefabs = false;
+            label.text = arg;
+            return label;
         }
 
         static string Tap(string target, string[] args)
@@ -139,7 +160,9 @@ namespace Host
             var ps = m.GetParameters();
             var values = new object[args.Length];
             for (int i = 0; i < args.Length; i++)
-                values[i] = ps[i].ParameterType.IsEnum ? Enum.Parse(ps[i].ParameterType, args[i]) : Convert.ChangeType(args[i], ps[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+                values[i] = ps[i].ParameterType.IsEnum ? Enum.Parse(ps[i].ParameterType, args[i])
+                    : typeof(Component).IsAssignableFrom(ps[i].ParameterType) ? Arg(ps[i].ParameterType, args[i])
+                    : Convert.ChangeType(args[i], ps[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
             m.Invoke(comp, values);
             Step();
             return "ok";

@@ -16,6 +16,7 @@ namespace Host
         public int VersionCode = 1;
         public string BundleIdentifier = "com.example.slither";
         public string Platform = "Android";
+        public string Reachability = "ReachableViaLocalAreaNetwork";
         public int ScreenWidth = 720;
         public int ScreenHeight = 1280;
         public float Dpi = 320;

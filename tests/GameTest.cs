@@ -3,6 +3,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -26,15 +30,77 @@ public abstract class GameTest : IDisposable
         s_Server.Settings = new GameServer.ServerSettings();
         s_Server.Reset();
         var settings = new HostSettings { HttpPort = s_Server.HttpPort, DataFolder = DataFolder, TablesFolder = s_Server.TablesDir, OutsideHosts = new[] { "ip.taobao.com", "50r.cn", "api.wwei.cn" } };
+        Configure(settings);
         HostApp.Configure(settings);
+        FreshProcess();
         HostApp.FrameSleepMs = 1;
         HostApp.Quit = false;
     }
+
+    /// <summary>A test's own host settings (the network, the screen).</summary>
+    protected virtual void Configure(HostSettings settings) { }
 
     public void Dispose()
     {
         EngineHost.Reset();
         try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+    }
+
+    static List<KeyValuePair<FieldInfo, object>> s_Statics;
+
+    /// <summary>
+    /// The game's static state as a new process has it: every static field of the game's types back
+    /// to the value its initialiser gave (collections to their first contents), and the saved
+    /// accounts read again as LocalPlayerDatabase's static constructor does.
+    /// </summary>
+    protected static void FreshProcess()
+    {
+        if (s_Statics == null)
+        {
+            s_Statics = new List<KeyValuePair<FieldInfo, object>>();
+            foreach (var type in typeof(GameSettings).Assembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters || type == typeof(LightNet.LightMessageRegister))
+                    continue;
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsLiteral && !f.IsInitOnly)
+                        s_Statics.Add(new KeyValuePair<FieldInfo, object>(f, Copy(f.GetValue(null))));
+            }
+        }
+        foreach (var item in s_Statics)
+            item.Key.SetValue(null, Copy(item.Value));
+        LocalPlayerDatabase.HistoryAccounts = (List<LocalPlayerDatabase.HistoryAccount>)typeof(LocalPlayerDatabase)
+            .GetMethod("GetHistoryAccounts", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+    }
+
+    static object Copy(object value)
+    {
+        var list = value as IList;
+        if (list != null && !(value is Array))
+        {
+            var copy = (IList)Activator.CreateInstance(value.GetType());
+            foreach (var x in list) copy.Add(x);
+            return copy;
+        }
+        var dict = value as IDictionary;
+        if (dict != null)
+        {
+            var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+            foreach (DictionaryEntry x in dict) copy.Add(x.Key, x.Value);
+            return copy;
+        }
+        if (value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(HashSet<>))
+            return Activator.CreateInstance(value.GetType(), value);
+        return value;
+    }
+
+    /// <summary>Quits the game and starts it again on the same data folder.</summary>
+    protected void Restart(string scene)
+    {
+        EngineHost.Reset();
+        FreshProcess();
+        StartTo(scene);
     }
 
     /// <summary>Starts the game at the intro and runs until the scene is reached.</summary>

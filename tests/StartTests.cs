@@ -1,14 +1,77 @@
+using GameMessages;
 using Host;
+using UnityEngine;
 using Xunit;
 
 public class StartTests : GameTest
 {
+    protected override void Configure(HostSettings settings)
+    {
+        settings.Reachability = "ReachableViaCarrierDataNetwork";
+    }
+
+    bool LoggedInAndLeftLoading()
+    {
+        return LocalPlayerDatabase.LoginInfo != null && ActiveScene != "Loading";
+    }
+
     [Fact]
     public void FirstStartLogsInAsGuestAndLoadsTheTutorial()
     {
         StartTo("Loading");
-        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.LoginInfo != null, 30), HostApp.Show());
-        HostApp.WaitUntil(() => ActiveScene != "Loading", 30);
+        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30), HostApp.Show());
         Assert.Equal(LocalResources.GuideTable.Get(2).SceneName, ActiveScene);
+        Assert.Equal(PlatformID.Tourist, LocalPlayerDatabase.HistoryAccounts[0].pfID);
+    }
+
+    [Fact]
+    public void LaterStartLogsInAgainWithTheSavedGuestAccount()
+    {
+        StartTo("Loading");
+        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30));
+        var roleID = LocalPlayerDatabase.LoginInfo.roleID;
+
+        Restart("Loading");
+        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30));
+        Assert.Equal(roleID, LocalPlayerDatabase.LoginInfo.roleID);
+    }
+
+    [Fact]
+    public void LaterStartLogsInWithTheSavedOfficialAccount()
+    {
+        StartTo("Loading");
+        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30));
+        bool done = false;
+        LocalPlayerDatabase.PlatformPasswordLogin("Alice", "secret1", () => done = true);
+        Assert.True(HostApp.WaitUntil(() => done));
+
+        Restart("Loading");
+        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30));
+        Assert.Equal(PlatformID.Official, LocalPlayerDatabase.LoginPlatformID);
+        Assert.Equal("Alice", LocalPlayerDatabase.LoginInfo.accountName);
+    }
+
+    [Fact]
+    public void LargeDownloadAsksFirstAndGoesOnWhenConfirmed()
+    {
+        Server.Settings.BundlePadBytes = 6 * 1024 * 1024;
+        StartTo("Loading");
+        Assert.True(HostApp.WaitUntil(() => UILobby.Current != null && UILobby.Current.CurrentPopup() != null, 30));
+        Assert.Contains("6", Find<UIMessageBox>().m_Message.text);
+        Assert.Null(LocalPlayerDatabase.LoginInfo);
+
+        Assert.Equal("ok", Run("tap UIMessageBox.OnConfirm"));
+        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30), HostApp.Show());
+    }
+
+    [Fact]
+    public void VersionCheckFailureShowsTheErrorAndRetriesWithTheScene()
+    {
+        Server.Settings.FailVersion = true;
+        StartTo("Loading");
+        Assert.True(HostApp.WaitUntil(() => UILobby.Current != null && UILobby.Current.CurrentPopup() != null, 30));
+        Server.Settings.FailVersion = false;
+        Assert.Equal("ok", Run("tap UIMessageBox.OnConfirm"));
+        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30), HostApp.Show());
     }
 }

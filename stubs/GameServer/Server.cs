@@ -54,7 +54,7 @@ namespace GameServer
         static readonly string[][] Regions = { new[] { "110000", "Beijing" }, new[] { "310000", "Shanghai" }, new[] { "440000", "Guangdong" }, new[] { "330000", "Zhejiang" } };
         static readonly byte[] QrPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAF0lEQVR42mP4//8/AwMDhGSAs0AkThkAbeIX6bbxZQkAAAAASUVORK5CYII=");
 
-        /// <summary>tablesDir: the CSV tables for the bundle; by default src/Tables found above the program or the working folder.</summary>
+        /// <summary>tablesDir: the CSV tables for the bundle; by default src/Tables (or the copy in Tables) above the program or the working folder.</summary>
         public Server(string tablesDir = null)
         {
             TablesDir = tablesDir ?? FindTables(AppContext.BaseDirectory) ?? FindTables(Directory.GetCurrentDirectory());
@@ -64,8 +64,9 @@ namespace GameServer
         static string FindTables(string dir)
         {
             for (var d = new DirectoryInfo(dir); d != null; d = d.Parent)
-                if (File.Exists(Path.Combine(d.FullName, "src", "Tables", "Localization.csv")))
-                    return Path.Combine(d.FullName, "src", "Tables");
+                foreach (string t in new[] { Path.Combine(d.FullName, "src", "Tables"), Path.Combine(d.FullName, "Tables") })
+                    if (File.Exists(Path.Combine(t, "Localization.csv")))
+                        return t;
             return null;
         }
 
