@@ -54,6 +54,8 @@ namespace Host
             settings.m_BulletScreenTable = Host.Build.Table("BulletScreenTable");
             settings.m_SensitiveWords = Host.Build.Table("SensitiveWords");
             settings.m_GuideTable = Host.Build.Table("GuideTable");
+            // Skin and glow atlases of 1024 px (blank art; SlitherNodeBody reads their UV layout).
+            settings.m_SkinTexSize = settings.m_GlowTexSize = 1024;
             var http = Host.Build.Add<GameHttpManager>(Host.Build.Root("GameHttpManager"));
             http.m_ReloginScene = "Loading";
             http.m_Waiting = Host.Build.Child<UIWait>(http.transform, "Wait", false);
@@ -80,6 +82,12 @@ namespace Host
             mb.m_Yes = Host.Build.Child<Text>(Host.Build.Go("ButtonYes", box.transform).transform, "Text");
             mb.m_No = Host.Build.Child<Text>(Host.Build.Go("ButtonNo", box.transform).transform, "Text");
             lobby.m_MessageBox = mb;
+            // Tips: a hidden item template that each tip copies and that removes itself after a while.
+            var tips = Host.Build.Go("TipsBox", root.transform).AddComponent<UITipsBox>();
+            tips.m_TipsItemTemplate = Host.Build.Go("Tip", tips.transform, false);
+            tips.m_TipsItemTemplate.AddComponent<DestroyOnTime>();
+            Host.Build.Child<Text>(tips.m_TipsItemTemplate.transform, "Text").gameObject.AddComponent<Animator>();
+            lobby.m_TipsBox = tips;
             Host.Build.Fill(lobby);
             return lobby;
         }

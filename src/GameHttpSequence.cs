@@ -46,7 +46,8 @@ public class GameHttpSequence
             // next step. The check is made before iPrepare is incremented below.
             callback.onSuccess += iPrepare == preparation.Count - 1 ?
                 cachedCallBack.onSuccess : (Delegates.VoidCallback)InvokeNext;
-            callback.onFailure += cachedCallBack.onFailure;
+            // Read when the step fails, so a handler added after Run (an outer sequence's) is reached.
+            callback.onFailure += () => { if (cachedCallBack.onFailure != null) cachedCallBack.onFailure(); };
             // This is incremented after the handlers are attached, so it only works if a step's
             // request completes after Invoke returns. A step that finishes inside Invoke would run
             // InvokeNext with the old index and repeat itself.

@@ -42,6 +42,8 @@ public class GameUploadManager : MonoBehaviour
         // With no signature the request is never sent, and only the failure path runs.
         if (string.IsNullOrEmpty(sign))
         {
+            // A frame first, so the caller has set cb.onFailure (Upload returns cb before it is read).
+            yield return null;
             ShowError(string.Format(Localization.MsgBoxHttpError, Localization.ErrorNoSign), cb.onFailure);
         }
         else

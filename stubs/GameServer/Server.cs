@@ -33,6 +33,9 @@ namespace GameServer
         public bool EnableSharing = true, EnableExchange = true, SeasonSummary;
         public int PhotoReview = (int)GameMessages.PhotoReviewState.Finish;
         public string Notice = "Welcome to the arena!\nEat, grow and keep clear of the other heads.", Contact1 = "support@example.com", Contact2 = "forum.example.com";
+        public int ErrorMsg, ErrorCode;   // the next request of msg_id ErrorMsg answers errorCode ErrorCode
+        public int BrokenCalls;           // the next so many API calls answer HTTP 500 (a network error for the client)
+        public bool NoUploadSign;         // 30020 hands out an empty sign
         public string GameHost = "127.0.0.1";
         public int TcpPort = 18081, UdpPort = 18082;   // handed out in the start-game answer (LightNet)
     }
@@ -41,6 +44,7 @@ namespace GameServer
     {
         public ServerSettings Settings = new ServerSettings();
         public Store Store { get; private set; }
+        public LightNetServer Match { get; private set; }   // the match: LightNet TCP/UDP (LightNet.cs)
         public Action<string> Log;
         public string TablesDir;
         public int HttpPort { get; private set; }
@@ -58,6 +62,7 @@ namespace GameServer
         public Server(string tablesDir = null)
         {
             TablesDir = tablesDir ?? FindTables(AppContext.BaseDirectory) ?? FindTables(Directory.GetCurrentDirectory());
+            Match = new LightNetServer(this);
             Reset();
         }
 
@@ -77,6 +82,8 @@ namespace GameServer
             listener.Start();
             m_Listener = listener;
             HttpPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+            // Free ports for the match too when the HTTP port is picked (tests); the start-game answer names them.
+            Match.Start(httpPort == 0 ? 0 : Settings.TcpPort, httpPort == 0 ? 0 : Settings.UdpPort);
             Task.Run(async () =>
             {
                 try
@@ -95,9 +102,10 @@ namespace GameServer
         {
             if (m_Listener != null) m_Listener.Stop();
             m_Listener = null;
+            Match.Stop();
         }
 
-        /// <summary>A new store (seeded again) and a rebuilt bundle.</summary>
+        /// <summary>A new store (seeded again), a rebuilt bundle, no matches.</summary>
         public void Reset()
         {
             lock (this)
@@ -105,6 +113,7 @@ namespace GameServer
                 Store = new Store(this);
                 m_Bundle = null;
             }
+            Match.Reset();
         }
 
         class Request
@@ -233,6 +242,8 @@ namespace GameServer
                     form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(r.Body));
                 int id;
                 int.TryParse(form["msg_id"], out id);
+                lock (this)
+                    if (Settings.BrokenCalls > 0) { Settings.BrokenCalls--; return new Response("broken for a test", status: 500); }
                 return new Response(Store.Handle(id, form["msg"], r.Ip), "application/json; charset=utf-8");
             }
             switch (r.Path)

@@ -300,7 +300,11 @@ namespace GameServer
             lock (this)
             {
                 object r;
-                try { r = Dispatch(msgId, msg, ip ?? "127.0.0.1"); }
+                try
+                {
+                    if (msgId == S.ErrorMsg) { S.ErrorMsg = 0; throw new Fail(S.ErrorCode, "error set for a test"); }
+                    r = Dispatch(msgId, msg, ip ?? "127.0.0.1");
+                }
                 catch (Fail f) { r = new HttpResponseBase { errorCode = f.Code, errorMsg = f.Message }; }
                 catch (JsonException e) { r = new HttpResponseBase { errorCode = Err.UnknownMsg, errorMsg = e.Message }; }
                 var b = (HttpResponseBase)r;
@@ -354,11 +358,12 @@ namespace GameServer
                 }
                 case 30007:
                 {
-                    // The match itself (LightNet TCP/UDP) is served on S.TcpPort/S.UdpPort.
+                    // The match itself (LightNet TCP/UDP, LightNet.cs) expects this key at login.
                     var q = Q<HttpRequestStartGame>(); p = Me(q);
                     if (q.followID != 0) Get(q.followID);
                     p.GameAuthKey = Token();
-                    var area = new AreaIP { ip = S.GameHost, areaID = 1, port = S.TcpPort, portUdp = S.UdpPort, room = 0 };
+                    m_Server.Match.Expect(p.Role, p.GameAuthKey, q.followID, q.join, q.playMode);
+                    var area = new AreaIP { ip = S.GameHost, areaID = 1, port = m_Server.Match.TcpPort, portUdp = m_Server.Match.UdpPort, room = 0 };
                     return new HttpResponseStartGame { gameAuthKey = p.GameAuthKey, time = (uint)now, followID = q.followID, areaIPs = new[] { area } };
                 }
                 case 30008: Me(Q<HttpRequestNotice>()); return new HttpResponseNotice { notice = S.Notice, contact1 = S.Contact1, contact2 = S.Contact2 };
@@ -422,7 +427,7 @@ namespace GameServer
                 case 30020:
                 {
                     p = Me(Q<HttpRequestStartUploadPhoto>());
-                    var ph = new Photo { Id = m_NextPhoto++, Owner = p.Role, Sign = Token() };
+                    var ph = new Photo { Id = m_NextPhoto++, Owner = p.Role, Sign = S.NoUploadSign ? "" : Token() };
                     Photos[ph.Id] = ph;
                     string u = m_Server.HttpBase + "/upload/" + ph.Id;
                     return new HttpResponseStartUploadPhoto { id = ph.Id, uploadIconURL = u + "/icon", uploadFullURL = u + "/full", sign = ph.Sign };
@@ -492,7 +497,7 @@ namespace GameServer
                     return new HttpResponseSettings
                     {
                         flowerCostCoin = S.FlowerCostCoin, enableSharing = S.EnableSharing, enableExchange = S.EnableExchange, voiceChatCostCoin = S.VoiceChatCostCoin,
-                        redPointAccountGradeLimit = S.RedPointGradeLimit, areaIPs = new[] { new AreaIP { ip = S.GameHost, areaID = 1, port = S.TcpPort, portUdp = S.UdpPort } },
+                        redPointAccountGradeLimit = S.RedPointGradeLimit, areaIPs = new[] { new AreaIP { ip = S.GameHost, areaID = 1, port = m_Server.Match.TcpPort, portUdp = m_Server.Match.UdpPort } },
                     };
                 case 30045:
                 {
