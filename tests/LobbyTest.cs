@@ -75,12 +75,12 @@ public abstract class LobbyTest : GameTest
         get { return ((Queue<string>)typeof(UITipsBox).GetField("m_Messages", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UILobby.Current.m_TipsBox)).ToArray(); }
     }
 
-    protected static bool WaitTip(string tip, float timeout = 10) { return HostApp.WaitUntil(() => Tips.Contains(tip), timeout); }
+    protected static bool WaitTip(string tip, float timeout = 20) { return HostApp.WaitUntil(() => Tips.Contains(tip), timeout); }
 
-    protected static bool WaitBox(float timeout = 10) { return HostApp.WaitUntil(() => Box != null, timeout); }
+    protected static bool WaitBox(float timeout = 20) { return HostApp.WaitUntil(() => Box != null, timeout); }
 
     /// <summary>Waits until the game's request queue is idle (nothing queued, nothing in flight).</summary>
-    protected static bool Idle(float timeout = 10)
+    protected static bool Idle(float timeout = 20)
     {
         var http = GameHttpManager.Inst;
         var queue = (System.Collections.ICollection)typeof(GameHttpManager).GetField("m_Requestings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(http);

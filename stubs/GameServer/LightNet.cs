@@ -171,7 +171,8 @@ namespace GameServer
         {
             if (s.Closed) return;
             s.Closed = true;
-            try { s.Tcp.Client.Close(); } catch (Exception) { }
+            // What was sent still arrives (the read loop closes the socket when the client has gone).
+            try { s.Tcp.Client.Shutdown(SocketShutdown.Send); } catch (Exception) { }
             Sessions.Remove(s);
             s.Room?.Members.Remove(s);
             Log("closed " + s.Role);
@@ -183,6 +184,7 @@ namespace GameServer
         /// <summary>Tells a player an error (RpcError) and ends the connection.</summary>
         public void Kick(uint role, int error)
         {
+            lock (Lock) Tickets.Remove(role);
             lock (Lock) foreach (var s in Sessions.Where(x => x.Role == role).ToArray()) { Send(s, new RpcError { errorState = error }); Close(s); }
         }
 
@@ -208,8 +210,9 @@ namespace GameServer
                         catch (Exception e) { Log("handling " + msg.GetType().Name + ": " + e); }
                 }
             }
-            catch (Exception e) when (!(e is OutOfMemoryException)) { }
+            catch (Exception) { }
             lock (Lock) Close(s);
+            s.Tcp.Close();
         }
 
         void ReadUdp(byte[] b, IPEndPoint from)

@@ -38,7 +38,7 @@ namespace GameServer
         public List<BeanInfo> Beans = new List<BeanInfo>();
         public uint NextBean = 1, Speaker;
         public HashSet<uint> Dropped = new HashSet<uint>();   // beans from the dead
-        public HashSet<uint> InScene = new HashSet<uint>();   // clients whose match scene is loaded
+        public Dictionary<uint, uint> InScene = new Dictionary<uint, uint>();   // clients whose match scene is loaded -> the snake they see
         public float Clock, NextSlow, NextRefresh, NextBot;
         public System.Random Rnd = new System.Random(7);
         public float TimeLeft { get { return Seconds - (float)(DateTime.Now - Start).TotalSeconds; } }
@@ -76,7 +76,7 @@ namespace GameServer
                 case CmdSceneLoadComplete _:
                     if (r == null) break;
                     s.Loaded = true;
-                    r.InScene.Add(s.Role);
+                    r.InScene[s.Role] = s.Watch;
                     if (!s.Witness && me == null) Spawn(r, s.Role, s.Name, s.Skin, s);
                     else if (me != null) me.Owner = s;
                     Send(s, new RpcReSpawn { playerID = s.Watch });
@@ -102,6 +102,7 @@ namespace GameServer
                 case CmdPing p: Send(s, new RpcPong { i = p.i }); break;
                 case CmdPause p: Log(s.Role + (p.pause ? " paused" : " resumed")); break;
                 case CmdSendWords w:
+                    Log(s.Name + " says " + w.wordID);
                     if (r != null) Broadcast(r, new RpcWitnessWords { id = s.Role, name = s.Name, wordID = w.wordID });
                     break;
                 case CmdWantVoiceChat _:
@@ -159,7 +160,8 @@ namespace GameServer
             if (s.Room != null && s.Room != r) s.Room.Members.Remove(s);
             s.Room = r;
             // A reconnect from a running match scene carries on in it; any other login loads the scene.
-            s.Loaded = l.reconnect && r.InScene.Contains(s.Role);
+            uint seen;
+            s.Loaded = l.reconnect && r.InScene.TryGetValue(s.Role, out seen) && seen == s.Watch;
             if (!s.Loaded) r.InScene.Remove(s.Role);
             r.Members.RemoveAll(x => x.Role == s.Role);
             r.Members.Add(s);

@@ -1,0 +1,259 @@
+// Accounts on the account page: password and phone login, codes, binding, switching, forgetting,
+// sex and age, account name and password; and the failed logins they rest on.
+using System.Linq;
+using GameMessages;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class LobbyAccountTests : LobbyTest
+{
+    void OpenAccount()
+    {
+        EnterLobby();
+        GoTo("AccountPage");
+        HostApp.Step();
+    }
+
+    /// <summary>Picks "add account" in the account list and logs in with a password.</summary>
+    void AddAccount(string name, string password)
+    {
+        var dropdown = Find<AccountManageUI>().m_AccountDropdown;
+        Run("tap Dropdown.set_value " + (dropdown.options.Count - 1));
+        Assert.Equal("AccountLogin", Popup);
+        Run("type AccountLoginUI.m_Account " + name);
+        Run("type AccountLoginUI.m_Password " + password);
+        Run("tap AccountLoginUI.OnConfirmClicked");
+    }
+
+    [Fact]
+    public void AddingAnAccountLogsInWithItsPassword()
+    {
+        OpenAccount();
+        AddAccount("Alice", "secret1");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        Assert.Null(Popup);
+        Assert.Equal(PlatformID.Official, LocalPlayerDatabase.LoginPlatformID);
+        Assert.Equal(new[] { "Alice", LocalPlayerDatabase.HistoryAccounts[1].accountName }, Find<AccountManageUI>().m_AccountDropdown.options.Take(2).Select(o => o.text));
+        Assert.True(HostApp.WaitUntil(() => Find<AccountManageUI>().m_Bound.activeSelf && Find<AccountManageUI>().m_BoundPhoneText.text == "13800000001"), HostApp.Show());
+    }
+
+    [Fact]
+    public void AWrongPasswordShowsTheErrorAndKeepsTheGuest()
+    {
+        OpenAccount();
+        var guest = LocalPlayerDatabase.LoginInfo;
+        AddAccount("Alice", "wrong-one");
+        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadLogin).Error)), HostApp.Show());
+        Assert.Equal("AccountLogin", Popup);
+        Assert.Same(guest, LocalPlayerDatabase.LoginInfo);
+        Assert.DoesNotContain(LocalPlayerDatabase.HistoryAccounts, a => a.accountName == "Alice");
+    }
+
+    [Fact]
+    public void AFailedGameLoginOfTheSavedAccountFallsBackToTheGuest()
+    {
+        OpenAccount();
+        uint guest = LocalPlayerDatabase.LoginInfo.roleID;
+        AddAccount("Alice", "secret1");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        Server.Settings.ErrorMsg = 30001;
+        Server.Settings.ErrorCode = GameServer.Err.BadLogin;
+        Restart("Loading");
+        Assert.True(WaitBox(), HostApp.Show());
+        Assert.Equal(Localization.MsgBoxTouristLogin, Box);
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Lobby"), HostApp.Show());
+        Assert.Equal(guest, LocalPlayerDatabase.LoginInfo.roleID);
+        Assert.DoesNotContain(LocalPlayerDatabase.HistoryAccounts, a => a.accountName == "Alice");
+    }
+
+    [Fact]
+    public void ThePasswordPanelChecksNameAndLengthFirst()
+    {
+        OpenAccount();
+        AddAccount("A", "secret1");
+        AddAccount("Alice", "12345");
+        Assert.Equal(new[] { Localization.TipsNameTooShort, Localization.TipsInvalidPassword }, Tips);
+        Assert.True(Idle(), HostApp.Show());
+        Assert.DoesNotContain(50001, Calls);
+    }
+
+    [Fact]
+    public void PhoneLoginWithACodeSetsANewPassword()
+    {
+        OpenAccount();
+        Run("tap Dropdown.set_value " + (Find<AccountManageUI>().m_AccountDropdown.options.Count - 1));
+        Run("tap AccountLoginUI.UsePhoneAuthCodeLogin");
+        Run("type AccountLoginUI.m_Phone 13800000002");
+        Run("tap AccountLoginUI.OnPhoneAuthCodeClicked");
+        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        Run("type AccountLoginUI.m_PhoneAuthCode 1234");
+        Run("type AccountLoginUI.m_NewPassword newpass9");
+        Run("tap AccountLoginUI.OnConfirmClicked");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Bob")), HostApp.Show());
+        Assert.Equal(MathUtility.SHA1Encode("newpass9"), Named("Bob").Password);
+    }
+
+    [Fact]
+    public void AWrongCodeOrPhoneIsRefused()
+    {
+        OpenAccount();
+        Run("tap Dropdown.set_value " + (Find<AccountManageUI>().m_AccountDropdown.options.Count - 1));
+        Run("tap AccountLoginUI.UsePhoneAuthCodeLogin");
+        Run("type AccountLoginUI.m_Phone 1380000");
+        Run("tap AccountLoginUI.OnPhoneAuthCodeClicked");
+        Assert.Equal(new[] { Localization.TipsInvalidPhone }, Tips);
+        Run("type AccountLoginUI.m_Phone 13800000002");
+        Run("type AccountLoginUI.m_PhoneAuthCode 9999");
+        Run("type AccountLoginUI.m_NewPassword newpass9");
+        Run("tap AccountLoginUI.OnConfirmClicked");
+        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadCode).Error)), HostApp.Show());
+        Assert.Equal(PlatformID.Tourist, LocalPlayerDatabase.LoginPlatformID);
+    }
+
+    [Fact]
+    public void BindingTheGuestMakesItOfficialWithAReward()
+    {
+        OpenAccount();
+        var role = LocalPlayerDatabase.LoginInfo.roleID;
+        Assert.True(Find<AccountManageUI>().m_Become.activeSelf);
+        Run("tap AccountManageUI.OnBecomeButtonClicked");
+        Run("type AccountManageUI.m_Phone 13900000009");
+        Run("tap AccountManageUI.OnPhoneAuthCodeClicked");
+        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        Assert.False(Find<AccountManageUI>().m_AuthCodeButton.interactable);
+        Run("type AccountManageUI.m_PhoneAuthCode 1234");
+        Run("type AccountManageUI.m_Password bindpass");
+        Run("tap AccountManageUI.OnBindButtonClicked");
+        Assert.True(WaitTip(Localization.RegisterDiamondReward), HostApp.Show());
+        Assert.Contains(Localization.TipsAccountBound, Tips);
+        Assert.Equal(role, LocalPlayerDatabase.LoginInfo.roleID);
+        Assert.Equal((int)PlatformID.Official, Me.PfID);
+        Assert.True(HostApp.WaitUntil(() => Find<AccountManageUI>().m_Bound.activeSelf && LocalPlayerDatabase.PlayerInfo.diamonds == 70), HostApp.Show());
+    }
+
+    [Fact]
+    public void SwitchingToASavedAccountLogsItIn()
+    {
+        OpenAccount();
+        string guest = LocalPlayerDatabase.LoginInfo.accountName;
+        AddAccount("Alice", "secret1");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        Run("tap Dropdown.set_value 1");
+        Assert.Equal(string.Format(Localization.MsgBoxSwitchAccount, guest), Box);
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountSwitched, guest)), HostApp.Show());
+        Assert.Equal(PlatformID.Tourist, LocalPlayerDatabase.LoginPlatformID);
+        Run("tap Dropdown.set_value 1");
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountSwitched, "Alice")), HostApp.Show());
+    }
+
+    [Fact]
+    public void ForgettingASavedAccountRemovesItButNotTheCurrentOne()
+    {
+        OpenAccount();
+        string guest = LocalPlayerDatabase.LoginInfo.accountName;
+        AddAccount("Alice", "secret1");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        Run("tap AccountManageUI.OnDeleteAccount Alice");
+        Assert.Null(Box);
+        Run("tap AccountManageUI.OnDeleteAccount " + guest);
+        Assert.Equal(string.Format(Localization.MsgBoxDeleteAccount, guest), Box);
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.Equal(new[] { "Alice", Localization.AddAccount }, Find<AccountManageUI>().m_AccountDropdown.options.Select(o => o.text));
+        Assert.Contains("Alice\t", PlayerPrefs.GetString("HistoryAccounts"));
+        Assert.DoesNotContain(guest, PlayerPrefs.GetString("HistoryAccounts"));
+    }
+
+    [Fact]
+    public void AnOfficialAccountChangesSexAndAge()
+    {
+        OpenAccount();
+        AddAccount("Alice", "secret1");
+        Assert.True(HostApp.WaitUntil(() => Find<AccountManageUI>().m_ToggleFemale.isOn && Find<AccountManageUI>().m_Age.text == "22"), HostApp.Show());
+        Run("type AccountManageUI.m_Age 30");
+        Run("tap ToggleMale:Toggle.set_isOn True");
+        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.PlayerInfo.publicInfo.age == 30), HostApp.Show());
+        Assert.Equal(0, Named("Alice").Sex);
+        Assert.Equal(30, Named("Alice").Age);
+    }
+
+    void RenameAsAlice()
+    {
+        OpenAccount();
+        AddAccount("Alice", "secret1");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        Run("tap UILobby.Popup ChangeAccountName");
+    }
+
+    [Fact]
+    public void TheAccountNameIsFreeToChangeInItsWindow()
+    {
+        RenameAsAlice();
+        Assert.True(Find<ChangeAccountNameUI>().m_FirstTime.activeSelf);
+        Run("type ChangeAccountNameUI.m_NewAccountFirstTime Alicia");
+        Run("tap ChangeAccountNameUI.OnConfirmClicked");
+        Assert.True(WaitTip(Localization.TipsAccountNameChanged), HostApp.Show());
+        Assert.Null(Popup);
+        Assert.Equal("Alicia", Named("Alicia").Name);
+        Assert.Equal("Alicia", LocalPlayerDatabase.HistoryAccounts[0].accountName);
+        Assert.Equal("Alicia", Find<AccountManageUI>().m_Account.text);
+    }
+
+    [Fact]
+    public void AfterTheWindowTheNameNeedsAPhoneCode()
+    {
+        Named("Alice").RenameFreeUntil = 0;
+        RenameAsAlice();
+        Assert.True(Find<ChangeAccountNameUI>().m_Normal.activeSelf);
+        Run("tap ChangeAccountNameUI.OnPhoneAuthCodelicked");
+        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        Run("type ChangeAccountNameUI.m_NewAccount Alicia");
+        Run("type ChangeAccountNameUI.m_PhoneAuthCode 12");
+        Run("tap ChangeAccountNameUI.OnConfirmClicked");
+        Assert.Contains(Localization.TipsInvalidPhoneAuthCode, Tips);
+        Run("type ChangeAccountNameUI.m_PhoneAuthCode 1234");
+        Run("tap ChangeAccountNameUI.OnConfirmClicked");
+        Assert.True(WaitTip(Localization.TipsAccountNameChanged), HostApp.Show());
+        Assert.Equal("Alicia", LocalPlayerDatabase.LoginInfo.accountName);
+    }
+
+    [Fact]
+    public void NamesAreCheckedForLengthAndSensitiveWords()
+    {
+        EnterLobby();
+        Run("tap UILobby.Popup ChangeAccountName");
+        foreach (var name in new[] { "", "x", "abcdefghijklm", "myadmin" })
+        {
+            Run("type ChangeAccountNameUI.m_NewAccountFirstTime " + name);
+            Run("tap ChangeAccountNameUI.OnConfirmClicked");
+        }
+        Run("type ChangeAccountNameUI.m_NewAccountFirstTime Alice");
+        Run("tap ChangeAccountNameUI.OnConfirmClicked");
+        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.NameTaken).Error)), HostApp.Show());
+        Assert.Equal(new[] { Localization.TipsInvalidName, Localization.TipsNameTooShort, Localization.TipsNameTooLong, Localization.TipsContainsSensitiveWord }, Tips.Take(4));
+        Assert.Equal("ChangeAccountName", Popup);
+    }
+
+    [Fact]
+    public void ThePasswordChangesWithAPhoneCode()
+    {
+        OpenAccount();
+        AddAccount("Alice", "secret1");
+        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        string oldKey = LocalPlayerDatabase.HistoryAccounts[0].loginKey;
+        Run("tap UILobby.Popup ChangePassword");
+        Run("tap ChangePasswordUI.OnPhoneAuthCodelicked");
+        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        Run("type ChangePasswordUI.m_PhoneAuthCode 1234");
+        Run("type ChangePasswordUI.m_NewPassword better77");
+        Run("tap ChangePasswordUI.OnConfirmClicked");
+        Assert.True(WaitTip(Localization.TipsPasswordChanged), HostApp.Show());
+        Assert.Null(Popup);
+        Assert.Equal(MathUtility.SHA1Encode("better77"), Named("Alice").Password);
+        Assert.Equal(Named("Alice").LoginKey, LocalPlayerDatabase.HistoryAccounts[0].loginKey);
+        Assert.NotEqual(oldKey, LocalPlayerDatabase.HistoryAccounts[0].loginKey);
+    }
+}

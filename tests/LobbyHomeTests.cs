@@ -1,0 +1,313 @@
+// The lobby's home and its other pages: entry dialogs, timers, match and tutorial starts, nickname,
+// photos, sharing, exchange codes, feedback, notice contacts, banners, settings, and the HTTP error box.
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class LobbyHomeTests : LobbyTest
+{
+    [Fact]
+    public void EnteringShowsTheTopOneBannerAndTheNotice()
+    {
+        EnterLobby(false);
+        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+        HostApp.Step();
+        Assert.Equal(Server.Settings.Notice, Text("Notice/Content"));
+        Assert.Equal(string.Format(Localization.TodayTopLen, "Alice", 320), Find<GameLobbyUI>().m_TopOneInfo.text);
+        Assert.Contains(LocalResources.RandomNameTable, n => n.Name == Find<GameLobbyUI>().m_NameField.text);
+        Assert.Equal(GameMessages.PlatformID.Tourist, LocalPlayerDatabase.LoginPlatformID);
+    }
+
+    [Fact]
+    public void ASeasonSummaryComesBeforeTheNotice()
+    {
+        Server.Settings.SeasonSummary = true;
+        EnterLobby(false);
+        Assert.True(HostApp.WaitUntil(() => Popup == "GradeSummary"), HostApp.Show());
+        HostApp.Step();
+        Assert.Equal(string.Format(Localization.CountFormat, 10), Find<GradeSummaryUI>().m_DimandNum.text);
+        Run("tap GradeSummaryUI.OpenGradeRankRule");
+        Assert.Equal("GradeInfo", Popup);
+        Run("tap UIPopup.GoBack");
+        Run("tap UIPopup.GoBack");
+        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+    }
+
+    [Fact]
+    public void APlayerStillInAGameIsOfferedToRejoinIt()
+    {
+        StartTo("Loading");
+        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.LoginInfo != null, 30), HostApp.Show());
+        Me.InGame = true;
+        LocalPlayerDatabase.SetGuide(1);
+        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Lobby" && Box != null, 30), HostApp.Show());
+        Assert.Equal(Localization.MsgBoxOtherInGame, Box);
+        Run("tap UIMessageBox.OnCancel");
+        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+    }
+
+    [Fact]
+    public void ComingBackToTheLobbyRefreshesThePlayer()
+    {
+        EnterLobby();
+        Me.Gold = 4321;
+        SceneManager.LoadScene("Lobby");
+        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.PlayerInfo.gold == 4321), HostApp.Show());
+        Assert.Null(Popup);
+    }
+
+    [Fact]
+    public void TheLobbySendsAHeartbeatEveryThirtySeconds()
+    {
+        EnterLobby();
+        HostApp.Wait(31);
+        Assert.Contains(30030, Calls);
+    }
+
+    [Fact]
+    public void ANewDayRefreshesPlayerStoreAndRanks()
+    {
+        EnterLobby();
+        Assert.True(Idle(), HostApp.Show());
+        lock (Calls) Calls.Clear();
+        LocalPlayerDatabase.PlayerInfo.serverOverDayTimeStamp = UtcTimeStamp.Now - 10;
+        HostApp.Wait(6);
+        Assert.True(Idle(), HostApp.Show());
+        Assert.Equal(new[] { 30002, 30004, 30012, 30046 }, Calls.Where(c => c != 30031).Distinct().OrderBy(c => c));
+    }
+
+    [Fact]
+    public void StartingAMatchAsksTheServerAndLoadsTheGame()
+    {
+        EnterLobby();
+        Run("type GameLobbyUI.m_NameField Speedy");
+        Run("tap GameLobbyUI.OnStartGameClicked");
+        Assert.True(HostApp.WaitUntil(() => Me.GameAuthKey != null), HostApp.Show());
+        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Game", 20), HostApp.Show());
+        Assert.Equal("Speedy", GameRuntimeMP.PlayerName);
+    }
+
+    [Fact]
+    public void ATutorialStartsFromTheLobby()
+    {
+        EnterLobby();
+        Run("tap GameLobbyUI.OnGuideButtonClicked 1");
+        Assert.Equal(string.Format(Localization.TipsEnterGuide, LocalResources.GuideTable.Get(1).Name), Tips.Last());
+        Assert.True(HostApp.WaitUntil(() => ActiveScene == LocalResources.GuideTable.Get(1).SceneName), HostApp.Show());
+    }
+
+    [Fact]
+    public void ARandomNicknameIsKeptForNextTime()
+    {
+        EnterLobby();
+        Run("type GameLobbyUI.m_NameField x");
+        Run("tap GameLobbyUI.RandomName");
+        string name = Find<GameLobbyUI>().m_NameField.text;
+        Assert.Contains(LocalResources.RandomNameTable, n => n.Name == name);
+        Assert.Equal(name, PlayerPrefs.GetString("LastNickName"));
+    }
+
+    void UploadPhoto()
+    {
+        var tex = new Texture2D(64, 48);
+        tex.SetPixels(Enumerable.Repeat(Color.red, 64 * 48).ToArray());
+        AndroidImagePicker.ImagePath = Path.Combine(DataFolder, "pick.png");
+        File.WriteAllBytes(AndroidImagePicker.ImagePath, tex.EncodeToPNG());
+        GoTo("PhotoPage");
+        Assert.True(Idle(), HostApp.Show());
+        Run("tap MyPhotoUI.OnAddPhotoClicked");
+        Assert.True(WaitTip(Localization.TipsPhotoUploaded), HostApp.Show());
+    }
+
+    [Fact]
+    public void APickedPhotoIsUploadedToTheGallery()
+    {
+        EnterLobby();
+        UploadPhoto();
+        var photo = Server.Store.Photos.Values.Single();
+        Assert.NotNull(photo.Icon);
+        Assert.NotNull(photo.Full);
+        var ui = Find<MyPhotoUI>();
+        Assert.True(HostApp.WaitUntil(() => ui.m_ItemContainer.childCount == 1 && ui.m_NotEmpty.activeSelf), HostApp.Show());
+        Assert.Equal(string.Format(Localization.PhotoNumFormat, 1, 1), ui.m_NumText.text);
+        Assert.True(HostApp.WaitUntil(() => ui.m_Photo.GetTexture() != null && ui.m_Photo.GetTexture().width == 48), HostApp.Show());
+    }
+
+    [Fact]
+    public void APhotoBecomesTheIconAndCanBeDeleted()
+    {
+        EnterLobby();
+        UploadPhoto();
+        Run("tap MyPhotoUI.OnSetAsPlayerIcon");
+        Assert.True(WaitTip(Localization.TipsIconChanged), HostApp.Show());
+        Assert.EndsWith("/icon.jpg", Me.Icon);
+        Run("tap MyPhotoUI.OnDeleteClicked");
+        Assert.Equal(Localization.MsgBoxDeletePhotoAsIcon, Box);
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.True(WaitTip(Localization.TipsPhotoDeleted), HostApp.Show());
+        Assert.Empty(Server.Store.Photos);
+        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_Empty.activeSelf), HostApp.Show());
+    }
+
+    [Fact]
+    public void AnUploadWithoutASignReportsItsFailure()
+    {
+        Server.Settings.NoUploadSign = true;
+        EnterLobby();
+        bool failed = false;
+        LocalPlayerDatabase.UploadPhoto(new Texture2D(4, 4), new Texture2D(4, 4), null, () => failed = true);
+        Assert.True(WaitBox(), HostApp.Show());
+        Assert.Equal(string.Format(Localization.MsgBoxHttpError, Localization.ErrorNoSign), Box);
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.True(failed);
+    }
+
+    [Fact]
+    public void TheSharePageShowsTheLinkQRCodeAndCounts()
+    {
+        EnterLobby();
+        GoTo("SharePage");
+        var share = Find<ShareUI>();
+        Assert.True(HostApp.WaitUntil(() => share.m_ShareLink.text.StartsWith("http://50r.cn/") && share.m_TwoDimension.GetTexture() != null && share.m_NowShareInfo.text == "0/10"), HostApp.Show());
+        Run("tap ShareUI.OnCopy");
+        Assert.Equal(share.m_ShareLink.text, ClipboardTool.Text);
+        Assert.Equal(Localization.TipsShareLinkCopySuccess, Tips.Last());
+    }
+
+    [Fact]
+    public void AnInviteeBringsTheShareRewardOnce()
+    {
+        EnterLobby();
+        GoTo("SharePage");
+        Run("tap UILobby.Popup ReGetShareReward");
+        Run("type ReGetShareRewardUI.m_OtherAccountName Bob");
+        Run("type ReGetShareRewardUI.m_OtherPhone 13800000002");
+        Run("tap ReGetShareRewardUI.ReGetShareReward");
+        Assert.True(WaitTip(Localization.TipsReGetRewardSuccess), HostApp.Show());
+        Assert.Equal("SharePage", Page);
+        Assert.True(HostApp.WaitUntil(() => Find<ShareUI>().m_NowShareInfo.text == "1/10" && LocalPlayerDatabase.PlayerInfo.diamonds == 60), HostApp.Show());
+        Run("tap UILobby.Popup ReGetShareReward");
+        Run("tap ReGetShareRewardUI.ReGetShareReward");
+        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.CodeUsed).Error)), HostApp.Show());
+    }
+
+    [Fact]
+    public void AnExchangeCodeGivesItsRewardsOnce()
+    {
+        EnterLobby();
+        GoTo("SharePage");
+        Run("tap Exchange:UITabButton.OnClicked");
+        Run("tap ShareUI.OnExchageReward");
+        Assert.Equal(Localization.TipsInvalidExchangeCode, Tips.Last());
+        Run("type ShareUI.m_ExchangeCodeLink WELCOME");
+        Run("tap ShareUI.OnExchageReward");
+        Assert.True(WaitTip(string.Format(Localization.TipsExchangeRewardFormat, 5, Localization.Coupon)), HostApp.Show());
+        Assert.Contains(string.Format(Localization.TipsExchangeRewardFormat, 500, Localization.Coin), Tips);
+        Assert.Contains(string.Format(Localization.TipsExchangeRewardFormat, 20, Localization.Diamond), Tips);
+        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.PlayerInfo.gold == 1500), HostApp.Show());
+        Run("tap ShareUI.OnExchageReward");
+        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.CodeUsed).Error)), HostApp.Show());
+        Run("type ShareUI.m_ExchangeCodeLink NOPE");
+        Run("tap ShareUI.OnExchageReward");
+        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadExchangeCode).Error)), HostApp.Show());
+    }
+
+    [Fact]
+    public void FeedbackIsSentAndThePageCloses()
+    {
+        EnterLobby();
+        GoTo("AdvicePage");
+        Run("tap AdviceUI.SubmitAdvice");
+        Assert.Equal(Localization.TipsAdviceEmpty, Tips.Last());
+        Run("type AdviceUI.m_Advice More snakes please");
+        Run("tap AdviceUI.SubmitAdvice");
+        Assert.True(WaitTip(Localization.TipsAdviceSent), HostApp.Show());
+        Assert.Null(Page);
+        Assert.Equal(Me.Name + ": More snakes please", Server.Store.Advices.Single());
+    }
+
+    [Fact]
+    public void ASupportContactIsCopied()
+    {
+        EnterLobby(false);
+        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+        Run("tap Contact2:ContactText.OnClicked");
+        Assert.Equal(Server.Settings.Contact2, ClipboardTool.Text);
+        Assert.Equal(Localization.TipsContact2CopySuccess, Tips.Last());
+    }
+
+    [Fact]
+    public void NewFansAndFlowersShowBanners()
+    {
+        EnterLobby();
+        Me.NewFans = 2;
+        Me.NewFlowers = 3;
+        GoTo("SettingPage");
+        Run("tap UILobby.GoHome");
+        var status = Find<ModuleStatusTip>();
+        Assert.True(HostApp.WaitUntil(() => status.m_FansTipContainer.activeSelf && status.m_FlowerTipContainer.activeSelf), HostApp.Show());
+        Assert.Equal(string.Format(Localization.NewFansFormat, 2), status.m_FansTipText.text);
+        Assert.Equal(string.Format(Localization.NewFlowersFormat, 3), status.m_FlowerTipText.text);
+        Assert.Equal(new[] { true, true }, GameRuntimeMP.NewFansNotificationState);
+        Run("tap ModuleStatusTip.CloseFansTip");
+        Assert.False(status.m_FansTipContainer.activeSelf);
+    }
+
+    [Fact]
+    public void SettingsTogglesAreSavedWithATip()
+    {
+        EnterLobby();
+        GoTo("SettingPage");
+        Assert.Equal("1.0.0", Find<SettingUI>().m_Version.text);
+        Run("tap Music:UIToggleButton.OnClicked");
+        Assert.Equal(Localization.TipsMusicOff, Tips.Last());
+        Assert.False(GameSettings.Inst.MusicEnable);
+        Assert.Equal(0, PlayerPrefs.GetInt("MusicEnable"));
+        Run("tap Swiper:UIToggleButton.OnClicked");
+        Assert.Equal(GameSettings.Inst.SwiperType == SwiperInputType.Swiper ? Localization.TipsSwiperOn : Localization.TipsSwiperOff, Tips.Last());
+    }
+
+    [Fact]
+    public void ANetworkErrorOffersRetry()
+    {
+        EnterLobby();
+        Server.Settings.BrokenCalls = 1;
+        GoTo("StorePage");
+        Assert.True(WaitBox(), HostApp.Show());
+        Assert.StartsWith(string.Format(Localization.MsgBoxHttpError, ""), Box);
+        Assert.Equal(Localization.MsgBoxRetry, UILobby.Current.m_MessageBox.m_Yes.text);
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.True(HostApp.WaitUntil(() => All<StoreSkinItem>().Length == 4), HostApp.Show());
+    }
+
+    [Fact]
+    public void ANetworkErrorOffersToLogInAgain()
+    {
+        EnterLobby();
+        Server.Settings.BrokenCalls = 1;
+        GoTo("StorePage");
+        Assert.True(WaitBox(), HostApp.Show());
+        Assert.Equal(Localization.MsgBoxReLogin, UILobby.Current.m_MessageBox.m_No.text);
+        Run("tap UIMessageBox.OnCancel");
+        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Loading"), HostApp.Show());
+        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Lobby"), HostApp.Show());
+    }
+
+    [Fact]
+    public void AnExpiredSessionOffersToLogInAgainOrGoOn()
+    {
+        EnterLobby();
+        Server.Settings.ErrorMsg = 30004;
+        Server.Settings.ErrorCode = GameServer.Err.Session;
+        GoTo("StorePage");
+        Assert.True(WaitBox(), HostApp.Show());
+        Assert.Equal(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.Session).Error), Box);
+        Assert.Equal(Localization.MsgBoxOK, UILobby.Current.m_MessageBox.m_No.text);
+        Run("tap UIMessageBox.OnCancel");
+        Assert.True(Idle(), HostApp.Show());
+        Assert.Equal("StorePage", Page);
+    }
+}

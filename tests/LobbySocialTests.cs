@@ -1,0 +1,226 @@
+// Social side: follows and fans with paging, search, follow and unfollow, leaderboards, a player's
+// space, flowers and their senders, watching a player, grade info and the region label.
+using System.Linq;
+using System.Reflection;
+using GameMessages;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class LobbySocialTests : LobbyTest
+{
+    SocialViewUI View(FollowType type) { return Held<SocialViewUI>().Single(v => v.m_FollowType == type && v.gameObject.activeInHierarchy); }
+
+    void OpenSocial(int tab)
+    {
+        Run("tap SocialUI.SetActiveTab " + tab);
+        GoTo("SocialPage");
+    }
+
+    [Fact]
+    public void FansArePagedFiveAtATime()
+    {
+        EnterLobby();
+        uint me = LocalPlayerDatabase.LoginInfo.roleID;
+        for (uint i = 1; i <= 7; i++)
+            lock (Server.Store) Server.Store.Follows.Add((AddPlayer("Fan" + i, 20000 + i).Role, me));
+        OpenSocial(1);
+        var fans = View(FollowType.FANS);
+        Assert.True(HostApp.WaitUntil(() => Column(fans.m_Content, "Name").Length == 5), HostApp.Show());
+        Assert.Equal(new[] { "Fan7", "Fan6", "Fan5", "Fan4", "Fan3" }, Column(fans.m_Content, "Name"));
+        Assert.Equal(string.Format(Localization.FansNumFormat, 7), Find<SocialUI>().m_Fans.text);
+        Assert.Equal("1/2", fans.m_PageSelector.m_CurPageText.text);
+        Run("tap Pager:UIPageSelector.NextPage");
+        Assert.True(HostApp.WaitUntil(() => Column(fans.m_Content, "Name").SequenceEqual(new[] { "Fan2", "Fan1" })), HostApp.Show());
+        Run("tap Pager:UIPageSelector.NextPage");
+        Assert.Equal("2/2", fans.m_PageSelector.m_CurPageText.text);
+    }
+
+    void SearchAndFollowAlice()
+    {
+        OpenSocial(2);
+        Run("type SocialViewUI.m_SearchAccountName Ali");
+        Run("tap SocialViewUI.OnClickSearch");
+        Assert.True(HostApp.WaitUntil(() => Column(View(FollowType.SEARCH).m_Content, "Name").SequenceEqual(new[] { "Alice" })), HostApp.Show());
+        Run("tap FollowStateItem.OnFollowClicked");
+        Assert.True(WaitTip(string.Format(Localization.TipsFollowSuccess, "Alice")), HostApp.Show());
+    }
+
+    [Fact]
+    public void SearchFindsAPlayerToFollowAsAFriendAndUnfollow()
+    {
+        EnterLobby();
+        lock (Server.Store) Server.Store.Follows.Add((Named("Alice").Role, Me.Role));
+        SearchAndFollowAlice();
+        Assert.Contains((Me.Role, Named("Alice").Role), Server.Store.Follows);
+        Run("tap FOLLOW:UITabButton.OnClicked");
+        var follows = View(FollowType.FOLLOW);
+        Assert.True(HostApp.WaitUntil(() => Column(follows.m_Content, "Name").Length == 1), HostApp.Show());
+        var row = follows.m_Content.GetComponentInChildren<SocialItem>();
+        Assert.True(row.m_FollowStatus.m_FollowedStatus.activeSelf);
+        Assert.True(row.m_FriendFlag.activeSelf);
+        Assert.True(HostApp.WaitUntil(() => row.m_Region.text != ""), HostApp.Show());
+
+        Run("tap FollowStateItem.OnCancelFollowClicked");
+        Assert.Equal(string.Format(Localization.MsgBoxCancelFollow, "Alice"), Box);
+        Run("tap UIMessageBox.OnConfirm");
+        Assert.True(WaitTip(string.Format(Localization.TipsFollowCancel, "Alice")), HostApp.Show());
+        Assert.DoesNotContain((Me.Role, Named("Alice").Role), Server.Store.Follows);
+        Assert.Equal(0, LocalPlayerDatabase.PlayerInfo.followNum);
+        Assert.True(HostApp.WaitUntil(() => Column(follows.m_Content, "Name").Length == 0), HostApp.Show());
+    }
+
+    static string[] Ranks(RankViewUI view) { return view.m_Content.GetComponentsInChildren<UIRankText>().Select(r => r.m_Rank).ToArray(); }
+
+    [Fact]
+    public void LeaderboardsListTheRanksAndThePlayersOwnRow()
+    {
+        EnterLobby();
+        GoTo("RanksPage");
+        var champions = Held<RankViewUI>().Single(v => v.m_RankType == RankType.CHAMPING_DAY_RANK);
+        Assert.True(HostApp.WaitUntil(() => Column(champions.m_Content, "Name").Length == 2), HostApp.Show());
+        Assert.Equal(new[] { "Alice", "Bob" }, Column(champions.m_Content, "Name"));
+        Assert.Equal(new[] { "3", "1" }, Column(champions.m_Content, "Param1"));
+        Assert.Equal(Localization.NotInRank, champions.m_SelfItem.m_Rank.m_Rank);
+        Assert.True(champions.m_SelfNotInRankParam1.activeSelf);
+
+        Run("tap KILL_ALL_RANK:UITabButton.OnClicked");
+        var kills = Held<RankViewUI>().Single(v => v.m_RankType == RankType.KILL_ALL_RANK);
+        Assert.True(HostApp.WaitUntil(() => Column(kills.m_Content, "Name").Length == 3), HostApp.Show());
+        Assert.Equal(new[] { "Bob", "Alice", "Carol" }, Column(kills.m_Content, "Name"));
+        Assert.Equal(new[] { "1", "2", "3" }, Ranks(kills));
+    }
+
+    [Fact]
+    public void LeaderboardsPullTheNextRowsUntilAShortPage()
+    {
+        for (uint i = 1; i <= 12; i++)
+            AddPlayer("Killer" + i, 20000 + i).Kills = 100 + (int)i;
+        EnterLobby();
+        GoTo("RanksPage");
+        Run("tap KILL_ALL_RANK:UITabButton.OnClicked");
+        var kills = Held<RankViewUI>().Single(v => v.m_RankType == RankType.KILL_ALL_RANK);
+        Assert.True(HostApp.WaitUntil(() => Column(kills.m_Content, "Name").Length == 15), HostApp.Show());
+        Assert.True(Idle(), HostApp.Show());
+        Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()), Ranks(kills));
+        Assert.Equal("Killer12", Column(kills.m_Content, "Name")[0]);
+    }
+
+    /// <summary>Opens Alice's space from her row on the champions board.</summary>
+    MySpaceUI AliceSpace()
+    {
+        EnterLobby();
+        GoTo("RanksPage");
+        var champions = Held<RankViewUI>().Single(v => v.m_RankType == RankType.CHAMPING_DAY_RANK);
+        Assert.True(HostApp.WaitUntil(() => Column(champions.m_Content, "Name").Length == 2), HostApp.Show());
+        Tap(champions.m_Content.GetComponentsInChildren<PlayerSpaceButton>()[0], "OnButtonClicked");
+        Assert.True(HostApp.WaitUntil(() => Page == "OtherSpacePage"), HostApp.Show());
+        HostApp.Step();
+        return Find<MySpaceUI>();
+    }
+
+    [Fact]
+    public void APlayersSpaceShowsTheirInfo()
+    {
+        var space = AliceSpace();
+        Assert.Equal(string.Format(Localization.PlayerSpaceFormat, "Alice"), space.m_Title.text);
+        Assert.Equal(string.Format(Localization.ScoreFormat, 320), space.m_HistoryScore.text);
+        Assert.Equal(string.Format(Localization.FlowerNumFormat, 2), space.m_Flowers.text);
+        Assert.Equal("Alice", space.m_PlayerInfoUI.m_AccountName.text);
+        Assert.Equal(Localization.Female, space.m_PlayerInfoUI.m_SexText.text);
+        Assert.True(space.m_FollowStatus.m_ToFollowStatus.activeSelf);
+        Assert.Equal(0, space.m_WatchAndJoin.State);
+    }
+
+    [Fact]
+    public void MyOwnSpaceShowsMyRegion()
+    {
+        EnterLobby();
+        GoTo("MySpacePage");
+        var info = Find<MySpaceUI>().m_PlayerInfoUI;
+        Assert.True(HostApp.WaitUntil(() => info.m_RegionText.text != ""), HostApp.Show());
+        Assert.Equal("China Beijing", info.m_RegionText.text);
+        Assert.False(Find<MySpaceUI>().m_FollowStatus.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AFlowerIsSentAfterConfirmingItsCost()
+    {
+        var space = AliceSpace();
+        Run("tap FlowerButton.OnClicked");
+        Assert.Equal("FlowerConfirm", Popup);
+        Assert.Equal(string.Format(Localization.FlowerConfirmFormat, 10), Find<FlowerConfirmUI>().m_Text.text);
+        Run("tap FlowerConfirmUI.OnConfirmedClicked");
+        Assert.True(WaitTip(string.Format(Localization.TipsFlowerSent, "Alice")), HostApp.Show());
+        Assert.Equal(1, Named("Alice").FlowersFrom[Me.Role]);
+        Assert.Equal(990, Me.Gold);
+        Assert.True(HostApp.WaitUntil(() => space.m_Flowers.text == string.Format(Localization.FlowerNumFormat, 3)), HostApp.Show());
+        Assert.Equal(990, LocalPlayerDatabase.PlayerInfo.gold);
+    }
+
+    [Fact]
+    public void RememberedFlowersGoAtOnceAndCoinsAreChecked()
+    {
+        var space = AliceSpace();
+        Run("tap FlowerButton.OnClicked");
+        Run("tap m_RememberToggle:Toggle.set_isOn True");
+        Run("tap FlowerConfirmUI.OnConfirmedClicked");
+        Assert.True(HostApp.WaitUntil(() => Named("Alice").FlowersFrom.ContainsKey(Me.Role)), HostApp.Show());
+        Run("tap FlowerButton.OnClicked");
+        Assert.Null(Popup);
+        Assert.Equal("-10", space.m_FlowerButton.GetComponentsInChildren<UnityEngine.UI.Text>().Last().text);
+        Assert.True(HostApp.WaitUntil(() => Named("Alice").FlowersFrom[Me.Role] == 2), HostApp.Show());
+        Assert.True(Idle(), HostApp.Show());
+        LocalPlayerDatabase.PlayerInfo.gold = 5;
+        Run("tap FlowerButton.OnClicked");
+        Assert.Equal(string.Format(Localization.TipsNoEnoughMoney, Localization.Coin), Tips.Last());
+        Assert.True(Idle(), HostApp.Show());
+        Assert.Equal(2, Named("Alice").FlowersFrom[Me.Role]);
+    }
+
+    [Fact]
+    public void FlowerSendersArePagedAndOpenTheirDetails()
+    {
+        for (uint i = 1; i <= 9; i++)
+            Named("Alice").FlowersFrom[AddPlayer("Giver" + i, 20000 + i).Role] = i == 9 ? 5 : 1;
+        AliceSpace();
+        Run("tap MySpaceUI.OnClickFlowerRank");
+        var rank = Find<FlowerRankUI>();
+        Assert.True(HostApp.WaitUntil(() => rank.m_Content.childCount == 8), HostApp.Show());
+        Assert.Equal(new[] { "Giver9", "Bob" }, rank.m_Content.GetComponentsInChildren<FlowerRankItem>().Take(2).Select(r => r.m_AccountName.text));
+        Assert.Equal(string.Format(Localization.FlowerReceiveNumFormat, 15), rank.m_TotalNum.text);
+        Run("tap Pager:UIPageSelector.NextPage");
+        Assert.True(HostApp.WaitUntil(() => rank.m_Content.childCount == 2 && rank.m_Content.GetComponentInChildren<FlowerRankItem>().m_AccountName.text == "Giver7"), HostApp.Show());
+        Run("tap FlowerRankItem.ShowPlayerDetail");
+        Assert.Equal("PlayerDetail", Popup);
+        Assert.Equal("Giver8", Find<PlayerDetailUI>().m_PlayerInfo.m_AccountName.text);
+    }
+
+    [Fact]
+    public void WatchingAPlayerAsksForAGameFollowingThem()
+    {
+        Named("Alice").InGame = true;
+        var space = AliceSpace();
+        Assert.Equal(1, space.m_WatchAndJoin.State);
+        Run("tap MySpaceUI.OnClickWitness");
+        var enter = Find<EnterMainGame>();
+        var response = typeof(EnterMainGame).GetField("responseStartGame", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(HostApp.WaitUntil(() => response.GetValue(enter) != null), HostApp.Show());
+        Assert.Equal(Named("Alice").Role, ((HttpResponseStartGame)response.GetValue(enter)).followID);
+        Assert.NotNull(Me.GameAuthKey);
+    }
+
+    [Fact]
+    public void GradeInfoShowsTheRankAndTheNextOne()
+    {
+        EnterLobby();
+        GoTo("MySpacePage");
+        Run("tap MySpaceUI.OnClickGradeInfo");
+        var info = Find<GradeInfoUI>();
+        Assert.Equal(LocalResources.GradeTable.Get(1).Name, info.m_GradeName.text);
+        Assert.Equal(Localization.CurrentRankFormat, info.m_GradeTitle.text);
+        Run("tap GradeInfoUI.ChangeToNextRank");
+        Assert.Equal(Localization.NextRankFormat, info.m_GradeTitle.text);
+        Assert.NotEqual(LocalResources.GradeTable.Get(1).Name, info.m_GradeName.text);
+    }
+}

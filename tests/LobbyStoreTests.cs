@@ -1,0 +1,99 @@
+// The skin store: browsing, buying with the currency checks, equipping, the preview and expiry.
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class LobbyStoreTests : LobbyTest
+{
+    StoreSkinItem[] OpenStore()
+    {
+        EnterLobby();
+        GoTo("StorePage");
+        Assert.True(HostApp.WaitUntil(() => All<StoreSkinItem>().Length == 4, 10), HostApp.Show());
+        return All<StoreSkinItem>();
+    }
+
+    static StoreSkinItem Item(int skinID)
+    {
+        return All<StoreSkinItem>().Single(i => i.m_SkinName.text == LocalResources.SkinTable.Get(skinID).Name);
+    }
+
+    [Fact]
+    public void StoreListsTheSkinsOnSaleByPriority()
+    {
+        var items = OpenStore();
+        Assert.Equal(new[] { "Neon", "Candy", "Ocean", "Tiger" }, items.Select(i => i.m_SkinName.text));
+        Assert.Equal("300", items[0].m_CostNum.GetComponentInChildren<UnityEngine.UI.Text>().text);
+        Assert.True(items.All(i => i.m_BuyState.activeSelf));
+        Assert.Equal("1000", Find<StoreUI>().m_CoinText.text);
+    }
+
+    [Fact]
+    public void BuyingASkinAsksThenPaysAndOwnsIt()
+    {
+        OpenStore();
+        Item(2).OnBuyClicked();
+        Assert.Equal("BuySkinConfirm", Popup);
+        Run("tap BuySkinConfirmUI.OnConfirmedClicked");
+        Assert.True(WaitTip(string.Format(Localization.TipsBuySkinSucceed, "Tiger")), HostApp.Show());
+        Assert.Null(Popup);
+        Assert.Equal(500, Me.Gold);
+        Assert.True(HostApp.WaitUntil(() => Item(2).m_OwnedState.activeSelf && Find<StoreUI>().m_CoinText.text == "500"), HostApp.Show());
+    }
+
+    [Fact]
+    public void EachCurrencyIsCheckedBeforeBuying()
+    {
+        Server.Settings.StartGold = 0;
+        Server.Settings.StartDiamonds = 0;
+        Server.Settings.StartCoupons = 0;
+        OpenStore();
+        Item(2).OnBuyClicked();
+        Item(3).OnBuyClicked();
+        Item(4).OnBuyClicked();
+        Assert.Equal(new[] { Localization.Coin, Localization.Diamond, Localization.Coupon }.Select(c => string.Format(Localization.TipsNoEnoughMoney, c)), Tips);
+        Assert.Null(Popup);
+        Assert.True(Idle(), HostApp.Show());
+        Assert.DoesNotContain(30005, Calls);
+    }
+
+    [Fact]
+    public void EquippingAnOwnedSkinMakesItTheOneInUse()
+    {
+        Server.Settings.StartGold = 2000;
+        OpenStore();
+        Item(5).OnBuyClicked();
+        Run("tap BuySkinConfirmUI.OnConfirmedClicked");
+        Assert.True(HostApp.WaitUntil(() => Item(5).m_OwnedState.activeSelf), HostApp.Show());
+        Item(5).OnUseClicked();
+        Assert.True(HostApp.WaitUntil(() => Item(5).m_UsingState.activeSelf && Item(5).m_IsHighlight), HostApp.Show());
+        Assert.Equal(5, Me.Skin);
+        Assert.Equal(5, LocalPlayerDatabase.PlayerInfo.currentSkin.skinID);
+    }
+
+    [Fact]
+    public void TheHighlightedSkinIsRenderedIntoItsPreview()
+    {
+        OpenStore();
+        Item(3).OnHighlight();
+        HostApp.Step();
+        Assert.Same(Item(3).m_Preview.texture, SkinPreview.Inst.m_Camera.targetTexture);
+        Assert.Equal(3, SkinPreview.Inst.m_SlitherPreview.GetComponent<SlitherBody>().m_SkinID);
+    }
+
+    [Fact]
+    public void AnExpiredSkinInUseFallsBackToAnOwnedOne()
+    {
+        Server.Store.SkinsOnSale.Single(s => s.skinID == 5).expiredTime = 5;
+        OpenStore();
+        Item(5).OnBuyClicked();
+        Run("tap BuySkinConfirmUI.OnConfirmedClicked");
+        Assert.True(HostApp.WaitUntil(() => Item(5).m_OwnedState.activeSelf), HostApp.Show());
+        Item(5).OnUseClicked();
+        Assert.True(HostApp.WaitUntil(() => Me.Skin == 5), HostApp.Show());
+        Assert.True(WaitBox(), HostApp.Show());
+        Assert.Equal(string.Format(Localization.MsgBoxSkinExpired, "Neon"), Box);
+        Assert.True(HostApp.WaitUntil(() => Me.Skin == 1 && LocalPlayerDatabase.PlayerInfo.currentSkin.skinID == 1), HostApp.Show());
+    }
+}
