@@ -1,7 +1,6 @@
 // The multiplayer match scene ("Game"): the camera, InGameSceneMP with its PlayMakerFSM and the snake
-// prefabs (the player's with PlayerControllerMP), BeanManager, InGameReport, and the canvas: a UILobby
-// for boxes and tips, InGameUI and its panels (shared with the tutorial scenes: InGameUIPanels), the
-// match-only panels (witness, quick chat, flowers, bullet screen, announcements, voice chat, network
+// prefabs (the player's with PlayerControllerMP), BeanManager, InGameReport, InGameUI and its panels
+// (InGameUIBuild, shared with the tutorial), a UILobby for boxes and tips, the match-only panels (witness, quick chat, flowers, bullet screen, announcements, voice chat, network
 // status), EnterMainGame for reconnects and joins, InGameOverUI, InGameSummaryUI and DebugInfoUI.
 using System.Collections.Generic;
 using System.Linq;
@@ -32,12 +31,14 @@ namespace Host
             Beans(B.Root("BeanManager"));
             B.Add<InGameReport>(B.Root("InGameReport"));
 
-            var canvas = B.Root("InGameCanvas");
-            scene.m_UI = canvas;
+            var ui = InGameUIBuild.Create(B.Root("InGameCanvas"));
+            var canvas = B.Root("MatchCanvas");
+            InGameUIBuild.ScreenRoot(canvas);
+            scene.m_UI = ui.gameObject;
             var lobby = Lobby(canvas);
-            if (lobby.m_Dimmer.GetComponent<Button>() == null)
-                lobby.m_Dimmer.gameObject.AddComponent<Button>();
-            var ui = InGameUIPanels(canvas);
+            Object.DestroyImmediate(lobby.m_Dimmer.gameObject);
+            lobby.m_Dimmer = InGameUIBuild.Stretch(B.Go("Dimmer", lobby.m_PopupContainer, false));
+            lobby.m_Dimmer.gameObject.AddComponent<Button>();
             var tips = B.Go("WitnessTips", canvas.transform).AddComponent<UITipsBox>();
             tips.m_TipsItemTemplate = B.Go("Tip", tips.transform, false);
             tips.m_TipsItemTemplate.AddComponent<DestroyOnTime>();
@@ -128,79 +129,13 @@ namespace Host
             beans.m_RandomCirclePeriod = AnimationCurve.Linear(0, 1, 1, 3);
         }
 
-        /// <summary>
-        /// InGameUI (with its music and black cover) and the panels both the match and the tutorial
-        /// show: steering, boost, respawn, mini map, ranks, names, kills, countdown.
-        /// </summary>
-        public static InGameUI InGameUIPanels(GameObject canvas)
-        {
-            var go = B.Go("InGameUI", canvas.transform);
-            go.AddComponent<BGMCtrl>().m_Path = "Sounds/BGM_InGame";
-            var ui = go.AddComponent<InGameUI>();
-            ui.m_Black = B.Child<CanvasGroup>(go.transform, "Black");
-
-            var swipe = B.Go("Swipe", go.transform).AddComponent<SwipeController>();
-            ((RectTransform)swipe.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
-            swipe.m_Container = B.Go("Container", swipe.transform);
-            swipe.m_Arrow = (RectTransform)B.Go("Arrow", swipe.m_Container.transform).transform;
-            swipe.m_Arrow.gameObject.AddComponent<Animator>();
-            swipe.m_Swiper = (RectTransform)B.Go("Swiper", swipe.m_Container.transform).transform;
-            swipe.m_Swiper.gameObject.AddComponent<CanvasGroup>();
-            swipe.m_SwiperHandle = (RectTransform)B.Go("Handle", swipe.m_Swiper).transform;
-            swipe.m_Configs = new List<SwipeController.Params>
-            {
-                new SwipeController.Params { m_ShowArrow = true, m_ShowSwiper = false },
-                new SwipeController.Params { m_FixPosition = true, m_DefaultSwiperOffset = new Vector2(0.2f, 0.2f) },
-            };
-
-            var boost = B.Go("Boost", go.transform).AddComponent<InGameAccelarateButton>();
-            boost.m_XOffset = 150;
-
-            var respawn = B.Go("ReSpawn", go.transform).AddComponent<InGameReSpawnUI>();
-            respawn.m_Container = B.Go("Container", respawn.transform, false);
-            respawn.m_Container.AddComponent<CanvasGroup>();
-            respawn.m_Length = Label(respawn.m_Container.transform, "Length");
-            respawn.m_Kill = Label(respawn.m_Container.transform, "Kill");
-            respawn.m_KillerTips = Label(respawn.m_Container.transform, "KillerTips");
-            respawn.m_ReSpawnButton = B.Child<Button>(respawn.m_Container.transform, "ReSpawnButton");
-            Label(respawn.m_ReSpawnButton.transform, "Text");
-            respawn.m_WitnessMode = Labelled(respawn.m_Container.transform, "WitnessMode", "the player you watch is dead");
-            respawn.m_ReSpawnFormat = "Respawn ({0:0})";
-
-            var map = B.Go("MiniMap", go.transform).AddComponent<InGameMiniMap>();
-            ((RectTransform)map.transform).sizeDelta = new Vector2(200, 200);
-            map.m_MiniPlayer = B.Child<Image>(map.transform, "Me").gameObject;
-            map.m_MiniDeadPlayer = B.Go("Dead", map.transform);
-            map.m_MiniDeadPlayer.AddComponent<CanvasGroup>();
-            map.m_MiniOtherTemplate = B.Child<Image>(map.transform, "Other").gameObject;
-            map.m_RankFirstColor = Color.yellow;
-            map.m_RankOtherColor = Color.white;
-
-            var ranks = B.Go("Ranks", go.transform).AddComponent<InGameRankUI>();
-            ranks.m_RankItemPrefab = B.Go("Row", ranks.transform).AddComponent<InGameRankItem>();
-            ranks.m_RankItemPrefab.m_Rank = B.Go("Rank", ranks.m_RankItemPrefab.transform).AddComponent<UIRankText>();
-            ranks.m_RankItemPrefab.m_Rank.m_RankSprites = new List<Sprite>();
-            B.Fill(ranks.m_RankItemPrefab.m_Rank);
-            ranks.m_RankItemPrefab.m_Rank.m_Text.text = "";
-            B.Fill(ranks.m_RankItemPrefab);
-            ranks.m_MyRank = B.Go("MyRank", ranks.transform);
-
-            var names = B.Go("Names", go.transform).AddComponent<InGameNameUI>();
-            ((RectTransform)names.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
-            names.m_NameItemPrefab = B.Go("Name", names.transform).AddComponent<InGameNameItem>();
-            names.m_NameItemPrefab.gameObject.AddComponent<CanvasGroup>();
-            B.Fill(names.m_NameItemPrefab);
-
-            var kills = B.Go("Kills", go.transform).AddComponent<InGameKillUI>();
-            B.Fill(kills);
-            B.Child<Text>(go.transform, "Countdown").gameObject.AddComponent<InGameCountdown>();
-            return ui;
-        }
-
-        /// <summary>The panels only the match has.</summary>
+        /// <summary>The panels only the match has, along the top edge (the middle of the screen steers).</summary>
         static void MatchPanels(GameObject canvas, UILobby lobby, InGameUI ui)
         {
-            var root = ui.transform;
+            var top = (RectTransform)B.Go("MatchPanels", ui.transform).transform;
+            top.anchorMin = top.anchorMax = new Vector2(0.5f, 1);
+            top.anchoredPosition = new Vector2(0, -60);
+            var root = top.transform;
             var net = B.Go("Network", root).AddComponent<InGameNetworkStatus>();
             net.m_Threshold = new[] { 100, 300, 1000 };
             net.m_NetworkStatesWifi = new Sprite[4];
@@ -218,6 +153,8 @@ namespace Host
 
             var witness = B.Go("Witness", root).AddComponent<InGameWitnessUI>();
             witness.m_CtrlUI = B.Go("Controls", witness.transform);
+            MatchButton(witness.m_CtrlUI.transform, "Quit", -100, -260, witness.OnClickQuitGame);
+            MatchButton(witness.m_CtrlUI.transform, "Join", 100, -260, witness.OnClickJoinGame);
             witness.m_TotalWitnessUI = B.Go("Total", witness.transform);
             witness.m_TotalWitnessText = Label(witness.m_TotalWitnessUI.transform, "Text");
             witness.m_MyWitnessUI = B.Go("Mine", witness.transform);
@@ -237,10 +174,10 @@ namespace Host
                 words.m_InGameWordItem = B.Go("Word", words.transform);
                 words.m_InGameWordItem.AddComponent<InGameWordsItem>();
                 Label(words.m_InGameWordItem.transform, "Text");
-                words.m_BulletScreen = Labelled(status.transform, "WordsButton", "words");
+                words.m_BulletScreen = Place(Labelled(status.transform, "WordsButton", "words"), -260, -40);
                 words.m_ClickPanel = B.Go("ClickPanel", status.transform, false);
                 if (witnessPanel)
-                    words.m_SendFlowers = Flower(status.transform, confirm).gameObject;
+                    words.m_SendFlowers = Place(Flower(status.transform, confirm).gameObject, -260, -160);
                 var area = B.Go("BulletScreen", status.transform).AddComponent<InGameBulletScreenArea>();
                 ((RectTransform)area.transform).sizeDelta = new Vector2(Screen.width, 300);
                 area.m_InGameBulletSreenItem = B.Go("Item", area.transform);
@@ -264,16 +201,33 @@ namespace Host
             voice.m_PlayGO = B.Go("Playing", voiceGo.transform);
             voice.m_SpokesManName = Label(voice.m_PlayGO.transform, "Speaker");
             voice.m_BanStateitem = States(voice.m_PlayGO.transform, "Ban", "ban", "unban");
+            Place(voice.m_PlayGO, 260, -160);
+            voice.m_BanStateitem.m_Items[0].AddComponent<Button>().onClick.AddListener(voice.OnClickBan);
+            voice.m_BanStateitem.m_Items[1].AddComponent<Button>().onClick.AddListener(voice.OnClickUnBan);
             voice.m_FollowStatus = Follow(voice.m_PlayGO.transform);
             voice.m_Volume = B.Go("Volume", voiceGo.transform).AddComponent<InGameVolume>();
             voice.m_Volume.m_GoList = Enumerable.Range(1, 4).Select(i => B.Go("Level" + i, voice.m_Volume.transform)).ToList();
-            voice.m_StartRecordGO = Labelled(voiceGo.transform, "Talk", "talk");
+            voice.m_StartRecordGO = MatchButton(voiceGo.transform, "Talk", 260, -40, voice.OnClickStartRecord).gameObject;
             EngineHost.CreatingPrefabs = true;
             voice.m_CoinCost = B.Go("CoinCost", null);
             B.Child<Text>(voice.m_CoinCost.transform, "Text");
             voice.m_CoinCost.AddComponent<DestroyOnTime>();
             EngineHost.CreatingPrefabs = false;
             B.Fill(voice);
+        }
+
+        /// <summary>Where a touch finds it: an offset from the top-centre strip of match panels.</summary>
+        static GameObject Place(GameObject go, float x, float y)
+        {
+            ((RectTransform)go.transform).anchoredPosition = new Vector2(x, y);
+            return go;
+        }
+
+        static Button MatchButton(Transform parent, string name, float x, float y, UnityEngine.Events.UnityAction onClick)
+        {
+            var b = Place(Labelled(parent, name, name.ToLowerInvariant()), x, y).AddComponent<Button>();
+            b.onClick.AddListener(onClick);
+            return b;
         }
 
         static void Summary(InGameSummaryUI s, UIPopup detail)

@@ -293,13 +293,14 @@ namespace LightNet
 
         /// <summary>
         /// Writes happen synchronously on the calling thread. Any failure marks the connection
-        /// closed to start a reconnect.
+        /// closed to start a reconnect; a message sent while the socket is still connecting is
+        /// dropped, so it does not tear down the connection being made.
         /// </summary>
         public override void Send(BinaryPacket packet)
         {
             try
             {
-                if (!isClosed)
+                if (!isClosed && isConnected)
                 {
                     var totalBuffer = CreateBuffer(packet);
                     m_Client.GetStream().Write(totalBuffer, 0, totalBuffer.Length);

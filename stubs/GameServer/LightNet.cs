@@ -50,16 +50,17 @@ namespace GameServer
         public int TcpPort { get; private set; }
         public int UdpPort { get; private set; }
 
-        // The message register fills from the assembly that first touches it, so Game's own code must.
-        static readonly Action<BinaryWriter, object> s_WriteObject = Register();
+        static readonly Action<BinaryWriter, object> s_WriteObject;
 
-        static Action<BinaryWriter, object> Register()
+        static LightNetServer()
         {
+            // The message register fills from the assembly that first touches it, so Game's own code
+            // must, before this server reads the register (the constructor runs first).
             LightMessageEncoder.PackMessage(new RpcPong());
             // The encoder's PackBinary shares one stream with the client (in-process tests); the server
             // writes with the encoder's own WriteObject into a stream of its own.
             var m = typeof(LightMessageEncoder).GetMethod("WriteObject", BindingFlags.NonPublic | BindingFlags.Static);
-            return (Action<BinaryWriter, object>)Delegate.CreateDelegate(typeof(Action<BinaryWriter, object>), m);
+            s_WriteObject = (Action<BinaryWriter, object>)Delegate.CreateDelegate(typeof(Action<BinaryWriter, object>), m);
         }
 
         public LightNetServer(Server server)
@@ -114,7 +115,7 @@ namespace GameServer
             {
                 foreach (var s in Sessions.ToArray()) Close(s);
                 Rooms.Clear();
-                Tickets.Clear();
+                lock (Tickets) Tickets.Clear();
                 MatchSeconds = 300; Bots = 5; BeanCount = 60; Radius = 40; AutoBots = true;
             }
         }
@@ -122,7 +123,8 @@ namespace GameServer
         /// <summary>Called by the start-game request: the key and mode the login must bring.</summary>
         public void Expect(uint role, string key, uint follow, bool join, int playMode)
         {
-            lock (Lock) Tickets[role] = new Ticket { Key = key, Follow = follow, Join = join, Team = playMode == 1 };
+            // The store calls this under its own lock, so only the tickets are locked here.
+            lock (Tickets) Tickets[role] = new Ticket { Key = key, Follow = follow, Join = join, Team = playMode == 1 };
         }
 
         public static BinaryPacket Pack(object msg)
@@ -174,7 +176,9 @@ namespace GameServer
             // What was sent still arrives (the read loop closes the socket when the client has gone).
             try { s.Tcp.Client.Shutdown(SocketShutdown.Send); } catch (Exception) { }
             Sessions.Remove(s);
-            s.Room?.Members.Remove(s);
+            var r = s.Room;
+            r?.Members.Remove(s);
+            if (r != null && r.Speaker == s.Role) { r.Speaker = 0; Broadcast(r, new RpcVoiceChatStatus()); }   // a speaker who left frees the channel
             Log("closed " + s.Role);
         }
 
@@ -184,7 +188,7 @@ namespace GameServer
         /// <summary>Tells a player an error (RpcError) and ends the connection.</summary>
         public void Kick(uint role, int error)
         {
-            lock (Lock) Tickets.Remove(role);
+            lock (Tickets) Tickets.Remove(role);
             lock (Lock) foreach (var s in Sessions.Where(x => x.Role == role).ToArray()) { Send(s, new RpcError { errorState = error }); Close(s); }
         }
 

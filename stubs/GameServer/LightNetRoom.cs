@@ -129,14 +129,20 @@ namespace GameServer
         void Login(Session s, CmdLogin l)
         {
             Ticket t;
-            if (!Tickets.TryGetValue(l.roleID, out t) || t.Key != l.gameAuthKey)
+            bool known;
+            lock (Tickets) known = Tickets.TryGetValue(l.roleID, out t);
+            if (!known || t.Key != l.gameAuthKey)
             {
                 Send(s, new RpcError { errorState = Err.Session });
                 Close(s);
                 return;
             }
             foreach (var old in Sessions.Where(x => x != s && x.Role == l.roleID).ToArray())
+            {
+                // The client's UDP login may have reached the old line first: its address and count go on.
+                if (old.Udp != null) { s.Udp = old.Udp; s.UdpSeq = old.UdpSeq; s.UdpRecvSeq = old.UdpRecvSeq; }
                 Close(old);
+            }
             s.Role = l.roleID; s.Login = l; s.Name = l.name ?? ""; s.Skin = l.skinID; s.Voice = l.useVoiceChat;
             var pi = l.publicInfo ?? new PlayerPublicInfo();
             s.Pub = new PlayerPublicInfo { accountName = pi.accountName ?? s.Name, ip = pi.ip ?? "", iconURL = pi.iconURL ?? "", sex = pi.sex, age = pi.age, grade = pi.grade };
@@ -218,9 +224,13 @@ namespace GameServer
 
         Snake Spawn(Room r, uint id, string name, int skin, Session owner, bool npc = false, PlayerPublicInfo pub = null)
         {
-            float a = (float)(r.Rnd.NextDouble() * Math.PI * 2), d = (float)r.Rnd.NextDouble() * Radius * 0.5f;
-            var head = Center + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * d;
-            var dir = (Center - head).sqrMagnitude > 1 ? (Center - head).normalized : Vector2.up;
+            // The best of a few places: the farthest from the other heads, heading round the centre.
+            var head = Enumerable.Range(0, 8).Select(_ =>
+            {
+                float a = (float)(r.Rnd.NextDouble() * Math.PI * 2), d = (float)(0.2 + r.Rnd.NextDouble() * 0.4) * Radius;
+                return Center + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * d;
+            }).OrderByDescending(p => r.Snakes.Select(o => (o.Head - p).magnitude).DefaultIfEmpty(Radius).Min()).First();
+            var dir = new Vector2(-(head - Center).y, (head - Center).x).normalized;
             var s = new Snake { Id = id, Name = name, Skin = skin, Owner = owner, Dir = dir, Target = dir };
             for (int i = 0; i <= (int)(s.Length / Spacing); i++)
                 s.Points.Add(head - dir * (i * Spacing));
@@ -417,9 +427,9 @@ namespace GameServer
                         p.MaxKill = Math.Max(p.MaxKill, own.continueKillCount);
                         p.Kills += own.totalKillCount;
                         if (own.rank == 1) p.Champions++;
-                        p.InGame = false;
                     }
             }
+            foreach (var id in r.Names.Keys) SetInGame(id, false);
             r.Over = true;
             Rooms.Remove(r);
             Log("room " + r.Id + " over");

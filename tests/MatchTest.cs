@@ -1,0 +1,94 @@
+// Base of the match tests: into the lobby as a guest, then into a match through the lobby's start
+// buttons (HTTP start, TCP login, UDP confirm, scene load) against the in-process LightNet server.
+using System.Linq;
+using System.Threading;
+using GameServer;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public abstract class MatchTest : LobbyTest
+{
+    protected LightNetServer Match { get { return Server.Match; } }
+    static readonly System.Text.StringBuilder s_Log = new System.Text.StringBuilder();
+
+    protected MatchTest()
+    {
+        var api = Server.Log;
+        s_Log.Clear();
+        Server.Log = line => { api(line); lock (s_Log) s_Log.AppendLine(line); };
+        Application.logMessageReceived += (m, s, t) => { lock (s_Log) s_Log.AppendLine(Time.time + " " + m); };
+    }
+
+    /// <summary>Waits (game time, real frames) for the condition, failing with what the screen shows and the logs.</summary>
+    protected static void Until(System.Func<bool> condition, float timeout = 30, string what = "")
+    {
+        Assert.True(HostApp.WaitUntil(condition, timeout), what + "\n" + HostApp.Show() + "\n" + s_Log);
+    }
+
+    /// <summary>From the lobby's start button to a live snake of our own in the match scene.</summary>
+    protected void Play(string button = "OnStartGameClicked")
+    {
+        EnterLobby();
+        Assert.Equal("ok", Run("tap GameLobbyUI." + button));
+        Until(() => ActiveScene == "Game" && PlayerController.Inst != null && PlayerController.Inst.Snake.ID != 0, 60, "no snake");
+    }
+
+    protected static uint MyID { get { return LocalPlayerDatabase.LoginInfo.roleID; } }
+
+    /// <summary>The server's view of a snake (under its lock).</summary>
+    protected Snake ServerSnake(uint id)
+    {
+        lock (Match.Lock) return Match.Rooms.SelectMany(r => r.Snakes).FirstOrDefault(s => s.Id == id);
+    }
+
+    protected Room MyRoom { get { lock (Match.Lock) return Match.Rooms.FirstOrDefault(r => r.Members.Any(m => m.Role == MyID)); } }
+}
+
+/// <summary>
+/// Another player on the line, for what needs two: the game's own LightTcpClient and LightUdpClient,
+/// logged in with a start-game ticket handed to the server directly.
+/// </summary>
+public class OtherPlayer
+{
+    public readonly LightNet.LightTcpClient Tcp = new LightNet.LightTcpClient();
+    public readonly LightNet.LightUdpClient Udp = new LightNet.LightUdpClient();
+    public readonly System.Collections.Generic.List<object> Got = new System.Collections.Generic.List<object>();
+    public readonly uint Role;
+
+    public OtherPlayer(LightNetServer match, uint role, string name, bool voice = true)
+    {
+        Role = role;
+        match.Expect(role, "key" + role, 0, false, 0);
+        foreach (LightNet.LightClient c in new LightNet.LightClient[] { Tcp, Udp })
+        {
+            c.Initialize(8192, 131072);
+            c.OnReceiveMessage = p => Got.Add(LightNet.LightMessageDecoder.UnPackMessage((LightNet.BinaryPacket)p));
+        }
+        Tcp.Connect("127.0.0.1", match.TcpPort);
+        Udp.Connect("127.0.0.1", match.UdpPort);
+        Assert.True(SpinWait.SpinUntil(() => Tcp.isConnected, 5000));
+        Send(new GameMessages.CmdLogin { gameAuthKey = "key" + role, name = name, roleID = role, skinID = 2, useVoiceChat = voice, publicInfo = new GameMessages.PlayerPublicInfo { accountName = name } });
+        Send(new GameMessages.CmdLoginUdp { roleID = role });
+        Wait<GameMessages.RpcSceneInitialize>();
+        Send(new GameMessages.CmdSceneLoadComplete());
+    }
+
+    public void Send(LightNet.CmdOrRpc msg) { (msg is LightNet.UdpCmdOrRpc ? (LightNet.LightClient)Udp : Tcp).Send(LightNet.LightMessageEncoder.PackMessage(msg)); }
+
+    /// <summary>Runs the game's frames until a message of that kind (and so) arrived here.</summary>
+    public T Wait<T>(System.Func<T, bool> so = null, float timeout = 30) where T : class
+    {
+        T found = null;
+        Assert.True(HostApp.WaitUntil(() =>
+        {
+            Tcp.Run();
+            Udp.Run();
+            found = Got.OfType<T>().FirstOrDefault(m => so == null || so(m));
+            return found != null;
+        }, timeout), "no " + typeof(T).Name);
+        return found;
+    }
+
+    public void Close() { Tcp.Close(); Udp.Close(); }
+}

@@ -1,0 +1,341 @@
+// The match jobs, each from the lobby's start button as a user plays it, against the in-process server.
+using System.Linq;
+using GameMessages;
+using Host;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class MatchTests : MatchTest
+{
+    static string Shown(Component c) { return c.GetComponentsInChildren<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t)); }
+
+    /// <summary>Our snake dies as the client finds it on another's body: the server's own snakes stand still, one across our way.</summary>
+    void DieOnAnotherBody()
+    {
+        lock (Match.Lock)
+        {
+            Match.AutoBots = false;
+            var me = ServerSnake(MyID);
+            var bot = MyRoom.Snakes.First(s => s.Id != MyID);
+            for (int i = 0; i < bot.Points.Count; i++)
+                bot.Points[i] = me.Head + me.Dir * 2 + new Vector2(me.Dir.y, -me.Dir.x) * (i - bot.Points.Count / 2) * 0.5f;
+        }
+        Until(() => ServerSnake(MyID) == null, 30, "not dead");
+    }
+
+    [Fact]
+    public void SoloMatchStartsFromTheLobby()
+    {
+        Play();
+        Assert.False(GameRuntimeMP.TeamMode);
+        Assert.Equal(MyID, InGameScene.Inst.NativeLocalPlayerID);
+        Assert.Equal(Match.Radius, InGameScene.Inst.RadiusLimit);
+        Assert.True(Me.InGame);
+    }
+
+    [Fact]
+    public void TeamMatchStartsFromTheLobbyAndRanksTeams()
+    {
+        Play("OnStartGameTeamClicked");
+        Assert.True(GameRuntimeMP.TeamMode);
+        string team = MyRoom.Names[MyID].teamName;
+        Until(() => PlayerController.Inst.Snake.Name == "[" + team + "]" + GameRuntimeMP.PlayerName, 10);
+        Until(() => Find<InGameRankUI>().GetComponentsInChildren<InGameRankItem>().Any(r => r.m_SlitherName.text.StartsWith("Red(")), 30);
+    }
+
+    [Fact]
+    public void SteeringAndBoostReachTheServer()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        Run("touch down 360 640");
+        Run("touch drag 700 640");
+        Run("touch drag 710 640");
+        Run("touch up 710 640");
+        Until(() => ServerSnake(MyID).Target.x > 0.99f, 10, "no turn");
+        Find<InGameAccelarateButton>().OnPointerDown(new PointerEventData(null));
+        Until(() => ServerSnake(MyID).Accel, 10, "no boost");
+        Find<InGameAccelarateButton>().OnPointerUp(new PointerEventData(null));
+        Until(() => !ServerSnake(MyID).Accel, 10, "boost stuck");
+    }
+
+    [Fact]
+    public void SnakesAndNamesFollowTheServer()
+    {
+        Play();
+        Until(() =>
+        {
+            lock (Match.Lock)
+                return MyRoom.Snakes.All(s => InGameScene.Inst.FindSlither(s.Id) != null && InGameScene.Inst.FindSlither(s.Id).Name == s.Name);
+        }, 10, "snakes differ");
+        Until(() => Find<InGameNameUI>().GetComponentsInChildren<InGameNameItem>().Any(n => n.GetName() == GameRuntimeMP.PlayerName), 10, "no name tag");
+    }
+
+    [Fact]
+    public void BeansAreRefreshedEatenAndDroppedByTheDead()
+    {
+        Match.Bots = 1;
+        Match.AutoBots = false;
+        Play();
+        Until(() => BeanManager.Inst.beanCount >= Match.BeanCount, 10, "no beans");
+        float length = PlayerController.Inst.Snake.Length;
+        lock (Match.Lock)
+        {
+            var me = ServerSnake(MyID);
+            MyRoom.Beans.Add(new BeanInfo { id = 9999, pos = me.Head + me.Dir * 0.5f, value = 20 });
+        }
+        Until(() => PlayerController.Inst.Snake.Length >= length + 10, 10, "not grown");
+        lock (Match.Lock)
+            MyRoom.Snakes.First(s => s.Id != MyID).Points[0] = new Vector2(Match.Radius * 2, Match.Radius);   // into the border
+        Until(() => BeanManager.Inst.beanCount > Match.BeanCount + 5, 10, "no beans from the dead");
+    }
+
+    [Fact]
+    public void DyingOnABodyTellsTheServerAndNamesTheKiller()
+    {
+        Play();
+        DieOnAnotherBody();
+        var respawn = Find<InGameReSpawnUI>();
+        Until(() => respawn.m_KillerTips.text.Length > 0 && respawn.m_Container.activeSelf, 10);
+        var killer = InGameScene.Inst.Slithers.First(s => respawn.m_KillerTips.text.Contains(s.Name));
+        Assert.Equal(string.Format(Localization.HitSomeOneTip, killer.Name), respawn.m_KillerTips.text);
+    }
+
+    [Fact]
+    public void RespawnAfterDeath()
+    {
+        Play();
+        DieOnAnotherBody();
+        var respawn = Find<InGameReSpawnUI>();
+        Until(() => respawn.m_Container.activeSelf, 10);
+        respawn.m_ReSpawnButton.OnPointerClick(null);
+        Until(() => ServerSnake(MyID) != null && PlayerController.Inst != null && !PlayerController.Inst.Body.Dying, 20, "no new life");
+        Assert.False(respawn.m_Container.activeSelf);
+    }
+
+    [Fact]
+    public void OtherSnakesDyingAreRemovedAndAnnounced()
+    {
+        Play();
+        uint id;
+        lock (Match.Lock)
+        {
+            Match.AutoBots = false;
+            var bot = MyRoom.Snakes.First(s => s.Id != MyID);
+            id = bot.Id;
+            var other = MyRoom.Snakes.First(s => s.Id != MyID && s != bot);
+            bot.Points[0] = other.Points[5];
+        }
+        Until(() => InGameScene.Inst.FindSlither(id) == null, 10, "still there");
+        Until(() => Shown(Find<InGameSysInfo>()).Contains("defeated"), 30, "no announcement");
+    }
+
+    [Fact]
+    public void MiniMapAndRanksFollowTheSyncs()
+    {
+        Play();
+        var ranks = Find<InGameRankUI>();
+        Until(() => ranks.GetComponentsInChildren<InGameRankItem>().Count(r => r.m_SlitherName.text.Length > 0) >= MyRoom.Snakes.Count, 20, "ranks");
+        var map = Find<InGameMiniMap>();
+        Until(() => map.GetComponentsInChildren<Image>().Count(i => i.name.StartsWith("Other")) >= MyRoom.Snakes.Count - 1, 20, "minimap");
+    }
+
+    [Fact]
+    public void CountdownShowsTheMatchTime()
+    {
+        Match.MatchSeconds = 95;
+        Play();
+        Until(() => Find<InGameCountdown>().GetComponent<Text>().text.StartsWith("01:3"), 10);
+    }
+
+    [Fact]
+    public void QuickChatRunsOnTheBulletScreen()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        HostApp.WaitUntil(() => Time.time > 6);   // one phrase per 5 s, counted from the start
+        var status = Find<InGameActiveStatus>();
+        status.GetComponentsInChildren<EventTriggerListener>(true).First(e => e.name == "WordsButton").OnPointerClick(null);
+        var item = status.GetComponentsInChildren<InGameWordsItem>().First(w => w.WordIndex == 3);
+        item.GetComponent<EventTriggerListener>().OnPointerClick(null);
+        var area = status.GetComponentInChildren<InGameBulletScreenArea>();
+        string text = string.Format(LocalResources.BulletScreenTable.Get(3).ContentOther, GameRuntimeMP.PlayerName);
+        Until(() => area.GetComponentsInChildren<Text>().Any(t => t.text == text), 10, "no bullet");
+    }
+
+    [Fact]
+    public void SystemAnnouncementsShow()
+    {
+        Play();
+        Until(() => Find<InGameInfoUI>().GetComponent<Text>().text.StartsWith("Room"), 10, "no info");
+        var other = new OtherPlayer(Match, Named("Bob").Role, "Bob");
+        string joined = string.Format(LocalResources.BulletScreenTable.Get(17).ContentOther, "Bob");
+        Until(() => Shown(Find<InGameSysInfo>()) == joined, 10, "no sys info");
+        other.Close();
+    }
+
+    [Fact]
+    public void PingIsAnsweredAndTheStatusShows()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        var report = InGameReport.Inst;
+        Until(() => !(bool)typeof(InGameReport).GetField("pingChecking", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(report), 10, "no pong");
+        Assert.True(Find<InGameNetworkStatus>().m_NetworkImg.enabled);
+    }
+
+    [Fact]
+    public void PauseOverTwentySecondsGoesBackToTheLobby()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        EngineHost.ApplicationPause(true);
+        HostApp.Wait(21);
+        EngineHost.ApplicationPause(false);
+        Until(() => Box == Localization.MsgBoxLongLeaveGame, 5);
+        Run("tap UIMessageBox.OnConfirm");
+        Until(() => ActiveScene == "Lobby", 10);
+    }
+
+    [Fact]
+    public void ServerErrorShowsABoxAndEndsTheMatch()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        Match.Kick(MyID, 1006);
+        Until(() => Box == LocalResources.ErrorTable.Get(1006).Error, 10);
+        Run("tap UIMessageBox.OnConfirm");
+        Until(() => ActiveScene == "Lobby", 10);
+    }
+
+    [Fact]
+    public void ADroppedLineReconnectsToTheSameSnake()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        HostApp.FrameSleepMs = 30;   // real time: the client runs on its own until the line is back
+        Match.DropLine(MyID);
+        var snake = ServerSnake(MyID);
+        Until(() => MyRoom != null && MyRoom.Members.Any(m => m.Role == MyID && m.Login.reconnect), 30, "no reconnect");
+        Until(() => snake.Owner.Udp != null && !snake.Owner.Closed, 30, "no udp");
+        Assert.Same(snake, ServerSnake(MyID));
+        Assert.Equal(MyID, PlayerController.Inst.Snake.ID);
+    }
+
+    [Fact]
+    public void GameOverShowsResultsAndRewardsThenTheLobby()
+    {
+        Match.MatchSeconds = 3;
+        Play();
+        int gold = Me.Gold;
+        Until(() => Popup == "GameOver", 200, "no game over");
+        HostApp.Step();
+        Assert.Equal(string.Format(Localization.RankFormat, GameRuntimeMP.GameOverSelfRank.rank.rank), Find<InGameOverUI>().m_SelfRankText.text);
+        while (Page != "Summary")
+        {
+            Until(() => Find<InGameOverUI>() == null || Find<InGameOverUI>().m_ContinueButton.gameObject.activeSelf || Page == "Summary", 10);
+            if (Page != "Summary") Find<InGameOverUI>().m_ContinueButton.OnPointerClick(null);
+            HostApp.Step();
+        }
+        var summary = Find<InGameSummaryUI>();
+        HostApp.Step();
+        Assert.Equal(gold + Server.Settings.GameRewardCoins, Me.Gold);
+        Assert.Equal(string.Format(Localization.CountFormat, Server.Settings.GameRewardCoins), summary.m_RewardCount.text);
+        Assert.Equal(GameRuntimeMP.GameOverRanks.ranks.Length - 1, summary.m_Content.GetComponentsInChildren<InGameOtherResultItem>().Length);
+        Run("tap InGameSummaryUI.BackToLobdy");
+        Until(() => ActiveScene == "Lobby", 10);
+    }
+
+    /// <summary>From the lobby's top-one banner to that player's space, then its watch button.</summary>
+    void Watch()
+    {
+        EnterLobby();
+        Until(() => Find<GameLobbyUI>().m_TopOneInfo.text.Contains("Alice"), 10);
+        Find<GameLobbyUI>().m_TopOneContainer.GetComponent<Button>().OnPointerClick(null);
+        Until(() => Page == "OtherSpacePage", 10);
+        Run("tap MySpaceUI.OnClickWitness");
+        Until(() => ActiveScene == "Game" && PlayerController.Inst != null, 60, "not watching");
+    }
+
+    [Fact]
+    public void WatchingAPlayerFollowsTheirSnake()
+    {
+        Watch();
+        Assert.True(GameRuntimeMP.WitnessMode);
+        Assert.Equal(Named("Alice").Role, PlayerController.Inst.Snake.ID);
+        Assert.True(Find<InGameWitnessUI>().m_CtrlUI.activeSelf);
+    }
+
+    [Fact]
+    public void FlowersForTheWatchedPlayerShow()
+    {
+        Watch();
+        var flowers = Named("Alice").FlowersFrom.Values.Sum();
+        var status = Find<InGameActiveStatus>();
+        status.GetComponentInChildren<FlowerButton>().GetComponentInChildren<Button>().OnPointerClick(null);
+        if (UILobby.Current.CurrentPopup() != null)
+            Run("tap FlowerConfirmUI.OnConfirmedClicked");
+        Until(() => status.GetComponentsInChildren<InGameFlowerItem>(true).Any(f => f.m_SenderName == GameRuntimeMP.PlayerName), 10, "no flower");
+        Assert.Equal(flowers + 1, Named("Alice").FlowersFrom.Values.Sum());
+    }
+
+    [Fact]
+    public void JoiningTheWatchedPlayersRoom()
+    {
+        Watch();
+        var room = MyRoom;
+        HostApp.FrameSleepMs = 30;   // real time: the new snake has 3 s to arrive
+        Run("tap InGameWitnessUI.OnClickJoinGame");
+        Until(() => !GameRuntimeMP.WitnessMode && PlayerController.Inst != null && PlayerController.Inst.Snake.ID == MyID, 60, "not joined");
+        Assert.Same(room, MyRoom);
+    }
+
+    [Fact]
+    public void VoiceIsRecordedAndReachesTheOthers()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        var other = new OtherPlayer(Match, Named("Bob").Role, "Bob");
+        Run("tap InGameVoiceChatUI.OnClickStartRecord");
+        var last = other.Wait<RpcVoiceData>(v => v.end, 60);
+        Assert.Equal(MyID, last.id);
+        var all = other.Got.OfType<RpcVoiceData>().SelectMany(v => v.data).ToArray();
+        Assert.Equal(5 * 22050 * 2, QuickLZ.decompress(all).Length);
+        Assert.Contains(other.Got.OfType<RpcVoiceChatStatus>(), s => s.roldID == MyID);
+        other.Close();
+    }
+
+    [Fact]
+    public void VoiceOfAnotherPlaysAndBanMutesIt()
+    {
+        Match.Bots = 0;   // nobody to run into
+        Play();
+        var other = new OtherPlayer(Match, Named("Bob").Role, "Bob");
+        other.Send(new CmdWantVoiceChat { durationSec = 1 });
+        other.Wait<RpcWantVoiceChat>();
+        var pcm = new byte[22050 * 2];
+        other.Send(new CmdVoiceChat { id = other.Role, seq = 0, end = true, data = QuickLZ.compress(pcm, 3) });
+        var voice = Find<InGameVoiceChatUI>();
+        var source = voice.GetComponent<AudioSource>();
+        Until(() => source.clip != null && voice.m_PlayGO.activeSelf, 10, "not played");
+        Assert.Equal(22050, source.clip.samples);
+        Assert.Equal("Bob", voice.m_SpokesManName.text);
+        Run("tap InGameVoiceChatUI.OnClickBan");
+        Assert.True(source.mute);
+        other.Close();
+    }
+
+    [Fact]
+    public void DebugOverlayInDevelopment()
+    {
+        Server.Settings.AppVersion = "0.9.0";   // the client is newer than the published version
+        Play();
+        Assert.True(GameRuntimeMP.IsDevelopment);
+        Input.PressKey(KeyCode.P);
+        HostApp.Step();
+        Until(() => Find<DebugInfoUI>().m_Text.text.StartsWith("RoleID:" + MyID), 5, "no overlay");
+        Assert.Contains("Beans:", Find<DebugInfoUI>().m_Text.text);
+    }
+}
