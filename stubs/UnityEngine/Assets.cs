@@ -1,4 +1,4 @@
-// Engine stand-in: TextAsset, Resources (a registry the host fills), AssetBundle (a ZIP archive), Hash128.
+// Engine stand-in: TextAsset, Resources (nothing ships in a Resources folder), AssetBundle (a ZIP archive), Hash128.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,26 +18,12 @@ namespace UnityEngine
         public override string ToString() { return text; }
     }
 
+    // No Resources folder ships with the project: every load finds nothing (missing art).
     public static class Resources
     {
-        static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
-
-        // Host entry: makes an asset loadable under a Resources path (no extension).
-        public static void Register(string path, Object asset) { s_Assets[path] = asset; }
-
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path, Type type)
-        {
-            Object a;
-            if (path == null || !s_Assets.TryGetValue(path, out a) || a == null) return null;
-            if (type.IsInstanceOfType(a)) return a;
-            var tex = a as Texture2D;
-            if (type == typeof(Sprite) && tex != null) return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-            var go = a as GameObject;
-            if (go != null && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
-            return null;
-        }
+        public static Object Load(string path) { return null; }
+        public static T Load<T>(string path) where T : Object { return null; }
+        public static Object Load(string path, Type type) { return null; }
     }
 
     public class AssetBundle : Object
