@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -20,6 +21,11 @@ namespace Host
         public static bool Quit;
         // Milliseconds slept after each frame: real time for a user, less in tests.
         public static int FrameSleepMs = 33;
+        // The running program: a frame advances time by the real time it took, capped as the engine caps a
+        // long frame; tests step a fixed 1/FrameRate.
+        public static bool RealTime;
+        const float MaxDeltaTime = 1f / 3;
+        static readonly System.Diagnostics.Stopwatch s_FrameClock = new System.Diagnostics.Stopwatch();
 
         public static void Configure(HostSettings s)
         {
@@ -50,15 +56,31 @@ namespace Host
 
         public static void Step()
         {
-            EngineHost.RunFrame(1f / Settings.FrameRate);
+            float dt = 1f / Settings.FrameRate;
+            if (RealTime)
+            {
+                if (s_FrameClock.IsRunning)
+                    dt = Math.Min((float)s_FrameClock.Elapsed.TotalSeconds, MaxDeltaTime);
+                s_FrameClock.Restart();
+            }
+            EngineHost.RunFrame(dt);
             if (FrameSleepMs > 0)
                 Thread.Sleep(FrameSleepMs);
         }
 
         public static void Wait(float seconds)
         {
-            for (int i = 0, n = (int)(seconds * Settings.FrameRate); i < n && !Quit; i++)
+            for (float end = Time.time + seconds - 0.001f; Time.time < end && !Quit;)
                 Step();
+        }
+
+        /// <summary>The app in the background for some seconds, as switching away on a phone: paused, no frames, resumed.</summary>
+        static void Pause(float seconds)
+        {
+            EngineHost.ApplicationPause(true);
+            Thread.Sleep((int)(seconds * 1000));
+            EngineHost.ApplicationPause(false);
+            Step();
         }
 
         /// <summary>Runs frames until the condition holds; false after the timeout (real seconds).</summary>
@@ -101,6 +123,7 @@ namespace Host
                     case "type": return Type(parts[1], parts.Length > 2 ? string.Join(" ", parts.Skip(2)) : "");
                     case "touch": return Touch(parts[1], float.Parse(parts[2]), float.Parse(parts[3]));
                     case "wait": Wait(float.Parse(parts[1])); return "";
+                    case "pause": Pause(float.Parse(parts[1])); return "ok";
                     case "show": return Show();
                     case "quit": Quit = true; return "bye";
                 }
@@ -119,8 +142,10 @@ namespace Host
         }
 
         /// <summary>
-        /// The active component of that type, the topmost one when several are active ("Name:Type" picks
-        /// the object of that name); else one on the lobby's hidden pages and popups, which a button can reach.
+        /// The component of that type that a touch reaches: active, and inside the open popup when the scene's
+        /// UILobby has one (its dimmer covers the rest; the lobby itself takes the dimmer's and back button's
+        /// taps). The topmost one when several are reachable; "Name:Type" picks the one whose object has that
+        /// name or that shows that text (a list row: a skin's name, a player's name).
         /// </summary>
         public static Component Find(string typeName)
         {
@@ -129,15 +154,28 @@ namespace Host
             var t = GameType(typeName.Substring(colon + 1));
             if (t == null)
                 return null;
-            System.Func<Component, bool> named = c => name == null || c.gameObject.name == name;
-            return UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().LastOrDefault(c => c.gameObject.activeInHierarchy && named(c))
-                ?? (UILobby.Current == null ? null : UILobby.Current.GetComponentsInChildren<Component>(true).LastOrDefault(c => t.IsInstanceOfType(c) && named(c)));
+            var popup = UILobby.Current == null ? null : UILobby.Current.CurrentPopup();
+            return UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().LastOrDefault(c => c.gameObject.activeInHierarchy
+                && (popup == null || c == UILobby.Current || Under(c.transform, popup.transform))
+                && (name == null || c.gameObject.name == name || c.GetComponentsInChildren<Text>().Any(x => x.text == name)));
         }
 
-        /// <summary>A component argument: the object of that name; a Text one not found is a label with that text (a list row's).</summary>
+        static bool Under(Transform t, Transform parent)
+        {
+            for (; t != null; t = t.parent)
+                if (t == parent)
+                    return true;
+            return false;
+        }
+
+        /// <summary>
+        /// A component argument, as the scene wires it to the button: the object of that name, shown or on the
+        /// lobby's hidden pages and popups; a Text one not found is a label with that text (a list row's).
+        /// </summary>
         static object Arg(System.Type type, string arg)
         {
-            var c = Find(arg + ":" + type.Name);
+            var c = UnityEngine.Object.FindObjectsOfType(type).OfType<Component>().LastOrDefault(x => x.gameObject.name == arg)
+                ?? (UILobby.Current == null ? null : UILobby.Current.GetComponentsInChildren<Component>(true).LastOrDefault(x => type.IsInstanceOfType(x) && x.gameObject.name == arg));
             if (c != null || type != typeof(Text))
                 return c;
             EngineHost.CreatingPrefabs = true;
@@ -163,6 +201,12 @@ namespace Host
                 values[i] = ps[i].ParameterType.IsEnum ? Enum.Parse(ps[i].ParameterType, args[i])
                     : typeof(Component).IsAssignableFrom(ps[i].ParameterType) ? Arg(ps[i].ParameterType, args[i])
                     : Convert.ChangeType(args[i], ps[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+            // The press a finger makes on the target's object comes first; the call is its click.
+            var press = new PointerEventData(EventSystem.current);
+            foreach (var h in comp.GetComponents<IPointerDownHandler>())
+                h.OnPointerDown(press);
+            foreach (var h in comp.GetComponents<IPointerUpHandler>())
+                h.OnPointerUp(press);
             m.Invoke(comp, values);
             Step();
             return "ok";
@@ -178,8 +222,13 @@ namespace Host
             if (f == null)
                 return "no field " + target;
             var value = f.GetValue(comp);
-            if (value is InputField)
-                ((InputField)value).text = text;
+            var field = value as InputField;
+            if (field != null)
+            {
+                // Typed, then left: the value change and the end of the edit.
+                field.text = text;
+                field.onEndEdit.Invoke(field.text);
+            }
             else if (value is Text)
                 ((Text)value).text = text;
             else

@@ -32,6 +32,7 @@ namespace Host
             lobby.m_Home = (RectTransform)home.transform;
             var ui = root.AddComponent<GameLobbyUI>();
             ui.m_NameField = Field(home.transform, "NameField");
+            ui.m_NameField.onEndEdit.AddListener(_ => ui.SaveNickName());
             ui.m_ButtonsPanel = B.Go("Buttons", home.transform);
             ui.m_SharingButton = B.Go("ShareButton", ui.m_ButtonsPanel.transform);
             ui.m_TopOneContainer = B.Go("TopOne", home.transform);

@@ -11,6 +11,7 @@ namespace Host
         {
             string path = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "settings.json");
             HostApp.Configure(HostSettings.Load(path));
+            HostApp.RealTime = true;
             HostApp.Boot();
             HostApp.Run(Console.In);
         }

@@ -112,7 +112,11 @@ public abstract class GameTest : IDisposable
 
     protected static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
 
-    protected static T Find<T>() where T : Component { return (T)HostApp.Find(typeof(T).Name); }
+    /// <summary>The topmost active component of that type, else one on the lobby's hidden pages and popups.</summary>
+    protected static T Find<T>() where T : Component
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>().LastOrDefault() ?? (UILobby.Current == null ? null : UILobby.Current.GetComponentsInChildren<T>(true).LastOrDefault());
+    }
 
     protected static string Run(string command) { return HostApp.Execute(command); }
 }

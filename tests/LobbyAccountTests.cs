@@ -172,9 +172,9 @@ public class LobbyAccountTests : LobbyTest
     {
         OpenAccount();
         AddAccount("Alice", "secret1");
-        Assert.True(HostApp.WaitUntil(() => Find<AccountManageUI>().m_ToggleFemale.isOn && Find<AccountManageUI>().m_Age.text == "22"), HostApp.Show());
-        Run("type AccountManageUI.m_Age 30");
-        Run("tap ToggleMale:Toggle.set_isOn True");
+        Assert.True(HostApp.WaitUntil(() => Popup == null && Find<AccountManageUI>().m_ToggleFemale.isOn && Find<AccountManageUI>().m_Age.text == "22"), HostApp.Show());
+        Assert.Equal("ok", Run("type AccountManageUI.m_Age 30"));
+        Assert.Equal("ok", Run("tap ToggleMale:Toggle.set_isOn True"));
         Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.PlayerInfo.publicInfo.age == 30), HostApp.Show());
         Assert.Equal(0, Named("Alice").Sex);
         Assert.Equal(30, Named("Alice").Age);

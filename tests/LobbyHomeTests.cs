@@ -259,15 +259,21 @@ public class LobbyHomeTests : LobbyTest
     [Fact]
     public void SettingsTogglesAreSavedWithATip()
     {
+        PlayerPrefs.SetInt("SwiperType", (int)SwiperInputType.Swiper);
         EnterLobby();
         GoTo("SettingPage");
         Assert.Equal("1.0.0", Find<SettingUI>().m_Version.text);
-        Run("tap Music:UIToggleButton.OnClicked");
-        Assert.Equal(Localization.TipsMusicOff, Tips.Last());
-        Assert.False(GameSettings.Inst.MusicEnable);
-        Assert.Equal(0, PlayerPrefs.GetInt("MusicEnable"));
+        // Each tap is a new press: off, on and off again in one visit.
+        foreach (bool on in new[] { false, true, false })
+        {
+            Run("tap Music:UIToggleButton.OnClicked");
+            Assert.Equal(on ? Localization.TipsMusicOn : Localization.TipsMusicOff, Tips.Last());
+            Assert.Equal(on, GameSettings.Inst.MusicEnable);
+            Assert.Equal(on ? 1 : 0, PlayerPrefs.GetInt("MusicEnable"));
+        }
         Run("tap Swiper:UIToggleButton.OnClicked");
-        Assert.Equal(GameSettings.Inst.SwiperType == SwiperInputType.Swiper ? Localization.TipsSwiperOn : Localization.TipsSwiperOff, Tips.Last());
+        Assert.Equal(Localization.TipsSwiperOff, Tips.Last());
+        Assert.Equal(SwiperInputType.Joysitk, GameSettings.Inst.SwiperType);
     }
 
     [Fact]

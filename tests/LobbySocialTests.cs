@@ -11,10 +11,10 @@ public class LobbySocialTests : LobbyTest
 {
     SocialViewUI View(FollowType type) { return Held<SocialViewUI>().Single(v => v.m_FollowType == type && v.gameObject.activeInHierarchy); }
 
-    void OpenSocial(int tab)
+    void OpenSocial(FollowType tab)
     {
-        Run("tap SocialUI.SetActiveTab " + tab);
         GoTo("SocialPage");
+        Assert.Equal("ok", Run("tap " + tab + ":UITabButton.OnClicked"));
     }
 
     [Fact]
@@ -24,7 +24,7 @@ public class LobbySocialTests : LobbyTest
         uint me = LocalPlayerDatabase.LoginInfo.roleID;
         for (uint i = 1; i <= 7; i++)
             lock (Server.Store) Server.Store.Follows.Add((AddPlayer("Fan" + i, 20000 + i).Role, me));
-        OpenSocial(1);
+        OpenSocial(FollowType.FANS);
         var fans = View(FollowType.FANS);
         Assert.True(HostApp.WaitUntil(() => Column(fans.m_Content, "Name").Length == 5), HostApp.Show());
         Assert.Equal(new[] { "Fan7", "Fan6", "Fan5", "Fan4", "Fan3" }, Column(fans.m_Content, "Name"));
@@ -38,7 +38,7 @@ public class LobbySocialTests : LobbyTest
 
     void SearchAndFollowAlice()
     {
-        OpenSocial(2);
+        OpenSocial(FollowType.SEARCH);
         Run("type SocialViewUI.m_SearchAccountName Ali");
         Run("tap SocialViewUI.OnClickSearch");
         Assert.True(HostApp.WaitUntil(() => Column(View(FollowType.SEARCH).m_Content, "Name").SequenceEqual(new[] { "Alice" })), HostApp.Show());
@@ -84,6 +84,7 @@ public class LobbySocialTests : LobbyTest
         Assert.Equal(Localization.NotInRank, champions.m_SelfItem.m_Rank.m_Rank);
         Assert.True(champions.m_SelfNotInRankParam1.activeSelf);
 
+        Run("tap KILL:UITabButton.OnClicked");
         Run("tap KILL_ALL_RANK:UITabButton.OnClicked");
         var kills = Held<RankViewUI>().Single(v => v.m_RankType == RankType.KILL_ALL_RANK);
         Assert.True(HostApp.WaitUntil(() => Column(kills.m_Content, "Name").Length == 3), HostApp.Show());
@@ -98,6 +99,7 @@ public class LobbySocialTests : LobbyTest
             AddPlayer("Killer" + i, 20000 + i).Kills = 100 + (int)i;
         EnterLobby();
         GoTo("RanksPage");
+        Run("tap KILL:UITabButton.OnClicked");
         Run("tap KILL_ALL_RANK:UITabButton.OnClicked");
         var kills = Held<RankViewUI>().Single(v => v.m_RankType == RankType.KILL_ALL_RANK);
         Assert.True(HostApp.WaitUntil(() => Column(kills.m_Content, "Name").Length == 15), HostApp.Show());

@@ -61,15 +61,19 @@ public class LobbyStoreTests : LobbyTest
     [Fact]
     public void EquippingAnOwnedSkinMakesItTheOneInUse()
     {
-        Server.Settings.StartGold = 2000;
         OpenStore();
-        Item(5).OnBuyClicked();
-        Run("tap BuySkinConfirmUI.OnConfirmedClicked");
-        Assert.True(HostApp.WaitUntil(() => Item(5).m_OwnedState.activeSelf), HostApp.Show());
-        Item(5).OnUseClicked();
-        Assert.True(HostApp.WaitUntil(() => Item(5).m_UsingState.activeSelf && Item(5).m_IsHighlight), HostApp.Show());
-        Assert.Equal(5, Me.Skin);
-        Assert.Equal(5, LocalPlayerDatabase.PlayerInfo.currentSkin.skinID);
+        // Each row is picked by the skin name it shows, as a finger picks it.
+        foreach (var skin in new[] { 5, 3 })
+        {
+            string name = LocalResources.SkinTable.Get(skin).Name;
+            Assert.Equal("ok", Run("tap " + name + ":StoreSkinItem.OnBuyClicked"));
+            Run("tap BuySkinConfirmUI.OnConfirmedClicked");
+            Assert.True(HostApp.WaitUntil(() => Item(skin).m_OwnedState.activeSelf), HostApp.Show());
+            Assert.Equal("ok", Run("tap " + name + ":StoreSkinItem.OnUseClicked"));
+            Assert.True(HostApp.WaitUntil(() => Item(skin).m_UsingState.activeSelf && Item(skin).m_IsHighlight), HostApp.Show());
+            Assert.Equal(skin, Me.Skin);
+            Assert.Equal(skin, LocalPlayerDatabase.PlayerInfo.currentSkin.skinID);
+        }
     }
 
     [Fact]

@@ -187,13 +187,12 @@ public class MatchTests : MatchTest
     }
 
     [Fact]
-    public void PauseOverTwentySecondsGoesBackToTheLobby()
+    public void APauseLongerThanTheLimitGoesBackToTheLobby()
     {
         Match.Bots = 0;   // nobody to run into
         Play();
-        EngineHost.ApplicationPause(true);
-        HostApp.Wait(21);
-        EngineHost.ApplicationPause(false);
+        Find<InGameSceneMP>().m_MaxPauseTime = 1;
+        Assert.Equal("ok", Run("pause 1.5"));
         Until(() => Box == Localization.MsgBoxLongLeaveGame, 5);
         Run("tap UIMessageBox.OnConfirm");
         Until(() => ActiveScene == "Lobby", 10);

@@ -13,26 +13,24 @@ namespace UnityEngine
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
     public enum KeyCode { None = 0, Escape = 27, P = 112 }
 
-    // Time advances only through EngineHost.RunFrame; realtimeSinceStartup is the sum of unscaled frame times.
+    // Time advances only through EngineHost.RunFrame; realtimeSinceStartup is the wall clock since the start
+    // (or the last reset), frames or not.
     public static class Time
     {
-        internal static double s_Time, s_Unscaled;
-        internal static float s_Delta, s_UnscaledDelta, s_Scale = 1f;
+        internal static double s_Time;
+        internal static float s_Delta;
         internal static int s_Frame;
+        static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
         public static float time { get { return (float)s_Time; } }
         public static float deltaTime { get { return s_Delta; } }
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
-        public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
-        public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-        public static float timeScale { get { return s_Scale; } set { s_Scale = Math.Max(0f, value); } }
-        public static int frameCount { get { return s_Frame; } }
+        public static float unscaledTime { get { return (float)s_Time; } }
+        public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
         internal static void Advance(float dt)
         {
             s_Frame++;
-            s_UnscaledDelta = dt; s_Unscaled += dt;
-            s_Delta = dt * s_Scale; s_Time += s_Delta;
+            s_Delta = dt; s_Time += dt;
         }
-        internal static void Reset() { s_Time = s_Unscaled = 0; s_Delta = s_UnscaledDelta = 0; s_Scale = 1f; s_Frame = 0; }
+        internal static void Reset() { s_Time = 0; s_Delta = 0; s_Frame = 0; s_Clock.Restart(); }
     }
 
     // Log lines go to standard output and to Application.logMessageReceived.
