@@ -54,7 +54,7 @@ public class InGameMiniMap : GameNetBehaviour
             }
             go.SetActive(true);
             // The position divided by the full map size gives 0..1. For example, a head at (500,
-            // 250) on a map with halfMapSize 500 gives (0.5, 0.25), and y is flipped so it is
+            // 250) with RadiusLimit 500 gives (0.5, 0.25), and y is flipped so it is
             // measured down from the top.
             Vector2 normal = msg.slithers[i].head / (InGameScene.Inst.RadiusLimit * 2);
             var pos = go.transform.localPosition;

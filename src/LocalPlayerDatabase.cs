@@ -347,7 +347,7 @@ public static class LocalPlayerDatabase
     }
 
     /// <summary>
-    /// Drops every owned skin whose RemainingTime is 0. The index advances only when nothing is
+    /// Drops every owned skin whose expiredTime is 0. The index advances only when nothing is
     /// removed, because RemoveAt shifts the next element into slot i. Callbacks fire only if
     /// something was actually removed.
     /// </summary>

@@ -12,7 +12,6 @@ public class PlayerControllerSP : PlayerController
 		Inst = this;
 
 		IsDead = false;
-		JoystickEmpty = true;
 
 		m_SlitherSP = gameObject.GetComponent<SlitherSP>();
 
@@ -44,15 +43,11 @@ public class PlayerControllerSP : PlayerController
 	public static Vector2 DiePoint{ get; set; }
 
 	/// <summary>
-	/// True once a player has lived without any steering input; a new player starts empty and the
-	/// first swipe clears it. Before any player exists it is false.
+	/// True while no finger is on the steering control, read from its own press state.
 	/// </summary>
-	public static bool JoystickEmpty { get; private set; }
-
-	public override void SetTargetDirection(Vector2 direction, bool immediate)
+	public static bool JoystickEmpty
 	{
-		JoystickEmpty = false;
-		base.SetTargetDirection(direction, immediate);
+		get { return !Object.FindObjectOfType<SwipeController>().m_IsDowning; }
 	}
 
 	/// <summary>
