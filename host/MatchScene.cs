@@ -138,8 +138,8 @@ namespace Host
             var root = top.transform;
             var net = B.Go("Network", root).AddComponent<InGameNetworkStatus>();
             net.m_Threshold = new[] { 100, 300, 1000 };
-            net.m_NetworkStatesWifi = new Sprite[4];
-            net.m_NetworkStatesGPS = new Sprite[4];
+            net.m_NetworkStatesWifi = Enumerable.Range(0, 4).Select(i => new Sprite { name = "Wifi" + i }).ToArray();
+            net.m_NetworkStatesGPS = Enumerable.Range(0, 4).Select(i => new Sprite { name = "GPS" + i }).ToArray();
             B.Fill(net);
             Labelled(net.m_Wait.transform, "Text", "waiting for the server");
 

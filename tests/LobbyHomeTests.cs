@@ -1,4 +1,4 @@
-// The lobby's home and its other pages: entry dialogs, timers, match and tutorial starts, nickname,
+// The lobby's home and its other pages: entry dialogs, timers, nickname,
 // photos, sharing, exchange codes, feedback, notice contacts, banners, settings, and the HTTP error box.
 using System.IO;
 using System.Linq;
@@ -77,26 +77,6 @@ public class LobbyHomeTests : LobbyTest
         HostApp.Wait(6);
         Assert.True(Idle(), HostApp.Show());
         Assert.Equal(new[] { 30002, 30004, 30012, 30046 }, Calls.Where(c => c != 30031).Distinct().OrderBy(c => c));
-    }
-
-    [Fact]
-    public void StartingAMatchAsksTheServerAndLoadsTheGame()
-    {
-        EnterLobby();
-        Run("type GameLobbyUI.m_NameField Speedy");
-        Run("tap GameLobbyUI.OnStartGameClicked");
-        Assert.True(HostApp.WaitUntil(() => Me.GameAuthKey != null), HostApp.Show());
-        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Game", 20), HostApp.Show());
-        Assert.Equal("Speedy", GameRuntimeMP.PlayerName);
-    }
-
-    [Fact]
-    public void ATutorialStartsFromTheLobby()
-    {
-        EnterLobby();
-        Run("tap GameLobbyUI.OnGuideButtonClicked 1");
-        Assert.Equal(string.Format(Localization.TipsEnterGuide, LocalResources.GuideTable.Get(1).Name), Tips.Last());
-        Assert.True(HostApp.WaitUntil(() => ActiveScene == LocalResources.GuideTable.Get(1).SceneName), HostApp.Show());
     }
 
     [Fact]

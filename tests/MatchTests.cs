@@ -12,17 +12,19 @@ public class MatchTests : MatchTest
     static string Shown(Component c) { return c.GetComponentsInChildren<Text>().Select(t => t.text).FirstOrDefault(t => !string.IsNullOrEmpty(t)); }
 
     /// <summary>Our snake dies as the client finds it on another's body: the server's own snakes stand still, one across our way.</summary>
-    void DieOnAnotherBody()
+    string DieOnAnotherBody()
     {
+        GameServer.Snake bot;
         lock (Match.Lock)
         {
             Match.AutoBots = false;
             var me = ServerSnake(MyID);
-            var bot = MyRoom.Snakes.First(s => s.Id != MyID);
+            bot = MyRoom.Snakes.First(s => s.Id != MyID);
             for (int i = 0; i < bot.Points.Count; i++)
                 bot.Points[i] = me.Head + me.Dir * 2 + new Vector2(me.Dir.y, -me.Dir.x) * (i - bot.Points.Count / 2) * 0.5f;
         }
         Until(() => ServerSnake(MyID) == null, 30, "not dead");
+        return bot.Name;
     }
 
     [Fact]
@@ -33,6 +35,7 @@ public class MatchTests : MatchTest
         Assert.Equal(MyID, InGameScene.Inst.NativeLocalPlayerID);
         Assert.Equal(Match.Radius, InGameScene.Inst.RadiusLimit);
         Assert.True(Me.InGame);
+        Assert.Equal(PlayerPrefs.GetString("LastNickName"), GameRuntimeMP.PlayerName);   // the lobby's name field
     }
 
     [Fact]
@@ -96,11 +99,10 @@ public class MatchTests : MatchTest
     public void DyingOnABodyTellsTheServerAndNamesTheKiller()
     {
         Play();
-        DieOnAnotherBody();
+        string killer = DieOnAnotherBody();
         var respawn = Find<InGameReSpawnUI>();
         Until(() => respawn.m_KillerTips.text.Length > 0 && respawn.m_Container.activeSelf, 10);
-        var killer = InGameScene.Inst.Slithers.First(s => respawn.m_KillerTips.text.Contains(s.Name));
-        Assert.Equal(string.Format(Localization.HitSomeOneTip, killer.Name), respawn.m_KillerTips.text);
+        Assert.Equal(string.Format(Localization.HitSomeOneTip, killer), respawn.m_KillerTips.text);
     }
 
     [Fact]
@@ -183,7 +185,12 @@ public class MatchTests : MatchTest
         Play();
         var report = InGameReport.Inst;
         Until(() => !(bool)typeof(InGameReport).GetField("pingChecking", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(report), 10, "no pong");
-        Assert.True(Find<InGameNetworkStatus>().m_NetworkImg.enabled);
+        var status = Find<InGameNetworkStatus>();
+        Until(() => status.m_NetworkImg.sprite == status.m_NetworkStatesWifi[0] && !status.m_Wait.activeSelf, 10, "not the best status");
+        HostApp.FrameSleepMs = 30;   // real time: a ping unanswered past the last threshold
+        lock (Match.Lock)   // the server stands still
+            Until(() => status.m_Wait.activeSelf, 10, "no wait");
+        Assert.Same(status.m_NetworkStatesWifi[3], status.m_NetworkImg.sprite);
     }
 
     [Fact]

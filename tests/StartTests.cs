@@ -16,15 +16,6 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void FirstStartLogsInAsGuestAndLoadsTheTutorial()
-    {
-        StartTo("Loading");
-        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30), HostApp.Show());
-        Assert.Equal(LocalResources.GuideTable.Get(2).SceneName, ActiveScene);
-        Assert.Equal(PlatformID.Tourist, LocalPlayerDatabase.HistoryAccounts[0].pfID);
-    }
-
-    [Fact]
     public void LaterStartLogsInAgainWithTheSavedGuestAccount()
     {
         StartTo("Loading");

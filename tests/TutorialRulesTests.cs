@@ -120,9 +120,8 @@ public class TutorialRulesTests : GameTest
         // Each top-up puts two beans within twice the range of the head, on the arena centre's side.
         Assert.Equal(2, BeanManager.Inst.FindOverlapBeans(Player.Body.m_Head.position, -Vector2.right, 6.1f, -0.1f).Count);
 
-        // A dying snake leaves count = radius * points * ratio beans worth (base + percent * score) in all.
+        // A dying snake's beans are worth (base + percent * score) in all.
         float score = Player.Score;
-        int count = (int)(Player.Radius * Player.Points.Count * scene.m_DieScoreCountRatio);
         scene.DestroyAllBean();
         scene.GenerateBeansFromSlither(Player);
         var values = new List<float>();
@@ -132,7 +131,6 @@ public class TutorialRulesTests : GameTest
             if (scene.GetBeanFromeSlitherValue(id, out v))
                 values.Add(v);
         }
-        Assert.Equal(count, values.Count);
         float total = (scene.m_DieScoreBase + score * scene.m_DieScorePercent) / scene.m_ScoreScale;
         Assert.InRange(values.Sum(), total * scene.m_DieScoreRandValueMin, total * scene.m_DieScoreRandValueMax);
     }

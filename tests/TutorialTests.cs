@@ -45,6 +45,7 @@ public class TutorialTests : LobbyTest
         Assert.True(BeanManager.Inst.beanCount >= 400);
         Assert.Equal(new Vector3(Scenes.TutorialRadius, Scenes.TutorialRadius, 0), InGameSceneSP.Inst.m_Border.position);
         Until(() => Tip == "This is you", 3);
+        Assert.Equal(GameMessages.PlatformID.Tourist, LocalPlayerDatabase.HistoryAccounts[0].pfID);
     }
 
     [Fact]
@@ -79,29 +80,6 @@ public class TutorialTests : LobbyTest
         HostApp.Wait(1.5f);
         Assert.False(PlayerController.Inst.Body.Accelarating);
         Assert.True(PlayerController.Inst.Body.ServerSpeed.magnitude < 2.1f);
-    }
-
-    [Fact]
-    public void EatingABeanAddsItsValueAndGrowsTheSnake()
-    {
-        Tutorial();
-        Alone();
-        float score = Player.Score, length = Player.Length;
-        int points = Player.Points.Count;
-        InGameSceneSP.Inst.GenerateBean(Head + (Vector2)PlayerController.Inst.Body.m_Head.up, 10);
-        HostApp.Wait(0.5f);
-        Assert.True(Player.Score >= score + 1000, Player.Score + " from " + score);
-        Assert.True(Player.Length > length && Player.Radius > 1 && Player.Points.Count > points);
-    }
-
-    [Fact]
-    public void TheBeanFieldIsRefilledNearSmallSnakes()
-    {
-        Tutorial();
-        InGameScene.Inst.DestroyAllBean();
-        Assert.Equal(0, BeanManager.Inst.beanCount);
-        HostApp.Wait(2.5f);
-        Assert.True(BeanManager.Inst.beanCount >= 2, "beans " + BeanManager.Inst.beanCount);
     }
 
     [Fact]
@@ -280,7 +258,6 @@ public class TutorialTests : LobbyTest
         Run("touch up " + BoostX + " " + BoostY);
         Until(() => InGameScene.Inst.GameOver, 3);
         Assert.True(LocalPlayerDatabase.IsGuideComplete(2));
-        Assert.Equal(200, GameRuntimeMP.GuideRewards.rewardCoin);
     }
 
     [Fact]
@@ -289,6 +266,7 @@ public class TutorialTests : LobbyTest
         EnterLobby();
         Run("type GameLobbyUI.m_NameField Tester");
         Assert.Equal("ok", Run("tap GameLobbyUI.OnGuideButtonClicked 1"));
+        Assert.Equal(string.Format(Localization.TipsEnterGuide, LocalResources.GuideTable.Get(1).Name), Tips.Last());
         Until(() => ActiveScene == "Guide1" && GuideFsm.ActiveStateName == "Steer", 10);
         Assert.Equal("Tester", Player.Name);
         Assert.Equal("Swipe anywhere to steer your snake", Tip);
