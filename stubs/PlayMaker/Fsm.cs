@@ -1,7 +1,7 @@
 // Stand-in for PlayMaker's runtime (HutongGames.PlayMaker.Fsm, FsmStateAction and the PlayMakerFSM
 // component): a machine of named states, each with its actions, and transitions on event names;
 // "FINISHED" fires when every action of the active state has finished. The host builds machines
-// with PlayMakerFSM.AddState/AddTransition/AddGlobalTransition/SetStartState.
+// with PlayMakerFSM.AddState/AddTransition.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -50,7 +50,6 @@ namespace HutongGames.PlayMaker
         public const string FinishedEvent = "FINISHED";
 
         internal readonly Dictionary<string, State> States = new Dictionary<string, State>();
-        internal readonly Dictionary<string, string> GlobalTransitions = new Dictionary<string, string>();
         internal string StartState;
         internal PlayMakerFSM Component;
         private State m_Active;
@@ -73,7 +72,7 @@ namespace HutongGames.PlayMaker
         internal void Send(string eventName)
         {
             if (m_Active == null || eventName == null) return;
-            if (m_Active.Transitions.TryGetValue(eventName, out var to) || GlobalTransitions.TryGetValue(eventName, out to)) GoTo(to);
+            if (m_Active.Transitions.TryGetValue(eventName, out var to)) GoTo(to);
         }
 
         internal void Start()
@@ -152,18 +151,6 @@ public class PlayMakerFSM : MonoBehaviour
     public PlayMakerFSM AddTransition(string from, string eventName, string to)
     {
         Fsm.States[from].Transitions[eventName] = to;
-        return this;
-    }
-
-    public PlayMakerFSM AddGlobalTransition(string eventName, string to)
-    {
-        Fsm.GlobalTransitions[eventName] = to;
-        return this;
-    }
-
-    public PlayMakerFSM SetStartState(string name)
-    {
-        Fsm.StartState = name;
         return this;
     }
 

@@ -3,12 +3,10 @@
 public static class AndroidUpdater
 {
     public static int InstalledVersionCode;
-    public static string RequestedUpdateURL { get; private set; }
 
     public static bool Check(int bundleVersionCode, string updateURL)
     {
         if (bundleVersionCode <= InstalledVersionCode) return false;
-        RequestedUpdateURL = updateURL;
         UnityEngine.Debug.Log("AndroidUpdater: update to " + bundleVersionCode + " from " + updateURL);
         return true;
     }

@@ -29,7 +29,8 @@ public static class AndroidImagePicker
 
 public static class PickerEventListener
 {
-    public static event Action<string, Texture2D> onImageLoad;
+    // Nothing raises it: BrowseImage raises AndroidImagePicker.OnImageLoad.
+    public static event Action<string, Texture2D> onImageLoad { add { } remove { } }
     public static event Action<string> onError;
 
     internal static void RaiseError(string error) { if (onError != null) onError(error); }

@@ -1,11 +1,7 @@
-// Stands in for the game's bridge to the OPPO channel SDK: only notes the calls.
+// Stands in for the game's bridge to the OPPO channel SDK: takes the calls and does nothing.
 public static class OppoAdapter
 {
-    public static bool Initialized { get; private set; }
-    public static bool Paused { get; private set; }
-    public static bool ExitRequested { get; private set; }
-
-    public static void Initialize() { Initialized = true; }
-    public static void OnApplicationPause(bool pause) { Paused = pause; }
-    public static void Exit() { ExitRequested = true; }
+    public static void Initialize() { }
+    public static void OnApplicationPause(bool pause) { }
+    public static void Exit() { }
 }

@@ -70,15 +70,5 @@ namespace UnityEngine
             var t = transform; float hw, hh; Half(v.z, out hw, out hh);
             return t.position + t.right * ((v.x - 0.5f) * 2 * hw) + t.up * ((v.y - 0.5f) * 2 * hh) + t.forward * v.z;
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            Vector3 v = WorldToViewportPoint(p);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 s) { return ViewportToWorldPoint(ScreenToViewportPoint(s)); }
-        public Vector3 ScreenToViewportPoint(Vector3 s) { return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 v) { return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
     }
 }

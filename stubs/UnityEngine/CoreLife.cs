@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    internal enum Msg { Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit }
+    internal enum Msg { Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause }
 
     internal sealed class Invocation
     {
@@ -38,7 +38,7 @@ namespace UnityEngine
         static MethodInfo[] Msgs(Type t)
         {
             if (s_Msgs.TryGetValue(t, out var a)) return a;
-            a = new MethodInfo[9];
+            a = new MethodInfo[8];
             for (int i = 0; i < a.Length; i++)
             {
                 var args = i == (int)Msg.OnApplicationPause ? new[] { typeof(bool) } : Type.EmptyTypes;
@@ -86,7 +86,7 @@ namespace UnityEngine
             if (want)
             {
                 var ms = Msgs(c.GetType());
-                if (!c.m_InLive && (ms[2] ?? ms[3] ?? ms[4] ?? ms[7] ?? ms[8]) != null) { c.m_InLive = true; Live.Add(c); }
+                if (!c.m_InLive && (ms[2] ?? ms[3] ?? ms[4] ?? ms[7]) != null) { c.m_InLive = true; Live.Add(c); }
                 Call(c, Msg.OnEnable);
             }
             else Call(c, Msg.OnDisable);

@@ -30,7 +30,6 @@ namespace UnityEngine
         internal bool m_Destroyed, m_Dying;
 
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() { return m_Id; }
 
         public string name
         {
@@ -158,7 +157,6 @@ namespace UnityEngine
         }
         string Path { get { var p = transform.m_Parent; return p == null ? m_Name : p.m_GameObject.Path + "/" + m_Name; } }
         public static GameObject FindGameObjectWithTag(string tag) { return Active().FirstOrDefault(g => g.m_Tag == tag); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return Active().Where(g => g.m_Tag == tag).ToArray(); }
     }
 
     public class Component : Object
@@ -206,7 +204,6 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) Life.EndRoutine(routine); }
         public void StopCoroutine(IEnumerator routine) { Life.StopRoutines(this, routine); }
-        public void StopAllCoroutines() { Life.StopRoutines(this, null); }
 
         public void Invoke(string methodName, float time) { Life.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Life.AddInvoke(this, methodName, time, repeatRate); }

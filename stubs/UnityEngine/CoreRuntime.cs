@@ -67,13 +67,6 @@ namespace UnityEngine
         public static bool isPlaying { get { return true; } }
         public static int targetFrameRate { get; set; } = -1;
 
-        public static void Quit()
-        {
-            if (EngineHost.QuitRequested) return;
-            EngineHost.QuitRequested = true;
-            Life.Broadcast(Msg.OnApplicationQuit);
-        }
-
         internal static void Reset() { logMessageReceived = null; targetFrameRate = -1; }
     }
 

@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name, int index) { m_Name = name; m_Index = index; }
         public string name { get { return m_Name; } }
         public int buildIndex { get { return m_Index; } }
-        public bool IsValid() { return m_Name != null; }
     }
 
     // Loads happen at the end of the frame: everything not kept by DontDestroyOnLoad (and no prefab) is destroyed,

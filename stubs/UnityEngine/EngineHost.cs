@@ -25,7 +25,6 @@ namespace UnityEngine
         public static EngineSettings Settings = new EngineSettings();
         public static event Action FrameTick;
         public static event Action OnReset;
-        public static bool QuitRequested { get; internal set; }
 
         // GameObjects created while this is true are prefab assets: in no scene (scene.name is null), no lifecycle
         // messages, not found by Find/FindObjectOfType, kept across scene loads. Instantiate gives live copies.
@@ -61,7 +60,6 @@ namespace UnityEngine
             Application.Reset();
             PlayerPrefs.Reset();
             Random.InitState(12345);
-            QuitRequested = false;
             CreatingPrefabs = false;
             OnReset?.Invoke();
         }

@@ -8,7 +8,6 @@ namespace UnityEngine
         public bool enabled = true;
         [SerializeField] Material m_Material;
         [System.NonSerialized] bool m_Instanced;
-        public Material sharedMaterial { get { return m_Material; } set { m_Material = value; m_Instanced = false; } }
         // Like the engine, the first read of material gives this renderer its own copy.
         public Material material
         {
@@ -71,7 +70,6 @@ namespace UnityEngine
         public Shader shader;
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         readonly Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
-        readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         readonly HashSet<string> m_Keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; }
@@ -79,18 +77,13 @@ namespace UnityEngine
         {
             shader = source.shader; name = source.name;
             m_Floats = new Dictionary<string, float>(source.m_Floats); m_Vectors = new Dictionary<string, Vector4>(source.m_Vectors);
-            m_Colors = new Dictionary<string, Color>(source.m_Colors); m_Keywords = new HashSet<string>(source.m_Keywords);
+            m_Keywords = new HashSet<string>(source.m_Keywords);
         }
 
         public void SetFloat(string n, float v) { m_Floats[n] = v; }
         public float GetFloat(string n) { float v; return m_Floats.TryGetValue(n, out v) ? v : 0f; }
         public void SetVector(string n, Vector4 v) { m_Vectors[n] = v; }
-        public Vector4 GetVector(string n) { Vector4 v; return m_Vectors.TryGetValue(n, out v) ? v : new Vector4(0, 0, 0, 0); }
-        public void SetColor(string n, Color v) { m_Colors[n] = v; }
-        public Color GetColor(string n) { Color v; return m_Colors.TryGetValue(n, out v) ? v : new Color(0, 0, 0, 0); }
         public void EnableKeyword(string k) { m_Keywords.Add(k); }
-        public void DisableKeyword(string k) { m_Keywords.Remove(k); }
-        public bool IsKeywordEnabled(string k) { return m_Keywords.Contains(k); }
     }
 
     public class Sprite : Object
@@ -150,8 +143,7 @@ namespace UnityEngine
     {
         public Vector3 position, normal;
         public Color32 color;
-        public Vector2 uv0, uv1;
-        public Vector4 tangent;
+        public Vector2 uv0;
     }
 
     public class Animator : Behaviour
@@ -161,10 +153,7 @@ namespace UnityEngine
         T Get<T>(string n) { object v; return m_Params.TryGetValue(n, out v) && v is T ? (T)v : default(T); }
 
         public void SetBool(string n, bool v) { m_Params[n] = v; }
-        public bool GetBool(string n) { return Get<bool>(n); }
         public void SetTrigger(string n) { m_Params[n] = true; }
-        public void SetInteger(string n, int v) { m_Params[n] = v; }
-        public int GetInteger(string n) { return Get<int>(n); }
         public void SetFloat(string n, float v) { m_Params[n] = v; }
         public float GetFloat(string n) { return Get<float>(n); }
     }

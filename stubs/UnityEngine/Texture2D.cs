@@ -81,10 +81,6 @@ namespace UnityEngine
             if (width == 0 || height == 0) return new Color(0, 0, 0, 0);
             return m_Pixels[Wrap(y, height) * width + Wrap(x, width)];
         }
-        public void SetPixel(int x, int y, Color c)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = c;
-        }
         public Color GetPixelBilinear(float u, float v)
         {
             float fx = u * width - 0.5f, fy = v * height - 0.5f;

@@ -123,7 +123,6 @@ namespace UnityEngine.UI
 
         public void AddOptions(List<string> opts) { foreach (var o in opts) m_Options.Add(new OptionData(o)); RefreshShownValue(); }
         public void AddOptions(List<OptionData> opts) { m_Options.AddRange(opts); RefreshShownValue(); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
         public void Show() { }
         public void Hide() { }
     }
