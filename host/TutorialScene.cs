@@ -6,7 +6,7 @@ using GameActions;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.UI;
-using Host.PlayMakerActions;
+using HutongGames.PlayMaker.Actions;
 
 namespace Host
 {
@@ -277,57 +277,5 @@ namespace Host
             fsm.AddTransition("Turn", "DONE", "Wander");
             fsm.AddTransition("Zigzag", "DONE", "Wander");
         }
-    }
-}
-
-// PlayMaker's own basic actions that the machines use (the game's GameActions hold none).
-namespace Host.PlayMakerActions
-{
-    /// <summary>Finishes after time seconds and sends finishEvent, if any.</summary>
-    public class Wait : FsmStateAction
-    {
-        public FsmFloat time;
-        public FsmEvent finishEvent;
-        float m_Start;
-        public override void Reset() { time = 1f; finishEvent = null; }
-        public override void OnEnter() { m_Start = Time.time; }
-        public override void OnUpdate()
-        {
-            if (Time.time - m_Start < time.Value)
-                return;
-            Finish();
-            Fsm.Event(finishEvent);
-        }
-    }
-
-    /// <summary>Sends lessThan, equal or greaterThan by comparing float1 with float2.</summary>
-    public class FloatCompare : FsmStateAction
-    {
-        public FsmFloat float1, float2;
-        public FsmEvent lessThan, equal, greaterThan;
-        public bool everyFrame;
-        public override void OnEnter() { Compare(); if (!everyFrame) Finish(); }
-        public override void OnUpdate() { Compare(); }
-        void Compare()
-        {
-            float d = float1.Value - float2.Value;
-            Fsm.Event(d < 0 ? lessThan : d > 0 ? greaterThan : equal);
-        }
-    }
-
-    /// <summary>Sends an event to another machine.</summary>
-    public class SendEvent : FsmStateAction
-    {
-        public PlayMakerFSM target;
-        public string eventName;
-        public override void OnEnter() { if (target != null) target.SendEvent(eventName); Finish(); }
-    }
-
-    /// <summary>Moves a GameObject to a world position, every frame.</summary>
-    public class SetPosition : FsmStateAction
-    {
-        public FsmGameObject gameObject;
-        public FsmVector3 vector;
-        public override void OnUpdate() { if (gameObject.Value != null) gameObject.Value.transform.position = vector.Value; }
     }
 }
