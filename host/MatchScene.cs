@@ -171,6 +171,7 @@ namespace Host
                 var status = B.Go(witnessPanel ? "WitnessWords" : "PlayerWords", root).AddComponent<InGameActiveStatus>();
                 status.m_WitnessPanel = witnessPanel;
                 var words = B.Go("WordsPanel", status.transform).AddComponent<InGameWordsPanel>();
+                words.gameObject.AddComponent<VerticalLayoutGroup>().spacing = 10;
                 words.m_InGameWordItem = B.Go("Word", words.transform);
                 words.m_InGameWordItem.AddComponent<InGameWordsItem>();
                 Label(words.m_InGameWordItem.transform, "Text");

@@ -158,8 +158,10 @@ public class MatchTests : MatchTest
         HostApp.WaitUntil(() => Time.time > 6);   // one phrase per 5 s, counted from the start
         var status = Find<InGameActiveStatus>();
         status.GetComponentsInChildren<EventTriggerListener>(true).First(e => e.name == "WordsButton").OnPointerClick(null);
-        var item = status.GetComponentsInChildren<InGameWordsItem>().First(w => w.WordIndex == 3);
-        item.GetComponent<EventTriggerListener>().OnPointerClick(null);
+        HostApp.Step();   // the panel lays out its phrases
+        Vector2 at = status.GetComponentsInChildren<InGameWordsItem>().First(w => w.WordIndex == 3).transform.position;
+        Run("touch down " + at.x + " " + at.y);
+        Run("touch up " + at.x + " " + at.y);
         var area = status.GetComponentInChildren<InGameBulletScreenArea>();
         string text = string.Format(LocalResources.BulletScreenTable.Get(3).ContentOther, GameRuntimeMP.PlayerName);
         Until(() => area.GetComponentsInChildren<Text>().Any(t => t.text == text), 10, "no bullet");

@@ -1,4 +1,4 @@
-// Engine stand-in: layout groups (hold settings; no automatic layout) and mesh effects with VertexHelper.
+// Engine stand-in: layout groups (lay out their active children) and mesh effects with VertexHelper.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -9,6 +9,24 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing;
+
+        // The engine's layout pass, here each frame in LateUpdate: the active children in order from the
+        // upper left corner (no padding), each by its own rect size, spacing apart.
+        void LateUpdate()
+        {
+            Rect r = ((RectTransform)transform).rect;
+            bool vertical = this is VerticalLayoutGroup;
+            float at = 0;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                var child = transform.GetChild(i) as RectTransform;
+                if (child == null || !child.gameObject.activeSelf) continue;
+                Rect c = child.rect;
+                float x = vertical ? r.xMin : r.xMin + at, y = vertical ? r.yMax - at : r.yMax;
+                child.localPosition = new Vector3(x - c.xMin, y - c.yMax, child.localPosition.z);
+                at += (vertical ? c.height : c.width) + spacing;
+            }
+        }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
