@@ -81,7 +81,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string n, float v) { m_Floats[n] = v; }
-        public float GetFloat(string n) { float v; return m_Floats.TryGetValue(n, out v) ? v : 0f; }
         public void SetVector(string n, Vector4 v) { m_Vectors[n] = v; }
         public void EnableKeyword(string k) { m_Keywords.Add(k); }
     }
@@ -150,11 +149,9 @@ namespace UnityEngine
     {
         public float speed = 1f;
         readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
-        T Get<T>(string n) { object v; return m_Params.TryGetValue(n, out v) && v is T ? (T)v : default(T); }
 
         public void SetBool(string n, bool v) { m_Params[n] = v; }
         public void SetTrigger(string n) { m_Params[n] = true; }
         public void SetFloat(string n, float v) { m_Params[n] = v; }
-        public float GetFloat(string n) { return Get<float>(n); }
     }
 }
