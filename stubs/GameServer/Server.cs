@@ -56,7 +56,6 @@ namespace GameServer
         int m_BundlePad;
         static readonly DateTimeOffset Stamp = new DateTimeOffset(2016, 1, 1, 0, 0, 0, TimeSpan.Zero);
         static readonly string[][] Regions = { new[] { "110000", "Beijing" }, new[] { "310000", "Shanghai" }, new[] { "440000", "Guangdong" }, new[] { "330000", "Zhejiang" } };
-        static readonly byte[] QrPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAAF0lEQVR42mP4//8/AwMDhGSAs0AkThkAbeIX6bbxZQkAAAAASUVORK5CYII=");
 
         /// <summary>tablesDir: the CSV tables for the bundle; by default src/Tables (or the copy in Tables) above the program or the working folder.</summary>
         public Server(string tablesDir = null)
@@ -258,8 +257,6 @@ namespace GameServer
                     return new Response(JsonSerializer.Serialize(new { bundles = new[] { new { name = "tables", size = b.Length, hash = m_BundleHash } } }), "application/json");
                 case "/bundles/tables":
                     return new Response(200, "application/octet-stream", Bundle());
-                case "/update":
-                    return new Response("No update");
                 case "/service/getIpInfo.php":
                     // The region service: a region per address, from the ids RegionMap.csv names.
                     IPAddress a;
@@ -275,7 +272,7 @@ namespace GameServer
                     var qr = new { qr_filepath = HttpBase + "/qr.png?data=" + Uri.EscapeDataString(data), qr_data = data, new_descr = "", new_version = 0 };
                     return new Response(JsonSerializer.Serialize(new { status = 0, msg = "ok", data = qr }), "application/json");
                 case "/qr.png":
-                    return new Response(200, "image/png", QrPng);
+                    return new Response(200, "image/png", QRCoder.PngByteQRCodeHelper.GetQRCode(r.Query["data"] ?? "", QRCoder.QRCodeGenerator.ECCLevel.M, 4));
             }
             if (r.Path.StartsWith("/photos/"))
             {
