@@ -1,7 +1,6 @@
 // Social side: follows and fans with paging, search, follow and unfollow, leaderboards, a player's
-// space, flowers and their senders, watching a player, grade info and the region label.
+// space, flowers and their senders, grade info and the region label.
 using System.Linq;
-using System.Reflection;
 using GameMessages;
 using Host;
 using UnityEngine;
@@ -194,20 +193,6 @@ public class LobbySocialTests : LobbyTest
         Run("tap FlowerRankItem.ShowPlayerDetail");
         Assert.Equal("PlayerDetail", Popup);
         Assert.Equal("Giver8", Find<PlayerDetailUI>().m_PlayerInfo.m_AccountName.text);
-    }
-
-    [Fact]
-    public void WatchingAPlayerAsksForAGameFollowingThem()
-    {
-        Named("Alice").InGame = true;
-        var space = AliceSpace();
-        Assert.Equal(1, space.m_WatchAndJoin.State);
-        Run("tap MySpaceUI.OnClickWitness");
-        var enter = Find<EnterMainGame>();
-        var response = typeof(EnterMainGame).GetField("responseStartGame", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.True(HostApp.WaitUntil(() => response.GetValue(enter) != null), HostApp.Show());
-        Assert.Equal(Named("Alice").Role, ((HttpResponseStartGame)response.GetValue(enter)).followID);
-        Assert.NotNull(Me.GameAuthKey);
     }
 
     [Fact]

@@ -1,6 +1,8 @@
 // Base of the match tests: into the lobby as a guest, then into a match through the lobby's start
 // buttons (HTTP start, TCP login, UDP confirm, scene load) against the in-process LightNet server.
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
 using System.Threading;
 using GameServer;
 using Host;
@@ -46,8 +48,8 @@ public abstract class MatchTest : LobbyTest
 }
 
 /// <summary>
-/// Another player on the line, for what needs two: the game's own LightTcpClient and LightUdpClient,
-/// logged in with a start-game ticket handed to the server directly.
+/// Another player on the line, for what needs two: logged in and handed a start-game ticket over HTTP as
+/// the client asks for them, then in the match with the game's own LightTcpClient and LightUdpClient.
 /// </summary>
 public class OtherPlayer
 {
@@ -56,22 +58,33 @@ public class OtherPlayer
     public readonly System.Collections.Generic.List<object> Got = new System.Collections.Generic.List<object>();
     public readonly uint Role;
 
-    public OtherPlayer(LightNetServer match, uint role, string name, bool voice = true)
+    public OtherPlayer(GameServer.Server server, string name, string password, bool voice = true)
     {
-        Role = role;
-        match.Expect(role, "key" + role, 0, false, 0);
+        var account = Ask(server, 50001, new { accountName = name, password });
+        var login = Ask(server, 30001, new { pfID = (int)GameMessages.PlatformID.Official, openID = account.GetProperty("openID").GetString(), openKey = account.GetProperty("openKey").GetString() });
+        Role = login.GetProperty("roleID").GetUInt32();
+        var start = Ask(server, 30007, new { roleID = Role, authKey = login.GetProperty("authKey").GetString() });
+        var area = start.GetProperty("areaIPs")[0];
         foreach (LightNet.LightClient c in new LightNet.LightClient[] { Tcp, Udp })
         {
             c.Initialize(8192, 131072);
             c.OnReceiveMessage = p => Got.Add(LightNet.LightMessageDecoder.UnPackMessage((LightNet.BinaryPacket)p));
         }
-        Tcp.Connect("127.0.0.1", match.TcpPort);
-        Udp.Connect("127.0.0.1", match.UdpPort);
+        Tcp.Connect(area.GetProperty("ip").GetString(), area.GetProperty("port").GetInt32());
+        Udp.Connect(area.GetProperty("ip").GetString(), area.GetProperty("portUdp").GetInt32());
         Assert.True(SpinWait.SpinUntil(() => Tcp.isConnected, 5000));
-        Send(new GameMessages.CmdLogin { gameAuthKey = "key" + role, name = name, roleID = role, skinID = 2, useVoiceChat = voice, publicInfo = new GameMessages.PlayerPublicInfo { accountName = name } });
-        Send(new GameMessages.CmdLoginUdp { roleID = role });
+        Send(new GameMessages.CmdLogin { gameAuthKey = start.GetProperty("gameAuthKey").GetString(), name = name, roleID = Role, skinID = 2, useVoiceChat = voice, publicInfo = new GameMessages.PlayerPublicInfo { accountName = name } });
+        Send(new GameMessages.CmdLoginUdp { roleID = Role });
         Wait<GameMessages.RpcSceneInitialize>();
         Send(new GameMessages.CmdSceneLoadComplete());
+    }
+
+    /// <summary>An API request as the client posts it (form fields msg_id and msg); the JSON answer.</summary>
+    static JsonElement Ask(GameServer.Server server, int id, object msg)
+    {
+        var form = new FormUrlEncodedContent(new System.Collections.Generic.Dictionary<string, string> { ["msg_id"] = id.ToString(), ["msg"] = JsonSerializer.Serialize(msg) });
+        using (var http = new HttpClient())
+            return JsonDocument.Parse(http.PostAsync(server.HttpBase + "/game", form).Result.Content.ReadAsStringAsync().Result).RootElement;
     }
 
     public void Send(LightNet.CmdOrRpc msg) { (msg is LightNet.UdpCmdOrRpc ? (LightNet.LightClient)Udp : Tcp).Send(LightNet.LightMessageEncoder.PackMessage(msg)); }

@@ -170,7 +170,7 @@ public class MatchTests : MatchTest
     {
         Play();
         Until(() => Find<InGameInfoUI>().GetComponent<Text>().text.StartsWith("Room"), 10, "no info");
-        var other = new OtherPlayer(Match, Named("Bob").Role, "Bob");
+        var other = new OtherPlayer(Server, "Bob", "secret2");
         string joined = string.Format(LocalResources.BulletScreenTable.Get(17).ContentOther, "Bob");
         Until(() => Shown(Find<InGameSysInfo>()) == joined, 10, "no sys info");
         other.Close();
@@ -224,37 +224,69 @@ public class MatchTests : MatchTest
         Assert.Equal(MyID, PlayerController.Inst.Snake.ID);
     }
 
+    /// <summary>Continues through the result pages to the summary; the stars of the new grade if the grade-up page showed, else -1.</summary>
+    static int ToTheSummary()
+    {
+        var over = Find<InGameOverUI>();
+        int stars = -1;
+        while (Page != "Summary")
+        {
+            Until(() => Find<InGameOverUI>() == null || over.m_ContinueButton.gameObject.activeSelf || Page == "Summary", 10);
+            if (over.m_GradeUp.activeSelf) stars = over.m_GradeUpParams.m_NewGrade.m_GradeStars.m_Progress;
+            if (Page != "Summary") over.m_ContinueButton.OnPointerClick(null);
+            HostApp.Step();
+        }
+        return stars;
+    }
+
     [Fact]
     public void GameOverShowsResultsAndRewardsThenTheLobby()
     {
         Match.MatchSeconds = 3;
+        Match.Bots = 0;   // alone: first in the final ranks, a win
         Play();
-        int gold = Me.Gold;
+        int gold = Me.Gold, grade = Me.Grade;
         Until(() => Popup == "GameOver", 200, "no game over");
         HostApp.Step();
-        Assert.Equal(string.Format(Localization.RankFormat, GameRuntimeMP.GameOverSelfRank.rank.rank), Find<InGameOverUI>().m_SelfRankText.text);
-        while (Page != "Summary")
-        {
-            Until(() => Find<InGameOverUI>() == null || Find<InGameOverUI>().m_ContinueButton.gameObject.activeSelf || Page == "Summary", 10);
-            if (Page != "Summary") Find<InGameOverUI>().m_ContinueButton.OnPointerClick(null);
-            HostApp.Step();
-        }
+        Assert.Equal(string.Format(Localization.RankFormat, 1), Find<InGameOverUI>().m_SelfRankText.text);
+        Assert.Equal(LocalResources.GradeTable.Get(grade + 1).Star[0], ToTheSummary());
         var summary = Find<InGameSummaryUI>();
         HostApp.Step();
         Assert.Equal(gold + Server.Settings.GameRewardCoins, Me.Gold);
+        Assert.Equal(grade + 1, Me.Grade);
         Assert.Equal(string.Format(Localization.CountFormat, Server.Settings.GameRewardCoins), summary.m_RewardCount.text);
         Assert.Equal(GameRuntimeMP.GameOverRanks.ranks.Length - 1, summary.m_Content.GetComponentsInChildren<InGameOtherResultItem>().Length);
         Run("tap InGameSummaryUI.BackToLobdy");
         Until(() => ActiveScene == "Lobby", 10);
+
+        // A lost match: a longer snake of the server's, nothing to eat; no grade-up page.
+        Match.Bots = 1;
+        Match.AutoBots = false;
+        Match.BeanCount = 0;
+        Assert.True(Idle());
+        Assert.Equal("ok", Run("tap GameLobbyUI.OnStartGameClicked"));
+        Until(() => ActiveScene == "Game" && PlayerController.Inst != null && PlayerController.Inst.Snake.ID != 0, 60, "no snake");
+        lock (Match.Lock) MyRoom.Snakes.First(s => s.Id != MyID).Score = 100;
+        Until(() => Popup == "GameOver", 200, "no game over");
+        HostApp.Step();
+        Assert.Equal(-1, ToTheSummary());
+        Assert.Equal(grade + 1, Me.Grade);
     }
 
-    /// <summary>From the lobby's top-one banner to that player's space, then its watch button.</summary>
-    void Watch()
+    /// <summary>From the lobby's top-one banner to Alice's space.</summary>
+    void AliceSpace()
     {
-        EnterLobby();
         Until(() => Find<GameLobbyUI>().m_TopOneInfo.text.Contains("Alice"), 10);
         Find<GameLobbyUI>().m_TopOneContainer.GetComponent<Button>().OnPointerClick(null);
         Until(() => Page == "OtherSpacePage", 10);
+    }
+
+    /// <summary>Alice plays on another line; her space shows it and its watch button follows her.</summary>
+    void Watch()
+    {
+        new OtherPlayer(Server, "Alice", "secret1");
+        AliceSpace();
+        Until(() => Find<MySpaceUI>().m_WatchAndJoin.State == 1, 10, "not in a match");
         Run("tap MySpaceUI.OnClickWitness");
         Until(() => ActiveScene == "Game" && PlayerController.Inst != null, 60, "not watching");
     }
@@ -262,6 +294,11 @@ public class MatchTests : MatchTest
     [Fact]
     public void WatchingAPlayerFollowsTheirSnake()
     {
+        EnterLobby();
+        AliceSpace();
+        Run("tap MySpaceUI.OnClickWitness");   // Alice is in no match yet
+        Assert.True(WaitTip(LocalResources.ErrorTable.Get(GameServer.Err.NoPlayer).Error), HostApp.Show());
+        Run("tap UILobby.GoBack");
         Watch();
         Assert.True(GameRuntimeMP.WitnessMode);
         Assert.Equal(Named("Alice").Role, PlayerController.Inst.Snake.ID);
@@ -271,12 +308,12 @@ public class MatchTests : MatchTest
     [Fact]
     public void FlowersForTheWatchedPlayerShow()
     {
+        EnterLobby();
         Watch();
         var flowers = Named("Alice").FlowersFrom.Values.Sum();
         var status = Find<InGameActiveStatus>();
         status.GetComponentInChildren<FlowerButton>().GetComponentInChildren<Button>().OnPointerClick(null);
-        if (UILobby.Current.CurrentPopup() != null)
-            Run("tap FlowerConfirmUI.OnConfirmedClicked");
+        Assert.Equal("ok", Run("tap FlowerConfirmUI.OnConfirmedClicked"));
         Until(() => status.GetComponentsInChildren<InGameFlowerItem>(true).Any(f => f.m_SenderName == GameRuntimeMP.PlayerName), 10, "no flower");
         Assert.Equal(flowers + 1, Named("Alice").FlowersFrom.Values.Sum());
     }
@@ -284,6 +321,7 @@ public class MatchTests : MatchTest
     [Fact]
     public void JoiningTheWatchedPlayersRoom()
     {
+        EnterLobby();
         Watch();
         var room = MyRoom;
         HostApp.FrameSleepMs = 30;   // real time: the new snake has 3 s to arrive
@@ -297,7 +335,7 @@ public class MatchTests : MatchTest
     {
         Match.Bots = 0;   // nobody to run into
         Play();
-        var other = new OtherPlayer(Match, Named("Bob").Role, "Bob");
+        var other = new OtherPlayer(Server, "Bob", "secret2");
         Run("tap InGameVoiceChatUI.OnClickStartRecord");
         var last = other.Wait<RpcVoiceData>(v => v.end, 60);
         Assert.Equal(MyID, last.id);
@@ -312,7 +350,7 @@ public class MatchTests : MatchTest
     {
         Match.Bots = 0;   // nobody to run into
         Play();
-        var other = new OtherPlayer(Match, Named("Bob").Role, "Bob");
+        var other = new OtherPlayer(Server, "Bob", "secret2");
         other.Send(new CmdWantVoiceChat { durationSec = 1 });
         other.Wait<RpcWantVoiceChat>();
         var pcm = new byte[22050 * 2];

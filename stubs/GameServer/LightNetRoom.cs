@@ -37,7 +37,7 @@ namespace GameServer
         public Dictionary<uint, PlayerSummaryInfo> Stats = new Dictionary<uint, PlayerSummaryInfo>();
         public List<BeanInfo> Beans = new List<BeanInfo>();
         public uint NextBean = 1, Speaker;
-        public HashSet<uint> Dropped = new HashSet<uint>();   // beans from the dead
+        public Dictionary<uint, float> Dropped = new Dictionary<uint, float>();   // beans from the dead -> the score each gives
         public Dictionary<uint, uint> InScene = new Dictionary<uint, uint>();   // clients whose match scene is loaded -> the snake they see
         public float Clock, NextSlow, NextRefresh, NextBot;
         public System.Random Rnd = new System.Random(7);
@@ -51,6 +51,9 @@ namespace GameServer
         const float Spacing = 0.5f;
         static readonly string[] BotNames = { "Ann", "Ben", "Cid", "Dot", "Eve", "Fay", "Gus", "Hal" };
         static readonly string[] TeamNames = { "", "Red", "Blue" };
+        // What the dead drop: the single-player scene's numbers (InGameSceneSP's m_ScoreScale and m_DieScore* defaults).
+        const float ScoreScale = 100, DieScoreBase = 250, DieScorePercent = 0.6f, DieScoreCountRatio = 2.5f, DieScoreVisualScale = 0.5f,
+            DieScoreRandValueMin = 0.8f, DieScoreRandValueMax = 1.2f, DieScoreRandOffset = 0.7f;
         /// <summary>Knobs (Reset puts them back): match length, the server's own snakes, beans, arena radius (≤ 100).</summary>
         public int MatchSeconds, Bots, BeanCount;
         public float Radius;
@@ -153,11 +156,9 @@ namespace GameServer
             Room r = Rooms.FirstOrDefault(x => x.Find(s.Role) != null);
             if (r == null && follow != 0)
                 r = Rooms.FirstOrDefault(x => x.Find(follow) != null || x.Members.Any(m => m.Role == follow && !m.Witness));
-            if (r == null)
+            if (r == null && follow == 0)
                 r = Rooms.FirstOrDefault(x => x.Team == t.Team) ?? NewRoom(t.Team);
-            if (follow != 0 && r.Find(follow) == null && !r.Members.Any(m => m.Role == follow))
-                StandIn(r, follow);
-            if (!r.Names.ContainsKey(follow) && follow != 0)
+            if (r == null || !r.Names.ContainsKey(follow) && follow != 0)
             {
                 Send(s, new RpcError { errorState = Err.NoPlayer });
                 Close(s);
@@ -205,16 +206,6 @@ namespace GameServer
             return r.Names.Values.Count(n => n.teamOrderID == 1) <= r.Names.Values.Count(n => n.teamOrderID == 2) ? 1 : 2;
         }
 
-        /// <summary>A followed player who is in no match is played by the server, so there is someone to watch.</summary>
-        void StandIn(Room r, uint role)
-        {
-            Player p;
-            lock (m_Server.Store)
-                if (!m_Server.Store.Players.TryGetValue(role, out p)) return;
-            var pub = new PlayerPublicInfo { accountName = p.Name, ip = p.Ip, iconURL = p.Icon, sex = p.Sex, age = p.Age, grade = p.Grade };
-            Spawn(r, role, p.Name, p.Skin, null, false, pub);
-        }
-
         void SetInGame(uint role, bool on)
         {
             Player p;
@@ -222,7 +213,7 @@ namespace GameServer
                 if (m_Server.Store.Players.TryGetValue(role, out p)) p.InGame = on;
         }
 
-        Snake Spawn(Room r, uint id, string name, int skin, Session owner, bool npc = false, PlayerPublicInfo pub = null)
+        Snake Spawn(Room r, uint id, string name, int skin, Session owner, bool npc = false)
         {
             // The best of a few places: the farthest from the other heads, heading round the centre.
             var head = Enumerable.Range(0, 8).Select(_ =>
@@ -238,7 +229,7 @@ namespace GameServer
             if (!r.Names.ContainsKey(id))
             {
                 int team = TeamFor(r);
-                r.Names[id] = new NameInfo { id = id, name = name, npc = npc, teamOrderID = team, teamName = TeamNames[team], publicInfo = pub ?? new PlayerPublicInfo { accountName = name, ip = "", iconURL = "" } };
+                r.Names[id] = new NameInfo { id = id, name = name, npc = npc, teamOrderID = team, teamName = TeamNames[team], publicInfo = new PlayerPublicInfo { accountName = name, ip = "", iconURL = "" } };
                 Broadcast(r, new RpcNameSync { names = new[] { r.Names[id] } });
             }
             s.Team = r.Names[id].teamOrderID;
@@ -260,15 +251,24 @@ namespace GameServer
             Broadcast(r, new RpcBeanSpawned { beans = spawned.ToArray() });
         }
 
-        /// <summary>A death: the body becomes beans of its skin, the killer counts it, the dead one's viewers are told who.</summary>
+        /// <summary>
+        /// A death: the body becomes beans of its skin by the single-player rule (InGameSceneSP.GenerateBeansFromSlither):
+        /// a base plus a share of the score, spread along the body; the killer counts it, the dead one's viewers are told who.
+        /// </summary>
         void Kill(Room r, Snake s, uint killer)
         {
             r.Snakes.Remove(s);
             var dropped = new List<BeanInfo>();
-            for (int i = 0; i < s.Points.Count; i += 2)
-                dropped.Add(new BeanInfo { id = r.NextBean++, pos = s.Points[i], value = 1 + s.Score * 0.05f });
+            int count = (int)(s.Width * s.Points.Count * DieScoreCountRatio);
+            float value = (DieScoreBase + s.Score * ScoreScale * DieScorePercent) / (count * ScoreScale);
+            for (int i = 0; i < count; i++)
+            {
+                float a = (float)(r.Rnd.NextDouble() * Math.PI * 2), d = (float)Math.Sqrt(r.Rnd.NextDouble()) * s.Width * 0.5f * DieScoreRandOffset;
+                var b = new BeanInfo { id = r.NextBean++, pos = s.Points[i * s.Points.Count / count] + new Vector2(Mathf.Cos(a), Mathf.Sin(a)) * d, value = DieScoreVisualScale * s.Width };
+                r.Dropped[b.id] = value * (DieScoreRandValueMin + (float)r.Rnd.NextDouble() * (DieScoreRandValueMax - DieScoreRandValueMin));
+                dropped.Add(b);
+            }
             r.Beans.AddRange(dropped);
-            r.Dropped.UnionWith(dropped.Select(b => b.id));
             Broadcast(r, new RpcBeanSpawned { beans = dropped.ToArray() });
             Broadcast(r, new RpcBeanFromSlitherSpawned { beans = new[] { new BeanFromSlitherInfo { skinID = s.Skin, beanIDs = dropped.Select(b => b.id).ToArray() } } });
             var k = r.Find(killer);
@@ -387,18 +387,18 @@ namespace GameServer
                 {
                     eaten.Add(b);
                     eaters.Add(s.Id);
-                    s.Score += b.value;
+                    s.Score += r.Dropped.GetValueOrDefault(b.id, b.value);
                 }
             if (eaten.Count == 0) return;
             r.Beans.RemoveAll(eaten.Contains);
             foreach (bool kill in new[] { false, true })
             {
-                var ids = eaten.Select((b, i) => i).Where(i => r.Dropped.Contains(eaten[i].id) == kill).ToArray();
+                var ids = eaten.Select((b, i) => i).Where(i => r.Dropped.ContainsKey(eaten[i].id) == kill).ToArray();
                 if (ids.Length > 0)
                     Broadcast(r, new RpcBeanDevoured { kill = kill, beanIDs = ids.Select(i => eaten[i].id).ToArray(), slitherIDs = ids.Select(i => eaters[i]).ToArray() });
             }
-            r.Dropped.ExceptWith(eaten.Select(b => b.id));
-            int plain = r.Beans.Count(b => !r.Dropped.Contains(b.id));
+            foreach (var b in eaten) r.Dropped.Remove(b.id);
+            int plain = r.Beans.Count(b => !r.Dropped.ContainsKey(b.id));
             if (plain < BeanCount) AddBeans(r, BeanCount - plain);
         }
 
@@ -427,6 +427,7 @@ namespace GameServer
                         p.MaxKill = Math.Max(p.MaxKill, own.continueKillCount);
                         p.Kills += own.totalKillCount;
                         if (own.rank == 1) p.Champions++;
+                        p.Result = own;
                     }
             }
             foreach (var id in r.Names.Keys) SetInGame(id, false);

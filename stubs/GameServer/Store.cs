@@ -36,6 +36,7 @@ namespace GameServer
         public int Sex, Age = 18, Grade = 1, Gold, Diamonds, Coupons, Score, Kills, MaxKill, Champions, Trophies;
         public int RenameFreeUntil, NewFans, NewFlowers, ShareToday, ShareAll, LastSeen, Skin;
         public bool InGame, SeasonShown;
+        public PlayerSummaryInfo Result;   // the last match's, kept by the match server until 30003 gives its rewards
         public Dictionary<int, int> Skins = new Dictionary<int, int>();          // skin id -> expiry stamp (-1 never)
         public Dictionary<uint, int> FlowersFrom = new Dictionary<uint, int>();  // sender -> count
         public Dictionary<string, string> Storage = new Dictionary<string, string>();
@@ -333,9 +334,15 @@ namespace GameServer
                 case 30002: { var q = Q<HttpRequestPlayerInfo>(); p = Me(q); return Info(q.requestRoleID == 0 ? p : Get(q.requestRoleID)); }
                 case 30003:
                 {
+                    // The last match's rewards: the coins for playing it, and for a win (first in the room's final
+                    // ranks) the next row of GradeTable.csv, each row being one star more.
                     p = Me(Q<HttpRequestGameRewards>());
-                    p.Gold += S.GameRewardCoins;
-                    return new HttpResponseGameRewards { rewardCoins = S.GameRewardCoins, newGrade = p.Grade };
+                    int coins = p.Result != null ? S.GameRewardCoins : 0;
+                    if (p.Result != null && p.Result.rank == 1)
+                        p.Grade = Math.Min(p.Grade + 1, System.IO.File.ReadLines(System.IO.Path.Combine(m_Server.TablesDir, "GradeTable.csv")).Count() - 1);
+                    p.Gold += coins;
+                    p.Result = null;
+                    return new HttpResponseGameRewards { rewardCoins = coins, newGrade = p.Grade };
                 }
                 case 30004: Me(Q<HttpRequestSkinStore>()); return new HttpResponseSkinStore { skins = SkinsOnSale.ToArray() };
                 case 30005:
