@@ -173,7 +173,7 @@ public class LobbyHomeTests : LobbyTest
         var share = Find<ShareUI>();
         Assert.True(HostApp.WaitUntil(() => share.m_ShareLink.text.StartsWith("http://50r.cn/") && share.m_TwoDimension.GetTexture() is Texture2D && share.m_NowShareInfo.text == "0/10"), HostApp.Show());
         var qr = new Texture2D(2, 2);   // the QR code of this player's link
-        qr.LoadImage(QRCoder.PngByteQRCodeHelper.GetQRCode("http://game.example/index.html?account=" + Me.Name + "&role_id=" + Me.Role, QRCoder.QRCodeGenerator.ECCLevel.M, 4));
+        Assert.True(qr.LoadImage(QRCoder.PngByteQRCodeHelper.GetQRCode("http://game.example/index.html?account=" + Me.Name + "&role_id=" + Me.Role, QRCoder.QRCodeGenerator.ECCLevel.M, 4)));
         Assert.Equal(qr.GetPixels(), ((Texture2D)share.m_TwoDimension.GetTexture()).GetPixels());
         Run("tap ShareUI.OnCopy");
         Assert.Equal(share.m_ShareLink.text, ClipboardTool.Text);
