@@ -81,15 +81,19 @@ namespace Host
                 new ClearScene(),
                 new InitializeBeansInSceneSP { initialCount = 400, minVal = 0.2f, maxVal = 0.3f, gaussianSigma = 5f },
                 new InitializeSlithersInSceneSP { initialCount = 8, skinIds = skins, radius = 25f, slitherPrefab = new FsmGameObject { Value = s_ComputerPrefab } });
+            // The new snakes join the scene's list and take their bounds over the next frames.
+            fsm.AddState("Settle", new Wait { time = 0.2f });
             fsm.AddState("Spawn",
                 new FindPlayerBestFitPositionSP { optimalPosition = center, bestFitSpace = 4f, store = spawn },
                 new CreateSlitherSP { center = spawn, randomRotationMax = 360f, slitherPrefab = new FsmGameObject { Value = s_PlayerPrefab } },
                 new SendEvent { target = guide, eventName = "PLAYER SPAWNED" });
             fsm.AddState("Play", live);
             fsm.AddState("Dead", live);
-            fsm.AddState("Complete", new GuideComplete { guideID = guideID });
+            // Time up skips the guide's Done, so the end hides the tip itself.
+            fsm.AddState("Complete", new ShowUITipsDialog { show = false }, new GuideComplete { guideID = guideID });
             fsm.AddState("End", new GameEnd());
-            fsm.AddTransition("Setup", Fsm.FinishedEvent, "Spawn");
+            fsm.AddTransition("Setup", Fsm.FinishedEvent, "Settle");
+            fsm.AddTransition("Settle", Fsm.FinishedEvent, "Spawn");
             fsm.AddTransition("Spawn", Fsm.FinishedEvent, "Play");
             fsm.AddTransition("Play", "PLAYER DIE", "Dead");
             fsm.AddTransition("Dead", "PLAYER RESPAWN", "Spawn");

@@ -40,11 +40,16 @@ public class TutorialTests : LobbyTest
     [Fact]
     public void FirstRunOpensTheTutorialWithPlayerComputersAndBeans()
     {
+        // A start whose spawn point, picked before the computer snakes were seen, lay on one of them.
+        Random.InitState(52);
         Tutorial();
         Assert.Equal(8, Computers.Length);
         Assert.True(BeanManager.Inst.beanCount >= 400);
         Assert.Equal(new Vector3(Scenes.TutorialRadius, Scenes.TutorialRadius, 0), InGameSceneSP.Inst.m_Border.position);
         Until(() => Tip == "This is you", 3);
+        // The spawn keeps clear of the computer snakes: no death before the first input.
+        HostApp.Wait(2.5f);
+        Assert.False(PlayerController.Inst.Body.Dying, Find<InGameReSpawnUI>().m_KillerTips.text);
     }
 
     [Fact]
@@ -255,6 +260,7 @@ public class TutorialTests : LobbyTest
         Assert.True(countdown.color == Color.red || HostApp.WaitUntil(() => countdown.color == Color.red, 1));
         Until(() => InGameScene.Inst.GameOver, 4);
         HostApp.Step();
+        Assert.Null(Tip);
         var over = Find<InGameOverGuideUI>();
         Assert.Equal("Eat and Grow", over.m_GuideName.text);
         Until(() => over.m_ContinueButton.gameObject.activeSelf, 2);
