@@ -19,7 +19,7 @@ namespace Host
             var root = B.Root("LobbyCanvas");
             var lobby = Lobby(root);
             UIPage store = NewPage(lobby, "StorePage"), social = NewPage(lobby, "SocialPage"), ranks = NewPage(lobby, "RanksPage"),
-                mySpace = NewPage(lobby, "MySpacePage"), otherSpace = NewPage(lobby, "OtherSpacePage"), photos = NewPage(lobby, "PhotoPage"),
+                mySpace = NewPage(lobby, "MySpacePage"), otherSpace = NewPage(lobby, "OtherSpacePage"), photos = NewPage(lobby, "PhotoPage"), otherPhotos = NewPage(lobby, "OtherPhotoPage"),
                 share = NewPage(lobby, "SharePage"), advice = NewPage(lobby, "AdvicePage"), setting = NewPage(lobby, "SettingPage"), account = NewPage(lobby, "AccountPage");
             UIPopup notice = NewPopup(lobby, "Notice"), summary = NewPopup(lobby, "GradeSummary"), gradeInfo = NewPopup(lobby, "GradeInfo"),
                 buyConfirm = NewPopup(lobby, "BuySkinConfirm"), flowerConfirm = NewPopup(lobby, "FlowerConfirm"), flowerRank = NewPopup(lobby, "FlowerRank"),
@@ -46,7 +46,9 @@ namespace Host
             status.m_FansTipText = Label(status.m_FansTipContainer.transform, "Text");
             status.m_FlowerTipContainer = B.Go("NewFlowers", status.transform);
             status.m_FlowerTipText = Label(status.m_FlowerTipContainer.transform, "Text");
-            root.AddComponent<BGMCtrl>();
+            // GameLobbyUI plays the lobby music as the settings say; it does not start on its own.
+            var music = root.AddComponent<BGMCtrl>();
+            music.m_PlayOnStart = false;
 
             var enter = B.Go("EnterMainGame", root.transform).AddComponent<EnterMainGame>();
             enter.m_Wait = B.Child<UIWait>(enter.transform, "Wait", false);
@@ -125,7 +127,12 @@ namespace Host
             skin.m_SkinName = Label(item.transform, "Name");
             skin.m_CostNum = Cost(item.transform);
             skin.m_ExpiredTime = B.Go("Expire", item.transform);
-            B.Child<UITimeText>(skin.m_ExpiredTime.transform, "Time");
+            var expiry = B.Child<UITimeText>(skin.m_ExpiredTime.transform, "Time");
+            expiry.m_Format = "{0}{1} left";
+            expiry.m_Day = "d";
+            expiry.m_Hour = "h";
+            expiry.m_Minute = "min";
+            expiry.m_Second = "s";
             skin.m_OwnedState = Labelled(item.transform, "Owned", "owned");
             skin.m_UsingState = Labelled(item.transform, "Using", "in use");
             skin.m_BuyState = Labelled(item.transform, "Buy", "buy");
@@ -152,9 +159,11 @@ namespace Host
                     ranksUI.m_RanksViewTabPage.m_Buttons.Add(Tab(panel.transform, type.ToString(), RankView(ranksUI.m_RanksViewTabPage.transform, type, mySpace, otherSpace)));
             }
 
+            // Each space page has its own photo page: another player's list stays on the other's.
             Space(mySpace, photos, gradeInfo, flowerRank, flowerConfirm);
-            Space(otherSpace, photos, gradeInfo, flowerRank, flowerConfirm);
+            Space(otherSpace, otherPhotos, gradeInfo, flowerRank, flowerConfirm);
             Photos(photos);
+            Photos(otherPhotos);
 
             var shareUI = share.gameObject.AddComponent<ShareUI>();
             shareUI.m_TabPage = B.Go("Tabs", share.transform).AddComponent<UITabPage>();

@@ -20,7 +20,8 @@ public class SocialViewUI : UIEventListener
     private bool m_bRequesting;
     private bool m_bReachBottom;
     private List<RectTransform> m_Items = new List<RectTransform>();
-    private bool m_bPageDirty = false;
+    // Starts dirty so the first open loads its page.
+    private bool m_bPageDirty = true;
 
     // indicate how many items in each page, will request entries summary when player scroll to the bottom
     public int m_ItemNumPerPage = 5;

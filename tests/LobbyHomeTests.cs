@@ -140,7 +140,16 @@ public class LobbyHomeTests : LobbyTest
     public void APhotoBecomesTheIconAndCanBeDeleted()
     {
         EnterLobby();
+        // Alice's gallery first, her second photo selected; the own gallery then holds only the own photo.
+        lock (Server.Store) foreach (int id in new[] { 100, 101 }) Server.Store.Photos[id] = new GameServer.Photo { Id = id, Owner = Named("Alice").Role, Done = true };
+        Assert.True(HostApp.WaitUntil(() => Find<GameLobbyUI>().m_TopOneInfo.text.Contains("Alice")), HostApp.Show());
+        Find<GameLobbyUI>().m_TopOneContainer.GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
+        Assert.True(HostApp.WaitUntil(() => Page == "OtherSpacePage"), HostApp.Show());
+        Run("tap MySpaceUI.OnClickPhotoUI");
+        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 2), HostApp.Show());
+        Run("tap MyPhotoUI.OnItemClicked 1");
         UploadPhoto();
+        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 1), HostApp.Show());
         Run("tap MyPhotoUI.OnSetAsPlayerIcon");
         Assert.True(WaitTip(Localization.TipsIconChanged), HostApp.Show());
         Assert.EndsWith("/icon.jpg", Me.Icon);
@@ -148,7 +157,7 @@ public class LobbyHomeTests : LobbyTest
         Assert.Equal(Localization.MsgBoxDeletePhotoAsIcon, Box);
         Run("tap UIMessageBox.OnConfirm");
         Assert.True(WaitTip(Localization.TipsPhotoDeleted), HostApp.Show());
-        Assert.Empty(Server.Store.Photos);
+        Assert.Equal(new[] { 100, 101 }, Server.Store.Photos.Keys.OrderBy(k => k));
         Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_Empty.activeSelf), HostApp.Show());
     }
 
@@ -268,6 +277,9 @@ public class LobbyHomeTests : LobbyTest
         Assert.Equal(0, PlayerPrefs.GetInt("MusicEnable"));
         Run("tap Swiper:UIToggleButton.OnClicked");
         Assert.Equal(GameSettings.Inst.SwiperType == SwiperInputType.Swiper ? Localization.TipsSwiperOn : Localization.TipsSwiperOff, Tips.Last());
+        Restart("Lobby");
+        HostApp.Step();
+        Assert.Null(Find<BGMCtrl>().m_BGM);
     }
 
     [Fact]

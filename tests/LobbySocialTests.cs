@@ -24,7 +24,11 @@ public class LobbySocialTests : LobbyTest
         uint me = LocalPlayerDatabase.LoginInfo.roleID;
         for (uint i = 1; i <= 7; i++)
             lock (Server.Store) Server.Store.Follows.Add((AddPlayer("Fan" + i, 20000 + i).Role, me));
-        OpenSocial(1);
+        // A single page of follows shows its rows on the first open.
+        lock (Server.Store) Server.Store.Follows.Add((me, 20001));
+        GoTo("SocialPage");
+        Assert.True(HostApp.WaitUntil(() => Column(View(FollowType.FOLLOW).m_Content, "Name").SequenceEqual(new[] { "Fan1" })), HostApp.Show());
+        Run("tap FANS:UITabButton.OnClicked");
         var fans = View(FollowType.FANS);
         Assert.True(HostApp.WaitUntil(() => Column(fans.m_Content, "Name").Length == 5), HostApp.Show());
         Assert.Equal(new[] { "Fan7", "Fan6", "Fan5", "Fan4", "Fan3" }, Column(fans.m_Content, "Name"));

@@ -90,6 +90,7 @@ public class LobbyStoreTests : LobbyTest
         Item(5).OnBuyClicked();
         Run("tap BuySkinConfirmUI.OnConfirmedClicked");
         Assert.True(HostApp.WaitUntil(() => Item(5).m_OwnedState.activeSelf), HostApp.Show());
+        Assert.Matches(@"^\ds left$", Item(5).m_ExpiredTime.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Item(5).OnUseClicked();
         Assert.True(HostApp.WaitUntil(() => Me.Skin == 5), HostApp.Show());
         Assert.True(WaitBox(), HostApp.Show());
