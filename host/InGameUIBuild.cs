@@ -13,7 +13,9 @@ namespace Host
         public static InGameUI Create(GameObject root)
         {
             ScreenRoot(root);
-            root.AddComponent<BGMCtrl>().m_PlayOnStart = false;
+            var music = root.AddComponent<BGMCtrl>();
+            music.m_Path = "Music/BGMInGame";
+            music.m_PlayOnStart = false;
             var ui = root.AddComponent<InGameUI>();
             ui.m_Black = Stretch(Build.Go("Black", root.transform)).gameObject.AddComponent<CanvasGroup>();
 

@@ -48,6 +48,7 @@ namespace Host
             status.m_FlowerTipText = Label(status.m_FlowerTipContainer.transform, "Text");
             // GameLobbyUI plays the lobby music as the settings say; it does not start on its own.
             var music = root.AddComponent<BGMCtrl>();
+            music.m_Path = "Music/BGMLobby";
             music.m_PlayOnStart = false;
 
             var enter = B.Go("EnterMainGame", root.transform).AddComponent<EnterMainGame>();

@@ -19,6 +19,7 @@ public class LobbyHomeTests : LobbyTest
         Assert.Equal(string.Format(Localization.TodayTopLen, "Alice", 320), Find<GameLobbyUI>().m_TopOneInfo.text);
         Assert.Contains(LocalResources.RandomNameTable, n => n.Name == Find<GameLobbyUI>().m_NameField.text);
         Assert.Equal(GameMessages.PlatformID.Tourist, LocalPlayerDatabase.LoginPlatformID);
+        Assert.Equal("BGMLobby", Find<BGMCtrl>().m_BGM.clip.name);
     }
 
     [Fact]

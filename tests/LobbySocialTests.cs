@@ -132,6 +132,7 @@ public class LobbySocialTests : LobbyTest
         Assert.Equal(string.Format(Localization.FlowerNumFormat, 2), space.m_Flowers.text);
         Assert.Equal("Alice", space.m_PlayerInfoUI.m_AccountName.text);
         Assert.Equal(Localization.Female, space.m_PlayerInfoUI.m_SexText.text);
+        Assert.Equal("GradeSilver", space.m_PlayerInfoUI.m_Grade.m_GradeIcon.sprite.name);
         Assert.True(space.m_FollowStatus.m_ToFollowStatus.activeSelf);
         Assert.Equal(0, space.m_WatchAndJoin.State);
     }

@@ -33,6 +33,10 @@ public class MatchTests : MatchTest
         Assert.Equal(MyID, InGameScene.Inst.NativeLocalPlayerID);
         Assert.Equal(Match.Radius, InGameScene.Inst.RadiusLimit);
         Assert.True(Me.InGame);
+        // Blank art and music from the downloaded bundle: the in-game clip and the skin's head sprite.
+        Until(() => Find<BGMCtrl>().m_BGM != null, 10, "no music");
+        Assert.Equal("BGMInGame", Find<BGMCtrl>().m_BGM.clip.name);
+        Assert.Equal("HeadClassic", PlayerController.Inst.Body.m_Head.GetComponentInChildren<SpriteRenderer>().sprite.name);
     }
 
     [Fact]

@@ -1,5 +1,5 @@
 // Stands in for the game's servers on this machine (127.0.0.1 only), HTTP part: the API route, the
-// version manifest, bundle list and tables bundle for AssetBundleUpdater, photo uploads and downloads,
+// version manifest, bundle list and the tables and resources bundles for AssetBundleUpdater, photo uploads and downloads,
 // and the outside hosts the client names (region lookup, short link, QR code), which the engine
 // stand-in's host map points here. A minimal HTTP/1.1 server on a TcpListener, one request per connection.
 using System;
@@ -72,6 +72,15 @@ namespace GameServer
                 foreach (string t in new[] { Path.Combine(d.FullName, "src", "Tables"), Path.Combine(d.FullName, "Tables") })
                     if (File.Exists(Path.Combine(t, "Localization.csv")))
                         return t;
+            return null;
+        }
+
+        /// <summary>The Art folder beside the tables or above them (a build output holds it at its top).</summary>
+        static string FindArt(string tables)
+        {
+            for (var d = tables == null ? null : Directory.GetParent(tables); d != null; d = d.Parent)
+                if (Directory.Exists(Path.Combine(d.FullName, "Art")))
+                    return Path.Combine(d.FullName, "Art");
             return null;
         }
 
@@ -254,10 +263,11 @@ namespace GameServer
                         "    <bundleVersionCode>" + Settings.VersionCode + "</bundleVersionCode>\n    <updateURL>" + HttpBase + "/update</updateURL>\n" +
                         "    <assetBundlesURL>" + HttpBase + "/bundles/bundles</assetBundlesURL>\n  </app>\n</versions>\n", "text/xml; charset=utf-8");
                 case "/bundles/bundles":
-                    byte[] b = Bundle();
-                    return new Response(JsonSerializer.Serialize(new { bundles = new[] { new { name = "tables", size = b.Length, hash = m_BundleHash } } }), "application/json");
+                    byte[] b = Bundle(), art = Bundle("resources");
+                    return new Response(JsonSerializer.Serialize(new { bundles = new[] { new { name = "tables", size = b.Length, hash = m_BundleHash }, new { name = "resources", size = art.Length, hash = Convert.ToHexString(MD5.HashData(art)).ToLowerInvariant() } } }), "application/json");
                 case "/bundles/tables":
-                    return new Response(200, "application/octet-stream", Bundle());
+                case "/bundles/resources":
+                    return new Response(200, "application/octet-stream", Bundle(r.Path.Substring("/bundles/".Length)));
                 case "/update":
                     return new Response("No update");
                 case "/service/getIpInfo.php":
@@ -312,21 +322,27 @@ namespace GameServer
             return new Response(JsonSerializer.Serialize(new { code, message }), "application/json");
         }
 
-        /// <summary>The tables bundle (the engine stand-in's format: a ZIP of the CSV files) and its hash.</summary>
-        byte[] Bundle()
+        /// <summary>
+        /// A bundle in the engine stand-in's format (a ZIP): "tables" of the CSV files (with its hash kept), or
+        /// "resources" of the blank art and music in the Art folder beside the tables.
+        /// </summary>
+        byte[] Bundle(string name = "tables")
         {
             lock (this)
             {
-                if (m_Bundle != null && m_BundlePad == Settings.BundlePadBytes) return m_Bundle;
+                bool tables = name == "tables";
+                if (tables && m_Bundle != null && m_BundlePad == Settings.BundlePadBytes) return m_Bundle;
                 var ms = new MemoryStream();
                 using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
                 {
-                    var files = TablesDir == null ? new string[0] : Directory.GetFiles(TablesDir, "*.csv").OrderBy(f => f, StringComparer.Ordinal).ToArray();
+                    string dir = tables ? TablesDir : FindArt(TablesDir);
+                    var files = !Directory.Exists(dir) ? new string[0] : Directory.GetFiles(dir, tables ? "*.csv" : "*").OrderBy(f => f, StringComparer.Ordinal).ToArray();
                     foreach (string f in files)
                         Add(zip, Path.GetFileName(f), File.ReadAllBytes(f), CompressionLevel.Optimal);
-                    if (Settings.BundlePadBytes > 0)
+                    if (tables && Settings.BundlePadBytes > 0)
                         Add(zip, "padding.bin", new byte[Settings.BundlePadBytes], CompressionLevel.NoCompression);
                 }
+                if (!tables) return ms.ToArray();
                 m_Bundle = ms.ToArray();
                 m_BundlePad = Settings.BundlePadBytes;
                 m_BundleHash = Convert.ToHexString(MD5.HashData(m_Bundle)).ToLowerInvariant();

@@ -1,4 +1,5 @@
-// Engine stand-in: TextAsset, Resources (nothing ships in a Resources folder), AssetBundle (a ZIP archive), Hash128.
+// Engine stand-in: TextAsset, Resources (nothing ships in a Resources folder), AssetBundle (a ZIP archive
+// whose images load as textures or sprites, PCM WAV files as audio clips, other files as text), Hash128.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,11 +64,13 @@ namespace UnityEngine
             string ext = m_Ext[key];
             bool image = ext == ".png" || ext == ".jpg" || ext == ".jpeg";
             string kind = image ? (type == typeof(Sprite) ? "sprite" : type.IsAssignableFrom(typeof(Texture2D)) ? "tex" : null)
-                                : (type.IsAssignableFrom(typeof(TextAsset)) ? "text" : null);
+                        : ext == ".wav" ? (type.IsAssignableFrom(typeof(AudioClip)) ? "audio" : null)
+                        : (type.IsAssignableFrom(typeof(TextAsset)) ? "text" : null);
             if (kind == null) return null;
             Object o;
             if (m_Loaded.TryGetValue(kind + ":" + key, out o)) return o;
             if (kind == "text") o = new TextAsset(data);
+            else if (kind == "audio") o = Wav(data);
             else
             {
                 var tex = new Texture2D(2, 2);
@@ -81,6 +84,24 @@ namespace UnityEngine
         }
 
         public void Unload(bool unloadAllLoadedObjects) { m_Entries.Clear(); m_Loaded.Clear(); }
+
+        // A 16-bit PCM WAV: its "fmt " chunk gives channels and rate, its "data" chunk the samples.
+        static AudioClip Wav(byte[] d)
+        {
+            int channels = 1, rate = 0;
+            for (int pos = 12; pos + 8 <= d.Length; pos += 8 + BitConverter.ToInt32(d, pos + 4))
+            {
+                string id = Encoding.ASCII.GetString(d, pos, 4);
+                if (id == "fmt ") { channels = BitConverter.ToInt16(d, pos + 10); rate = BitConverter.ToInt32(d, pos + 12); }
+                if (id != "data") continue;
+                var samples = new float[BitConverter.ToInt32(d, pos + 4) / 2];
+                for (int i = 0; i < samples.Length; i++) samples[i] = BitConverter.ToInt16(d, pos + 8 + 2 * i) / 32768f;
+                var clip = AudioClip.Create("", samples.Length / channels, channels, rate, false);
+                clip.SetData(samples, 0);
+                return clip;
+            }
+            return null;
+        }
     }
 
     public struct Hash128 : IEquatable<Hash128>
