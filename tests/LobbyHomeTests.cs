@@ -19,6 +19,7 @@ public class LobbyHomeTests : LobbyTest
         Assert.Equal(string.Format(Localization.TodayTopLen, "Alice", 320), Find<GameLobbyUI>().m_TopOneInfo.text);
         Assert.Contains(LocalResources.RandomNameTable, n => n.Name == Find<GameLobbyUI>().m_NameField.text);
         Assert.Equal(GameMessages.PlatformID.Tourist, LocalPlayerDatabase.LoginPlatformID);
+        Assert.Equal("BGMLobby", Find<BGMCtrl>().m_BGM.clip.name);
     }
 
     [Fact]
@@ -120,7 +121,16 @@ public class LobbyHomeTests : LobbyTest
     public void APhotoBecomesTheIconAndCanBeDeleted()
     {
         EnterLobby();
+        // Alice's gallery first, her second photo selected; the own gallery then holds only the own photo.
+        lock (Server.Store) foreach (int id in new[] { 100, 101 }) Server.Store.Photos[id] = new GameServer.Photo { Id = id, Owner = Named("Alice").Role, Done = true };
+        Assert.True(HostApp.WaitUntil(() => Find<GameLobbyUI>().m_TopOneInfo.text.Contains("Alice")), HostApp.Show());
+        Find<GameLobbyUI>().m_TopOneContainer.GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
+        Assert.True(HostApp.WaitUntil(() => Page == "OtherSpacePage"), HostApp.Show());
+        Run("tap MySpaceUI.OnClickPhotoUI");
+        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 2), HostApp.Show());
+        Run("tap MyPhotoUI.OnItemClicked 1");
         UploadPhoto();
+        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 1), HostApp.Show());
         Run("tap MyPhotoUI.OnSetAsPlayerIcon");
         Assert.True(WaitTip(Localization.TipsIconChanged), HostApp.Show());
         Assert.EndsWith("/icon.jpg", Me.Icon);
@@ -128,7 +138,7 @@ public class LobbyHomeTests : LobbyTest
         Assert.Equal(Localization.MsgBoxDeletePhotoAsIcon, Box);
         Run("tap UIMessageBox.OnConfirm");
         Assert.True(WaitTip(Localization.TipsPhotoDeleted), HostApp.Show());
-        Assert.Empty(Server.Store.Photos);
+        Assert.Equal(new[] { 100, 101 }, Server.Store.Photos.Keys.OrderBy(k => k));
         Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_Empty.activeSelf), HostApp.Show());
     }
 
@@ -257,6 +267,9 @@ public class LobbyHomeTests : LobbyTest
         Run("tap Swiper:UIToggleButton.OnClicked");
         Assert.Equal(Localization.TipsSwiperOff, Tips.Last());
         Assert.Equal(SwiperInputType.Joysitk, GameSettings.Inst.SwiperType);
+        Restart("Lobby");
+        HostApp.Step();
+        Assert.Null(Find<BGMCtrl>().m_BGM);
     }
 
     [Fact]

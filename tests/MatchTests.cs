@@ -36,6 +36,10 @@ public class MatchTests : MatchTest
         Assert.Equal(Match.Radius, InGameScene.Inst.RadiusLimit);
         Assert.True(Me.InGame);
         Assert.Equal(PlayerPrefs.GetString("LastNickName"), GameRuntimeMP.PlayerName);   // the lobby's name field
+        // Blank art and music from the downloaded bundle: the in-game clip and the skin's head sprite.
+        Until(() => Find<BGMCtrl>().m_BGM != null, 10, "no music");
+        Assert.Equal("BGMInGame", Find<BGMCtrl>().m_BGM.clip.name);
+        Assert.Equal("HeadClassic", PlayerController.Inst.Body.m_Head.GetComponentInChildren<SpriteRenderer>().sprite.name);
     }
 
     [Fact]
