@@ -110,6 +110,9 @@ public abstract class GameTest : IDisposable
         Assert.True(HostApp.WaitUntil(() => ActiveScene == scene, 30), "did not reach " + scene + "\n" + HostApp.Show());
     }
 
+    /// <summary>Runs frames until the condition holds, failing with what the screen shows.</summary>
+    protected static void Until(Func<bool> condition, float timeout = 20, string what = "") { Assert.True(HostApp.WaitUntil(condition, timeout), what + "\n" + HostApp.Show()); }
+
     protected static string ActiveScene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
 
     /// <summary>The topmost active component of that type, else one on the lobby's hidden pages and popups.</summary>

@@ -26,16 +26,21 @@ public class LobbyAccountTests : LobbyTest
         Run("tap AccountLoginUI.OnConfirmClicked");
     }
 
+    void AddAlice()
+    {
+        AddAccount("Alice", "secret1");
+        WaitTip(string.Format(Localization.TipsAccountAdded, "Alice"));
+    }
+
     [Fact]
     public void AddingAnAccountLogsInWithItsPassword()
     {
         OpenAccount();
-        AddAccount("Alice", "secret1");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        AddAlice();
         Assert.Null(Popup);
         Assert.Equal(PlatformID.Official, LocalPlayerDatabase.LoginPlatformID);
         Assert.Equal(new[] { "Alice", LocalPlayerDatabase.HistoryAccounts[1].accountName }, Find<AccountManageUI>().m_AccountDropdown.options.Take(2).Select(o => o.text));
-        Assert.True(HostApp.WaitUntil(() => Find<AccountManageUI>().m_Bound.activeSelf && Find<AccountManageUI>().m_BoundPhoneText.text == "13800000001"), HostApp.Show());
+        Until(() => Find<AccountManageUI>().m_Bound.activeSelf && Find<AccountManageUI>().m_BoundPhoneText.text == "13800000001");
     }
 
     [Fact]
@@ -44,7 +49,7 @@ public class LobbyAccountTests : LobbyTest
         OpenAccount();
         var guest = LocalPlayerDatabase.LoginInfo;
         AddAccount("Alice", "wrong-one");
-        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadLogin).Error)), HostApp.Show());
+        WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadLogin).Error));
         Assert.Equal("AccountLogin", Popup);
         Assert.Same(guest, LocalPlayerDatabase.LoginInfo);
         Assert.DoesNotContain(LocalPlayerDatabase.HistoryAccounts, a => a.accountName == "Alice");
@@ -55,15 +60,14 @@ public class LobbyAccountTests : LobbyTest
     {
         OpenAccount();
         uint guest = LocalPlayerDatabase.LoginInfo.roleID;
-        AddAccount("Alice", "secret1");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        AddAlice();
         Server.Settings.ErrorMsg = 30001;
         Server.Settings.ErrorCode = GameServer.Err.BadLogin;
         Restart("Loading");
-        Assert.True(WaitBox(), HostApp.Show());
+        WaitBox();
         Assert.Equal(Localization.MsgBoxTouristLogin, Box);
         Run("tap UIMessageBox.OnConfirm");
-        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Lobby"), HostApp.Show());
+        Until(() => ActiveScene == "Lobby");
         Assert.Equal(guest, LocalPlayerDatabase.LoginInfo.roleID);
         Assert.DoesNotContain(LocalPlayerDatabase.HistoryAccounts, a => a.accountName == "Alice");
     }
@@ -75,7 +79,7 @@ public class LobbyAccountTests : LobbyTest
         AddAccount("A", "secret1");
         AddAccount("Alice", "12345");
         Assert.Equal(new[] { Localization.TipsNameTooShort, Localization.TipsInvalidPassword }, Tips);
-        Assert.True(Idle(), HostApp.Show());
+        Idle();
         Assert.DoesNotContain(50001, Calls);
     }
 
@@ -87,11 +91,11 @@ public class LobbyAccountTests : LobbyTest
         Run("tap AccountLoginUI.UsePhoneAuthCodeLogin");
         Run("type AccountLoginUI.m_Phone 13800000002");
         Run("tap AccountLoginUI.OnPhoneAuthCodeClicked");
-        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        WaitTip(Localization.TipsPhoneAuthCodeSent);
         Run("type AccountLoginUI.m_PhoneAuthCode 1234");
         Run("type AccountLoginUI.m_NewPassword newpass9");
         Run("tap AccountLoginUI.OnConfirmClicked");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Bob")), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsAccountAdded, "Bob"));
         Assert.Equal(MathUtility.SHA1Encode("newpass9"), Named("Bob").Password);
     }
 
@@ -108,7 +112,7 @@ public class LobbyAccountTests : LobbyTest
         Run("type AccountLoginUI.m_PhoneAuthCode 9999");
         Run("type AccountLoginUI.m_NewPassword newpass9");
         Run("tap AccountLoginUI.OnConfirmClicked");
-        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadCode).Error)), HostApp.Show());
+        WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadCode).Error));
         Assert.Equal(PlatformID.Tourist, LocalPlayerDatabase.LoginPlatformID);
     }
 
@@ -121,16 +125,16 @@ public class LobbyAccountTests : LobbyTest
         Run("tap AccountManageUI.OnBecomeButtonClicked");
         Run("type AccountManageUI.m_Phone 13900000009");
         Run("tap AccountManageUI.OnPhoneAuthCodeClicked");
-        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        WaitTip(Localization.TipsPhoneAuthCodeSent);
         Assert.False(Find<AccountManageUI>().m_AuthCodeButton.interactable);
         Run("type AccountManageUI.m_PhoneAuthCode 1234");
         Run("type AccountManageUI.m_Password bindpass");
         Run("tap AccountManageUI.OnBindButtonClicked");
-        Assert.True(WaitTip(Localization.RegisterDiamondReward), HostApp.Show());
+        WaitTip(Localization.RegisterDiamondReward);
         Assert.Contains(Localization.TipsAccountBound, Tips);
         Assert.Equal(role, LocalPlayerDatabase.LoginInfo.roleID);
         Assert.Equal((int)PlatformID.Official, Me.PfID);
-        Assert.True(HostApp.WaitUntil(() => Find<AccountManageUI>().m_Bound.activeSelf && LocalPlayerDatabase.PlayerInfo.diamonds == 70), HostApp.Show());
+        Until(() => Find<AccountManageUI>().m_Bound.activeSelf && LocalPlayerDatabase.PlayerInfo.diamonds == 70);
     }
 
     [Fact]
@@ -138,16 +142,15 @@ public class LobbyAccountTests : LobbyTest
     {
         OpenAccount();
         string guest = LocalPlayerDatabase.LoginInfo.accountName;
-        AddAccount("Alice", "secret1");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        AddAlice();
         Run("tap Dropdown.set_value 1");
         Assert.Equal(string.Format(Localization.MsgBoxSwitchAccount, guest), Box);
         Run("tap UIMessageBox.OnConfirm");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountSwitched, guest)), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsAccountSwitched, guest));
         Assert.Equal(PlatformID.Tourist, LocalPlayerDatabase.LoginPlatformID);
         Run("tap Dropdown.set_value 1");
         Run("tap UIMessageBox.OnConfirm");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountSwitched, "Alice")), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsAccountSwitched, "Alice"));
     }
 
     [Fact]
@@ -155,8 +158,7 @@ public class LobbyAccountTests : LobbyTest
     {
         OpenAccount();
         string guest = LocalPlayerDatabase.LoginInfo.accountName;
-        AddAccount("Alice", "secret1");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        AddAlice();
         Run("tap AccountManageUI.OnDeleteAccount Alice");
         Assert.Null(Box);
         Run("tap AccountManageUI.OnDeleteAccount " + guest);
@@ -172,10 +174,10 @@ public class LobbyAccountTests : LobbyTest
     {
         OpenAccount();
         AddAccount("Alice", "secret1");
-        Assert.True(HostApp.WaitUntil(() => Popup == null && Find<AccountManageUI>().m_ToggleFemale.isOn && Find<AccountManageUI>().m_Age.text == "22"), HostApp.Show());
+        Until(() => Popup == null && Find<AccountManageUI>().m_ToggleFemale.isOn && Find<AccountManageUI>().m_Age.text == "22");
         Assert.Equal("ok", Run("type AccountManageUI.m_Age 30"));
         Assert.Equal("ok", Run("tap ToggleMale:Toggle.set_isOn True"));
-        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.PlayerInfo.publicInfo.age == 30), HostApp.Show());
+        Until(() => LocalPlayerDatabase.PlayerInfo.publicInfo.age == 30);
         Assert.Equal(0, Named("Alice").Sex);
         Assert.Equal(30, Named("Alice").Age);
     }
@@ -183,8 +185,7 @@ public class LobbyAccountTests : LobbyTest
     void RenameAsAlice()
     {
         OpenAccount();
-        AddAccount("Alice", "secret1");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        AddAlice();
         Run("tap UILobby.Popup ChangeAccountName");
     }
 
@@ -195,7 +196,7 @@ public class LobbyAccountTests : LobbyTest
         Assert.True(Find<ChangeAccountNameUI>().m_FirstTime.activeSelf);
         Run("type ChangeAccountNameUI.m_NewAccountFirstTime Alicia");
         Run("tap ChangeAccountNameUI.OnConfirmClicked");
-        Assert.True(WaitTip(Localization.TipsAccountNameChanged), HostApp.Show());
+        WaitTip(Localization.TipsAccountNameChanged);
         Assert.Null(Popup);
         Assert.Equal("Alicia", Named("Alicia").Name);
         Assert.Equal("Alicia", LocalPlayerDatabase.HistoryAccounts[0].accountName);
@@ -209,14 +210,14 @@ public class LobbyAccountTests : LobbyTest
         RenameAsAlice();
         Assert.True(Find<ChangeAccountNameUI>().m_Normal.activeSelf);
         Run("tap ChangeAccountNameUI.OnPhoneAuthCodelicked");
-        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        WaitTip(Localization.TipsPhoneAuthCodeSent);
         Run("type ChangeAccountNameUI.m_NewAccount Alicia");
         Run("type ChangeAccountNameUI.m_PhoneAuthCode 12");
         Run("tap ChangeAccountNameUI.OnConfirmClicked");
         Assert.Contains(Localization.TipsInvalidPhoneAuthCode, Tips);
         Run("type ChangeAccountNameUI.m_PhoneAuthCode 1234");
         Run("tap ChangeAccountNameUI.OnConfirmClicked");
-        Assert.True(WaitTip(Localization.TipsAccountNameChanged), HostApp.Show());
+        WaitTip(Localization.TipsAccountNameChanged);
         Assert.Equal("Alicia", LocalPlayerDatabase.LoginInfo.accountName);
     }
 
@@ -232,7 +233,7 @@ public class LobbyAccountTests : LobbyTest
         }
         Run("type ChangeAccountNameUI.m_NewAccountFirstTime Alice");
         Run("tap ChangeAccountNameUI.OnConfirmClicked");
-        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.NameTaken).Error)), HostApp.Show());
+        WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.NameTaken).Error));
         Assert.Equal(new[] { Localization.TipsInvalidName, Localization.TipsNameTooShort, Localization.TipsNameTooLong, Localization.TipsContainsSensitiveWord }, Tips.Take(4));
         Assert.Equal("ChangeAccountName", Popup);
     }
@@ -241,16 +242,15 @@ public class LobbyAccountTests : LobbyTest
     public void ThePasswordChangesWithAPhoneCode()
     {
         OpenAccount();
-        AddAccount("Alice", "secret1");
-        Assert.True(WaitTip(string.Format(Localization.TipsAccountAdded, "Alice")), HostApp.Show());
+        AddAlice();
         string oldKey = LocalPlayerDatabase.HistoryAccounts[0].loginKey;
         Run("tap UILobby.Popup ChangePassword");
         Run("tap ChangePasswordUI.OnPhoneAuthCodelicked");
-        Assert.True(WaitTip(Localization.TipsPhoneAuthCodeSent), HostApp.Show());
+        WaitTip(Localization.TipsPhoneAuthCodeSent);
         Run("type ChangePasswordUI.m_PhoneAuthCode 1234");
         Run("type ChangePasswordUI.m_NewPassword better77");
         Run("tap ChangePasswordUI.OnConfirmClicked");
-        Assert.True(WaitTip(Localization.TipsPasswordChanged), HostApp.Show());
+        WaitTip(Localization.TipsPasswordChanged);
         Assert.Null(Popup);
         Assert.Equal(MathUtility.SHA1Encode("better77"), Named("Alice").Password);
         Assert.Equal(Named("Alice").LoginKey, LocalPlayerDatabase.HistoryAccounts[0].loginKey);

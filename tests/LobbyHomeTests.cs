@@ -13,7 +13,7 @@ public class LobbyHomeTests : LobbyTest
     public void EnteringShowsTheTopOneBannerAndTheNotice()
     {
         EnterLobby(false);
-        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+        Until(() => Popup == "Notice");
         HostApp.Step();
         Assert.Equal(Server.Settings.Notice, Text("Notice/Content"));
         Assert.Equal(string.Format(Localization.TodayTopLen, "Alice", 320), Find<GameLobbyUI>().m_TopOneInfo.text);
@@ -27,27 +27,27 @@ public class LobbyHomeTests : LobbyTest
     {
         Server.Settings.SeasonSummary = true;
         EnterLobby(false);
-        Assert.True(HostApp.WaitUntil(() => Popup == "GradeSummary"), HostApp.Show());
+        Until(() => Popup == "GradeSummary");
         HostApp.Step();
         Assert.Equal(string.Format(Localization.CountFormat, 10), Find<GradeSummaryUI>().m_DimandNum.text);
         Run("tap GradeSummaryUI.OpenGradeRankRule");
         Assert.Equal("GradeInfo", Popup);
         Run("tap UIPopup.GoBack");
         Run("tap UIPopup.GoBack");
-        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+        Until(() => Popup == "Notice");
     }
 
     [Fact]
     public void APlayerStillInAGameIsOfferedToRejoinIt()
     {
         StartTo("Loading");
-        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.LoginInfo != null, 30), HostApp.Show());
+        Until(() => LocalPlayerDatabase.LoginInfo != null, 30);
         Me.InGame = true;
         LocalPlayerDatabase.SetGuide(1);
-        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Lobby" && Box != null, 30), HostApp.Show());
+        Until(() => ActiveScene == "Lobby" && Box != null, 30);
         Assert.Equal(Localization.MsgBoxOtherInGame, Box);
         Run("tap UIMessageBox.OnCancel");
-        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+        Until(() => Popup == "Notice");
     }
 
     [Fact]
@@ -56,7 +56,7 @@ public class LobbyHomeTests : LobbyTest
         EnterLobby();
         Me.Gold = 4321;
         SceneManager.LoadScene("Lobby");
-        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.PlayerInfo.gold == 4321), HostApp.Show());
+        Until(() => LocalPlayerDatabase.PlayerInfo.gold == 4321);
         Assert.Null(Popup);
     }
 
@@ -72,11 +72,11 @@ public class LobbyHomeTests : LobbyTest
     public void ANewDayRefreshesPlayerStoreAndRanks()
     {
         EnterLobby();
-        Assert.True(Idle(), HostApp.Show());
+        Idle();
         lock (Calls) Calls.Clear();
         LocalPlayerDatabase.PlayerInfo.serverOverDayTimeStamp = UtcTimeStamp.Now - 10;
         HostApp.Wait(6);
-        Assert.True(Idle(), HostApp.Show());
+        Idle();
         Assert.Equal(new[] { 30002, 30004, 30012, 30046 }, Calls.Where(c => c != 30031).Distinct().OrderBy(c => c));
     }
 
@@ -98,9 +98,9 @@ public class LobbyHomeTests : LobbyTest
         AndroidImagePicker.ImagePath = Path.Combine(DataFolder, "pick.png");
         File.WriteAllBytes(AndroidImagePicker.ImagePath, tex.EncodeToPNG());
         GoTo("PhotoPage");
-        Assert.True(Idle(), HostApp.Show());
+        Idle();
         Run("tap MyPhotoUI.OnAddPhotoClicked");
-        Assert.True(WaitTip(Localization.TipsPhotoUploaded), HostApp.Show());
+        WaitTip(Localization.TipsPhotoUploaded);
     }
 
     [Fact]
@@ -112,9 +112,9 @@ public class LobbyHomeTests : LobbyTest
         Assert.NotNull(photo.Icon);
         Assert.NotNull(photo.Full);
         var ui = Find<MyPhotoUI>();
-        Assert.True(HostApp.WaitUntil(() => ui.m_ItemContainer.childCount == 1 && ui.m_NotEmpty.activeSelf), HostApp.Show());
+        Until(() => ui.m_ItemContainer.childCount == 1 && ui.m_NotEmpty.activeSelf);
         Assert.Equal(string.Format(Localization.PhotoNumFormat, 1, 1), ui.m_NumText.text);
-        Assert.True(HostApp.WaitUntil(() => ui.m_Photo.GetTexture() != null && ui.m_Photo.GetTexture().width == 48), HostApp.Show());
+        Until(() => ui.m_Photo.GetTexture() != null && ui.m_Photo.GetTexture().width == 48);
     }
 
     [Fact]
@@ -123,23 +123,23 @@ public class LobbyHomeTests : LobbyTest
         EnterLobby();
         // Alice's gallery first, her second photo selected; the own gallery then holds only the own photo.
         lock (Server.Store) foreach (int id in new[] { 100, 101 }) Server.Store.Photos[id] = new GameServer.Photo { Id = id, Owner = Named("Alice").Role, Done = true };
-        Assert.True(HostApp.WaitUntil(() => Find<GameLobbyUI>().m_TopOneInfo.text.Contains("Alice")), HostApp.Show());
+        Until(() => Find<GameLobbyUI>().m_TopOneInfo.text.Contains("Alice"));
         Find<GameLobbyUI>().m_TopOneContainer.GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
-        Assert.True(HostApp.WaitUntil(() => Page == "OtherSpacePage"), HostApp.Show());
+        Until(() => Page == "OtherSpacePage");
         Run("tap MySpaceUI.OnClickPhotoUI");
-        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 2), HostApp.Show());
+        Until(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 2);
         Run("tap MyPhotoUI.OnItemClicked 1");
         UploadPhoto();
-        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 1), HostApp.Show());
+        Until(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 1);
         Run("tap MyPhotoUI.OnSetAsPlayerIcon");
-        Assert.True(WaitTip(Localization.TipsIconChanged), HostApp.Show());
+        WaitTip(Localization.TipsIconChanged);
         Assert.EndsWith("/icon.jpg", Me.Icon);
         Run("tap MyPhotoUI.OnDeleteClicked");
         Assert.Equal(Localization.MsgBoxDeletePhotoAsIcon, Box);
         Run("tap UIMessageBox.OnConfirm");
-        Assert.True(WaitTip(Localization.TipsPhotoDeleted), HostApp.Show());
+        WaitTip(Localization.TipsPhotoDeleted);
         Assert.Equal(new[] { 100, 101 }, Server.Store.Photos.Keys.OrderBy(k => k));
-        Assert.True(HostApp.WaitUntil(() => Find<MyPhotoUI>().m_Empty.activeSelf), HostApp.Show());
+        Until(() => Find<MyPhotoUI>().m_Empty.activeSelf);
     }
 
     [Fact]
@@ -149,7 +149,7 @@ public class LobbyHomeTests : LobbyTest
         EnterLobby();
         bool failed = false;
         LocalPlayerDatabase.UploadPhoto(new Texture2D(4, 4), new Texture2D(4, 4), null, () => failed = true);
-        Assert.True(WaitBox(), HostApp.Show());
+        WaitBox();
         Assert.Equal(string.Format(Localization.MsgBoxHttpError, Localization.ErrorNoSign), Box);
         Run("tap UIMessageBox.OnConfirm");
         Assert.True(failed);
@@ -161,7 +161,7 @@ public class LobbyHomeTests : LobbyTest
         EnterLobby();
         GoTo("SharePage");
         var share = Find<ShareUI>();
-        Assert.True(HostApp.WaitUntil(() => share.m_ShareLink.text.StartsWith("http://50r.cn/") && share.m_TwoDimension.GetTexture() is Texture2D && share.m_NowShareInfo.text == "0/10"), HostApp.Show());
+        Until(() => share.m_ShareLink.text.StartsWith("http://50r.cn/") && share.m_TwoDimension.GetTexture() is Texture2D && share.m_NowShareInfo.text == "0/10");
         var qr = new Texture2D(2, 2);   // the QR code of this player's link
         Assert.True(qr.LoadImage(QRCoder.PngByteQRCodeHelper.GetQRCode("http://game.example/index.html?account=" + Me.Name + "&role_id=" + Me.Role, QRCoder.QRCodeGenerator.ECCLevel.M, 4)));
         Assert.Equal(qr.GetPixels(), ((Texture2D)share.m_TwoDimension.GetTexture()).GetPixels());
@@ -179,12 +179,12 @@ public class LobbyHomeTests : LobbyTest
         Run("type ReGetShareRewardUI.m_OtherAccountName Bob");
         Run("type ReGetShareRewardUI.m_OtherPhone 13800000002");
         Run("tap ReGetShareRewardUI.ReGetShareReward");
-        Assert.True(WaitTip(Localization.TipsReGetRewardSuccess), HostApp.Show());
+        WaitTip(Localization.TipsReGetRewardSuccess);
         Assert.Equal("SharePage", Page);
-        Assert.True(HostApp.WaitUntil(() => Find<ShareUI>().m_NowShareInfo.text == "1/10" && LocalPlayerDatabase.PlayerInfo.diamonds == 60), HostApp.Show());
+        Until(() => Find<ShareUI>().m_NowShareInfo.text == "1/10" && LocalPlayerDatabase.PlayerInfo.diamonds == 60);
         Run("tap UILobby.Popup ReGetShareReward");
         Run("tap ReGetShareRewardUI.ReGetShareReward");
-        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.CodeUsed).Error)), HostApp.Show());
+        WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.CodeUsed).Error));
     }
 
     [Fact]
@@ -197,15 +197,15 @@ public class LobbyHomeTests : LobbyTest
         Assert.Equal(Localization.TipsInvalidExchangeCode, Tips.Last());
         Run("type ShareUI.m_ExchangeCodeLink WELCOME");
         Run("tap ShareUI.OnExchageReward");
-        Assert.True(WaitTip(string.Format(Localization.TipsExchangeRewardFormat, 5, Localization.Coupon)), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsExchangeRewardFormat, 5, Localization.Coupon));
         Assert.Contains(string.Format(Localization.TipsExchangeRewardFormat, 500, Localization.Coin), Tips);
         Assert.Contains(string.Format(Localization.TipsExchangeRewardFormat, 20, Localization.Diamond), Tips);
-        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.PlayerInfo.gold == 1500), HostApp.Show());
+        Until(() => LocalPlayerDatabase.PlayerInfo.gold == 1500);
         Run("tap ShareUI.OnExchageReward");
-        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.CodeUsed).Error)), HostApp.Show());
+        WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.CodeUsed).Error));
         Run("type ShareUI.m_ExchangeCodeLink NOPE");
         Run("tap ShareUI.OnExchageReward");
-        Assert.True(WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadExchangeCode).Error)), HostApp.Show());
+        WaitTip(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.BadExchangeCode).Error));
     }
 
     [Fact]
@@ -217,7 +217,7 @@ public class LobbyHomeTests : LobbyTest
         Assert.Equal(Localization.TipsAdviceEmpty, Tips.Last());
         Run("type AdviceUI.m_Advice More snakes please");
         Run("tap AdviceUI.SubmitAdvice");
-        Assert.True(WaitTip(Localization.TipsAdviceSent), HostApp.Show());
+        WaitTip(Localization.TipsAdviceSent);
         Assert.Null(Page);
         Assert.Equal(Me.Name + ": More snakes please", Server.Store.Advices.Single());
     }
@@ -226,7 +226,7 @@ public class LobbyHomeTests : LobbyTest
     public void ASupportContactIsCopied()
     {
         EnterLobby(false);
-        Assert.True(HostApp.WaitUntil(() => Popup == "Notice"), HostApp.Show());
+        Until(() => Popup == "Notice");
         Run("tap Contact2:ContactText.OnClicked");
         Assert.Equal(Server.Settings.Contact2, ClipboardTool.Text);
         Assert.Equal(Localization.TipsContact2CopySuccess, Tips.Last());
@@ -241,7 +241,7 @@ public class LobbyHomeTests : LobbyTest
         GoTo("SettingPage");
         Run("tap UILobby.GoHome");
         var status = Find<ModuleStatusTip>();
-        Assert.True(HostApp.WaitUntil(() => status.m_FansTipContainer.activeSelf && status.m_FlowerTipContainer.activeSelf), HostApp.Show());
+        Until(() => status.m_FansTipContainer.activeSelf && status.m_FlowerTipContainer.activeSelf);
         Assert.Equal(string.Format(Localization.NewFansFormat, 2), status.m_FansTipText.text);
         Assert.Equal(string.Format(Localization.NewFlowersFormat, 3), status.m_FlowerTipText.text);
         Assert.Equal(new[] { true, true }, GameRuntimeMP.NewFansNotificationState);
@@ -278,11 +278,11 @@ public class LobbyHomeTests : LobbyTest
         EnterLobby();
         Server.Settings.BrokenCalls = 1;
         GoTo("StorePage");
-        Assert.True(WaitBox(), HostApp.Show());
+        WaitBox();
         Assert.StartsWith(string.Format(Localization.MsgBoxHttpError, ""), Box);
         Assert.Equal(Localization.MsgBoxRetry, UILobby.Current.m_MessageBox.m_Yes.text);
         Run("tap UIMessageBox.OnConfirm");
-        Assert.True(HostApp.WaitUntil(() => All<StoreSkinItem>().Length == 4), HostApp.Show());
+        Until(() => All<StoreSkinItem>().Length == 4);
     }
 
     [Fact]
@@ -291,11 +291,11 @@ public class LobbyHomeTests : LobbyTest
         EnterLobby();
         Server.Settings.BrokenCalls = 1;
         GoTo("StorePage");
-        Assert.True(WaitBox(), HostApp.Show());
+        WaitBox();
         Assert.Equal(Localization.MsgBoxReLogin, UILobby.Current.m_MessageBox.m_No.text);
         Run("tap UIMessageBox.OnCancel");
-        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Loading"), HostApp.Show());
-        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Lobby"), HostApp.Show());
+        Until(() => ActiveScene == "Loading");
+        Until(() => ActiveScene == "Lobby");
     }
 
     [Fact]
@@ -305,11 +305,11 @@ public class LobbyHomeTests : LobbyTest
         Server.Settings.ErrorMsg = 30004;
         Server.Settings.ErrorCode = GameServer.Err.Session;
         GoTo("StorePage");
-        Assert.True(WaitBox(), HostApp.Show());
+        WaitBox();
         Assert.Equal(string.Format(Localization.MsgBoxHttpError, LocalResources.ErrorTable.Get(GameServer.Err.Session).Error), Box);
         Assert.Equal(Localization.MsgBoxOK, UILobby.Current.m_MessageBox.m_No.text);
         Run("tap UIMessageBox.OnCancel");
-        Assert.True(Idle(), HostApp.Show());
+        Idle();
         Assert.Equal("StorePage", Page);
     }
 }

@@ -26,15 +26,15 @@ public class LobbySocialTests : LobbyTest
         // A single page of follows shows its rows on the first open.
         lock (Server.Store) Server.Store.Follows.Add((me, 20001));
         GoTo("SocialPage");
-        Assert.True(HostApp.WaitUntil(() => Column(View(FollowType.FOLLOW).m_Content, "Name").SequenceEqual(new[] { "Fan1" })), HostApp.Show());
+        Until(() => Column(View(FollowType.FOLLOW).m_Content, "Name").SequenceEqual(new[] { "Fan1" }));
         Run("tap FANS:UITabButton.OnClicked");
         var fans = View(FollowType.FANS);
-        Assert.True(HostApp.WaitUntil(() => Column(fans.m_Content, "Name").Length == 5), HostApp.Show());
+        Until(() => Column(fans.m_Content, "Name").Length == 5);
         Assert.Equal(new[] { "Fan7", "Fan6", "Fan5", "Fan4", "Fan3" }, Column(fans.m_Content, "Name"));
         Assert.Equal(string.Format(Localization.FansNumFormat, 7), Find<SocialUI>().m_Fans.text);
         Assert.Equal("1/2", fans.m_PageSelector.m_CurPageText.text);
         Run("tap Pager:UIPageSelector.NextPage");
-        Assert.True(HostApp.WaitUntil(() => Column(fans.m_Content, "Name").SequenceEqual(new[] { "Fan2", "Fan1" })), HostApp.Show());
+        Until(() => Column(fans.m_Content, "Name").SequenceEqual(new[] { "Fan2", "Fan1" }));
         Run("tap Pager:UIPageSelector.NextPage");
         Assert.Equal("2/2", fans.m_PageSelector.m_CurPageText.text);
     }
@@ -44,9 +44,9 @@ public class LobbySocialTests : LobbyTest
         OpenSocial(FollowType.SEARCH);
         Run("type SocialViewUI.m_SearchAccountName Ali");
         Run("tap SocialViewUI.OnClickSearch");
-        Assert.True(HostApp.WaitUntil(() => Column(View(FollowType.SEARCH).m_Content, "Name").SequenceEqual(new[] { "Alice" })), HostApp.Show());
+        Until(() => Column(View(FollowType.SEARCH).m_Content, "Name").SequenceEqual(new[] { "Alice" }));
         Run("tap FollowStateItem.OnFollowClicked");
-        Assert.True(WaitTip(string.Format(Localization.TipsFollowSuccess, "Alice")), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsFollowSuccess, "Alice"));
     }
 
     [Fact]
@@ -58,19 +58,19 @@ public class LobbySocialTests : LobbyTest
         Assert.Contains((Me.Role, Named("Alice").Role), Server.Store.Follows);
         Run("tap FOLLOW:UITabButton.OnClicked");
         var follows = View(FollowType.FOLLOW);
-        Assert.True(HostApp.WaitUntil(() => Column(follows.m_Content, "Name").Length == 1), HostApp.Show());
+        Until(() => Column(follows.m_Content, "Name").Length == 1);
         var row = follows.m_Content.GetComponentInChildren<SocialItem>();
         Assert.True(row.m_FollowStatus.m_FollowedStatus.activeSelf);
         Assert.True(row.m_FriendFlag.activeSelf);
-        Assert.True(HostApp.WaitUntil(() => row.m_Region.text != ""), HostApp.Show());
+        Until(() => row.m_Region.text != "");
 
         Run("tap FollowStateItem.OnCancelFollowClicked");
         Assert.Equal(string.Format(Localization.MsgBoxCancelFollow, "Alice"), Box);
         Run("tap UIMessageBox.OnConfirm");
-        Assert.True(WaitTip(string.Format(Localization.TipsFollowCancel, "Alice")), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsFollowCancel, "Alice"));
         Assert.DoesNotContain((Me.Role, Named("Alice").Role), Server.Store.Follows);
         Assert.Equal(0, LocalPlayerDatabase.PlayerInfo.followNum);
-        Assert.True(HostApp.WaitUntil(() => Column(follows.m_Content, "Name").Length == 0), HostApp.Show());
+        Until(() => Column(follows.m_Content, "Name").Length == 0);
     }
 
     static string[] Ranks(RankViewUI view) { return view.m_Content.GetComponentsInChildren<UIRankText>().Select(r => r.m_Rank).ToArray(); }
@@ -81,7 +81,7 @@ public class LobbySocialTests : LobbyTest
         EnterLobby();
         GoTo("RanksPage");
         var champions = Held<RankViewUI>().Single(v => v.m_RankType == RankType.CHAMPING_DAY_RANK);
-        Assert.True(HostApp.WaitUntil(() => Column(champions.m_Content, "Name").Length == 2), HostApp.Show());
+        Until(() => Column(champions.m_Content, "Name").Length == 2);
         Assert.Equal(new[] { "Alice", "Bob" }, Column(champions.m_Content, "Name"));
         Assert.Equal(new[] { "3", "1" }, Column(champions.m_Content, "Param1"));
         Assert.Equal(Localization.NotInRank, champions.m_SelfItem.m_Rank.m_Rank);
@@ -90,7 +90,7 @@ public class LobbySocialTests : LobbyTest
         Run("tap KILL:UITabButton.OnClicked");
         Run("tap KILL_ALL_RANK:UITabButton.OnClicked");
         var kills = Held<RankViewUI>().Single(v => v.m_RankType == RankType.KILL_ALL_RANK);
-        Assert.True(HostApp.WaitUntil(() => Column(kills.m_Content, "Name").Length == 3), HostApp.Show());
+        Until(() => Column(kills.m_Content, "Name").Length == 3);
         Assert.Equal(new[] { "Bob", "Alice", "Carol" }, Column(kills.m_Content, "Name"));
         Assert.Equal(new[] { "1", "2", "3" }, Ranks(kills));
     }
@@ -105,8 +105,8 @@ public class LobbySocialTests : LobbyTest
         Run("tap KILL:UITabButton.OnClicked");
         Run("tap KILL_ALL_RANK:UITabButton.OnClicked");
         var kills = Held<RankViewUI>().Single(v => v.m_RankType == RankType.KILL_ALL_RANK);
-        Assert.True(HostApp.WaitUntil(() => Column(kills.m_Content, "Name").Length == 15), HostApp.Show());
-        Assert.True(Idle(), HostApp.Show());
+        Until(() => Column(kills.m_Content, "Name").Length == 15);
+        Idle();
         Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()), Ranks(kills));
         Assert.Equal("Killer12", Column(kills.m_Content, "Name")[0]);
     }
@@ -117,9 +117,9 @@ public class LobbySocialTests : LobbyTest
         EnterLobby();
         GoTo("RanksPage");
         var champions = Held<RankViewUI>().Single(v => v.m_RankType == RankType.CHAMPING_DAY_RANK);
-        Assert.True(HostApp.WaitUntil(() => Column(champions.m_Content, "Name").Length == 2), HostApp.Show());
+        Until(() => Column(champions.m_Content, "Name").Length == 2);
         Tap(champions.m_Content.GetComponentsInChildren<PlayerSpaceButton>()[0], "OnButtonClicked");
-        Assert.True(HostApp.WaitUntil(() => Page == "OtherSpacePage"), HostApp.Show());
+        Until(() => Page == "OtherSpacePage");
         HostApp.Step();
         return Find<MySpaceUI>();
     }
@@ -144,7 +144,7 @@ public class LobbySocialTests : LobbyTest
         EnterLobby();
         GoTo("MySpacePage");
         var info = Find<MySpaceUI>().m_PlayerInfoUI;
-        Assert.True(HostApp.WaitUntil(() => info.m_RegionText.text != ""), HostApp.Show());
+        Until(() => info.m_RegionText.text != "");
         Assert.Equal("China Beijing", info.m_RegionText.text);
         Assert.False(Find<MySpaceUI>().m_FollowStatus.gameObject.activeSelf);
     }
@@ -157,10 +157,10 @@ public class LobbySocialTests : LobbyTest
         Assert.Equal("FlowerConfirm", Popup);
         Assert.Equal(string.Format(Localization.FlowerConfirmFormat, 10), Find<FlowerConfirmUI>().m_Text.text);
         Run("tap FlowerConfirmUI.OnConfirmedClicked");
-        Assert.True(WaitTip(string.Format(Localization.TipsFlowerSent, "Alice")), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsFlowerSent, "Alice"));
         Assert.Equal(1, Named("Alice").FlowersFrom[Me.Role]);
         Assert.Equal(990, Me.Gold);
-        Assert.True(HostApp.WaitUntil(() => space.m_Flowers.text == string.Format(Localization.FlowerNumFormat, 3)), HostApp.Show());
+        Until(() => space.m_Flowers.text == string.Format(Localization.FlowerNumFormat, 3));
         Assert.Equal(990, LocalPlayerDatabase.PlayerInfo.gold);
     }
 
@@ -171,16 +171,16 @@ public class LobbySocialTests : LobbyTest
         Run("tap FlowerButton.OnClicked");
         Run("tap m_RememberToggle:Toggle.set_isOn True");
         Run("tap FlowerConfirmUI.OnConfirmedClicked");
-        Assert.True(HostApp.WaitUntil(() => Named("Alice").FlowersFrom.ContainsKey(Me.Role)), HostApp.Show());
+        Until(() => Named("Alice").FlowersFrom.ContainsKey(Me.Role));
         Run("tap FlowerButton.OnClicked");
         Assert.Null(Popup);
         Assert.Equal("-10", space.m_FlowerButton.GetComponentsInChildren<UnityEngine.UI.Text>().Last().text);
-        Assert.True(HostApp.WaitUntil(() => Named("Alice").FlowersFrom[Me.Role] == 2), HostApp.Show());
-        Assert.True(Idle(), HostApp.Show());
+        Until(() => Named("Alice").FlowersFrom[Me.Role] == 2);
+        Idle();
         LocalPlayerDatabase.PlayerInfo.gold = 5;
         Run("tap FlowerButton.OnClicked");
         Assert.Equal(string.Format(Localization.TipsNoEnoughMoney, Localization.Coin), Tips.Last());
-        Assert.True(Idle(), HostApp.Show());
+        Idle();
         Assert.Equal(2, Named("Alice").FlowersFrom[Me.Role]);
     }
 
@@ -192,11 +192,11 @@ public class LobbySocialTests : LobbyTest
         AliceSpace();
         Run("tap MySpaceUI.OnClickFlowerRank");
         var rank = Find<FlowerRankUI>();
-        Assert.True(HostApp.WaitUntil(() => rank.m_Content.childCount == 8), HostApp.Show());
+        Until(() => rank.m_Content.childCount == 8);
         Assert.Equal(new[] { "Giver9", "Bob" }, rank.m_Content.GetComponentsInChildren<FlowerRankItem>().Take(2).Select(r => r.m_AccountName.text));
         Assert.Equal(string.Format(Localization.FlowerReceiveNumFormat, 15), rank.m_TotalNum.text);
         Run("tap Pager:UIPageSelector.NextPage");
-        Assert.True(HostApp.WaitUntil(() => rank.m_Content.childCount == 2 && rank.m_Content.GetComponentInChildren<FlowerRankItem>().m_AccountName.text == "Giver7"), HostApp.Show());
+        Until(() => rank.m_Content.childCount == 2 && rank.m_Content.GetComponentInChildren<FlowerRankItem>().m_AccountName.text == "Giver7");
         Run("tap FlowerRankItem.ShowPlayerDetail");
         Assert.Equal("PlayerDetail", Popup);
         Assert.Equal("Giver8", Find<PlayerDetailUI>().m_PlayerInfo.m_AccountName.text);

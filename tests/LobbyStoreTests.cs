@@ -10,7 +10,7 @@ public class LobbyStoreTests : LobbyTest
     {
         EnterLobby();
         GoTo("StorePage");
-        Assert.True(HostApp.WaitUntil(() => All<StoreSkinItem>().Length == 4, 10), HostApp.Show());
+        Until(() => All<StoreSkinItem>().Length == 4, 10);
         return All<StoreSkinItem>();
     }
 
@@ -36,10 +36,10 @@ public class LobbyStoreTests : LobbyTest
         Item(2).OnBuyClicked();
         Assert.Equal("BuySkinConfirm", Popup);
         Run("tap BuySkinConfirmUI.OnConfirmedClicked");
-        Assert.True(WaitTip(string.Format(Localization.TipsBuySkinSucceed, "Tiger")), HostApp.Show());
+        WaitTip(string.Format(Localization.TipsBuySkinSucceed, "Tiger"));
         Assert.Null(Popup);
         Assert.Equal(500, Me.Gold);
-        Assert.True(HostApp.WaitUntil(() => Item(2).m_OwnedState.activeSelf && Find<StoreUI>().m_CoinText.text == "500"), HostApp.Show());
+        Until(() => Item(2).m_OwnedState.activeSelf && Find<StoreUI>().m_CoinText.text == "500");
     }
 
     [Fact]
@@ -54,7 +54,7 @@ public class LobbyStoreTests : LobbyTest
         Item(4).OnBuyClicked();
         Assert.Equal(new[] { Localization.Coin, Localization.Diamond, Localization.Coupon }.Select(c => string.Format(Localization.TipsNoEnoughMoney, c)), Tips);
         Assert.Null(Popup);
-        Assert.True(Idle(), HostApp.Show());
+        Idle();
         Assert.DoesNotContain(30005, Calls);
     }
 
@@ -68,9 +68,9 @@ public class LobbyStoreTests : LobbyTest
             string name = LocalResources.SkinTable.Get(skin).Name;
             Assert.Equal("ok", Run("tap " + name + ":StoreSkinItem.OnBuyClicked"));
             Run("tap BuySkinConfirmUI.OnConfirmedClicked");
-            Assert.True(HostApp.WaitUntil(() => Item(skin).m_OwnedState.activeSelf), HostApp.Show());
+            Until(() => Item(skin).m_OwnedState.activeSelf);
             Assert.Equal("ok", Run("tap " + name + ":StoreSkinItem.OnUseClicked"));
-            Assert.True(HostApp.WaitUntil(() => Item(skin).m_UsingState.activeSelf && Item(skin).m_IsHighlight), HostApp.Show());
+            Until(() => Item(skin).m_UsingState.activeSelf && Item(skin).m_IsHighlight);
             Assert.Equal(skin, Me.Skin);
             Assert.Equal(skin, LocalPlayerDatabase.PlayerInfo.currentSkin.skinID);
         }
@@ -93,12 +93,12 @@ public class LobbyStoreTests : LobbyTest
         OpenStore();
         Item(5).OnBuyClicked();
         Run("tap BuySkinConfirmUI.OnConfirmedClicked");
-        Assert.True(HostApp.WaitUntil(() => Item(5).m_OwnedState.activeSelf), HostApp.Show());
+        Until(() => Item(5).m_OwnedState.activeSelf);
         Assert.Matches(@"^\ds left$", Item(5).m_ExpiredTime.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Item(5).OnUseClicked();
-        Assert.True(HostApp.WaitUntil(() => Me.Skin == 5), HostApp.Show());
-        Assert.True(WaitBox(), HostApp.Show());
+        Until(() => Me.Skin == 5);
+        WaitBox();
         Assert.Equal(string.Format(Localization.MsgBoxSkinExpired, "Neon"), Box);
-        Assert.True(HostApp.WaitUntil(() => Me.Skin == 1 && LocalPlayerDatabase.PlayerInfo.currentSkin.skinID == 1), HostApp.Show());
+        Until(() => Me.Skin == 1 && LocalPlayerDatabase.PlayerInfo.currentSkin.skinID == 1);
     }
 }

@@ -25,12 +25,12 @@ public abstract class LobbyTest : GameTest
     protected void EnterLobby(bool closeNotice = true)
     {
         StartTo("Loading");
-        Assert.True(HostApp.WaitUntil(() => LocalPlayerDatabase.LoginInfo != null, 30), HostApp.Show());
+        Until(() => LocalPlayerDatabase.LoginInfo != null, 30);
         LocalPlayerDatabase.SetGuide(1);
-        Assert.True(HostApp.WaitUntil(() => ActiveScene == "Lobby", 30), HostApp.Show());
+        Until(() => ActiveScene == "Lobby", 30);
         if (closeNotice)
         {
-            Assert.True(HostApp.WaitUntil(() => Popup == "Notice", 10), HostApp.Show());
+            Until(() => Popup == "Notice", 10);
             HostApp.Step();
             Run("tap UIPopup.GoBack");
         }
@@ -75,17 +75,17 @@ public abstract class LobbyTest : GameTest
         get { return ((Queue<string>)typeof(UITipsBox).GetField("m_Messages", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UILobby.Current.m_TipsBox)).ToArray(); }
     }
 
-    protected static bool WaitTip(string tip, float timeout = 20) { return HostApp.WaitUntil(() => Tips.Contains(tip), timeout); }
+    protected static void WaitTip(string tip, float timeout = 20) { Until(() => Tips.Contains(tip), timeout); }
 
-    protected static bool WaitBox(float timeout = 20) { return HostApp.WaitUntil(() => Box != null, timeout); }
+    protected static void WaitBox(float timeout = 20) { Until(() => Box != null, timeout); }
 
     /// <summary>Waits until the game's request queue is idle (nothing queued, nothing in flight).</summary>
-    protected static bool Idle(float timeout = 20)
+    protected static void Idle(float timeout = 20)
     {
         var http = GameHttpManager.Inst;
         var queue = (System.Collections.ICollection)typeof(GameHttpManager).GetField("m_Requestings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(http);
         var busy = typeof(GameHttpManager).GetField("m_IsReLogining", BindingFlags.Instance | BindingFlags.NonPublic);
-        return HostApp.WaitUntil(() => { HostApp.Step(); return queue.Count == 0 && !(bool)busy.GetValue(http); }, timeout);
+        Until(() => { HostApp.Step(); return queue.Count == 0 && !(bool)busy.GetValue(http); }, timeout);
     }
 
     protected void GoTo(string page) { Assert.Equal("ok", Run("tap UILobby.GoToPage " + page)); }

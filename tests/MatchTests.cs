@@ -275,9 +275,8 @@ public class MatchTests : MatchTest
         Match.Bots = 1;
         Match.AutoBots = false;
         Match.BeanCount = 0;
-        Assert.True(Idle());
-        Assert.Equal("ok", Run("tap GameLobbyUI.OnStartGameClicked"));
-        Until(() => ActiveScene == "Game" && PlayerController.Inst != null && PlayerController.Inst.Snake.ID != 0, 60, "no snake");
+        Idle();
+        Play();
         lock (Match.Lock) MyRoom.Snakes.First(s => s.Id != MyID).Score = 100;
         Until(() => Popup == "GameOver", 200, "no game over");
         HostApp.Step();
@@ -309,7 +308,7 @@ public class MatchTests : MatchTest
         EnterLobby();
         AliceSpace();
         Run("tap MySpaceUI.OnClickWitness");   // Alice is in no match yet
-        Assert.True(WaitTip(LocalResources.ErrorTable.Get(GameServer.Err.NoPlayer).Error), HostApp.Show());
+        WaitTip(LocalResources.ErrorTable.Get(GameServer.Err.NoPlayer).Error);
         Run("tap UILobby.GoBack");
         Watch();
         Assert.True(GameRuntimeMP.WitnessMode);

@@ -52,7 +52,7 @@ public class StartTests : GameTest
         Assert.Null(LocalPlayerDatabase.LoginInfo);
 
         Assert.Equal("ok", Run("tap UIMessageBox.OnConfirm"));
-        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30), HostApp.Show());
+        Until(LoggedInAndLeftLoading, 30);
     }
 
     [Fact]
@@ -63,6 +63,6 @@ public class StartTests : GameTest
         Assert.True(HostApp.WaitUntil(() => UILobby.Current != null && UILobby.Current.CurrentPopup() != null, 30));
         Server.Settings.FailVersion = false;
         Assert.Equal("ok", Run("tap UIMessageBox.OnConfirm"));
-        Assert.True(HostApp.WaitUntil(LoggedInAndLeftLoading, 30), HostApp.Show());
+        Until(LoggedInAndLeftLoading, 30);
     }
 }

@@ -18,11 +18,6 @@ public class TutorialTests : LobbyTest
     static SlitherSP[] Computers { get { return Object.FindObjectsOfType<SlitherSP>().Where(s => s.GetComponent<PlayerController>() == null && !s.Body.Dying).ToArray(); } }
     static string Tip { get { var d = UILobby.Current.m_TipsDialog; return d.gameObject.activeSelf ? d.m_Text.text : null; } }
 
-    static void Until(System.Func<bool> condition, float timeout = 10, string what = "")
-    {
-        Assert.True(HostApp.WaitUntil(condition, timeout), what + "\n" + HostApp.Show());
-    }
-
     /// <summary>A first run: guest login, then the tutorial the loading scene picks, until the player lives.</summary>
     void Tutorial()
     {
@@ -30,11 +25,12 @@ public class TutorialTests : LobbyTest
         Until(() => SceneFsm.ActiveStateName == "Play" && PlayerController.Inst != null, 10, "no player");
     }
 
-    /// <summary>Clears the computer snakes away, so that only the case under test meets the player.</summary>
-    static void Alone()
+    /// <summary>Clears the computer snakes away but the first keep, so that only the case under test meets the player.</summary>
+    static SlitherSP Alone(int keep = 0)
     {
-        foreach (var s in Computers)
+        foreach (var s in Computers.Skip(keep))
             Object.DestroyImmediate(s.gameObject);
+        return Computers.FirstOrDefault();
     }
 
     [Fact]
@@ -103,9 +99,7 @@ public class TutorialTests : LobbyTest
     public void RunningIntoABodyKillsAndLeavesBeansAlongIt()
     {
         Tutorial();
-        var ai = Computers[0];
-        foreach (var s in Computers.Skip(1))
-            Object.DestroyImmediate(s.gameObject);
+        var ai = Alone(1);
         Player.Initialize(new Vector2(40, 20), Vector2.up);
         ai.Initialize(new Vector2(43, 21.5f), Vector2.right);
         Until(() => PlayerController.Inst.Body.Dying, 2);
@@ -121,9 +115,7 @@ public class TutorialTests : LobbyTest
     public void HeadOnTheThinnerDiesAndTheKillIsCounted()
     {
         Tutorial();
-        var ai = Computers[0];
-        foreach (var s in Computers.Skip(1))
-            Object.DestroyImmediate(s.gameObject);
+        var ai = Alone(1);
         Player.Initialize(new Vector2(40, 20), Vector2.up);
         InGameSceneSP.Inst.GenerateBean(new Vector2(40, 20.8f), 5);
         HostApp.Wait(0.3f);
