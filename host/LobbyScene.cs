@@ -208,13 +208,7 @@ namespace Host
             var preview = B.Root("SkinPreview").AddComponent<SkinPreview>();
             preview.m_Camera = B.Child<Camera>(preview.transform, "Camera");
             var snake = B.Go("Slither", preview.transform);
-            snake.AddComponent<Animator>();
-            var body = snake.AddComponent<SlitherBody>();
-            body.m_Head = B.Go("Head", snake.transform).transform;
-            B.Child<SpriteRenderer>(body.m_Head, "Sprite");
-            body.m_BodyObject = MeshObject(snake.transform, "Body");
-            body.m_GlowObject = MeshObject(snake.transform, "Glow");
-            B.Fill(body);
+            B.Fill(Snake<SlitherBody>(snake));
             preview.m_SlitherPreview = snake.AddComponent<SlitherPreview>();
         }
 
@@ -244,6 +238,18 @@ namespace Host
             f.textComponent = Label(f.transform, "Text");
             f.contentType = password ? InputField.ContentType.Password : InputField.ContentType.Standard;
             return f;
+        }
+
+        /// <summary>A snake's body on go: an animator, the head with its sprite, the body and glow meshes.</summary>
+        static T Snake<T>(GameObject go) where T : SlitherBody
+        {
+            go.AddComponent<Animator>();
+            var body = go.AddComponent<T>();
+            body.m_Head = B.Go("Head", go.transform).transform;
+            B.Go("Sprite", body.m_Head).AddComponent<SpriteRenderer>();
+            body.m_BodyObject = MeshObject(go.transform, "Body");
+            body.m_GlowObject = MeshObject(go.transform, "Glow");
+            return body;
         }
 
         static GameObject MeshObject(Transform parent, string name)
@@ -323,13 +329,19 @@ namespace Host
             var f = B.Go("FlowerButton", parent).AddComponent<FlowerButton>();
             B.Child<Button>(f.transform, "Button");
             f.m_FlowerConfirmUI = confirm;
-            // The floating "-cost" label, a prefab.
-            EngineHost.CreatingPrefabs = true;
-            f.m_CoinCost = B.Go("CoinCost", null);
-            B.Child<Text>(f.m_CoinCost.transform, "Text");
-            f.m_CoinCost.AddComponent<DestroyOnTime>();
-            EngineHost.CreatingPrefabs = false;
+            f.m_CoinCost = CoinCost();
             return f;
+        }
+
+        /// <summary>The floating "-cost" label, a prefab.</summary>
+        static GameObject CoinCost()
+        {
+            EngineHost.CreatingPrefabs = true;
+            var go = B.Go("CoinCost", null);
+            B.Child<Text>(go.transform, "Text");
+            go.AddComponent<DestroyOnTime>();
+            EngineHost.CreatingPrefabs = false;
+            return go;
         }
 
         static PlayerInfoUI Info(Transform parent)

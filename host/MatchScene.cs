@@ -28,22 +28,15 @@ namespace Host
             scene.m_SlitherContainer = B.Go("Slithers", sceneGo.transform).transform;
             scene.m_PlayerPrefab = SnakePrefab("Player", true);
             scene.m_OtherPrefab = SnakePrefab("Other", false);
-            Beans(B.Root("BeanManager"));
+            // The match's beans are worth 1 to 3, more when dropped by the dead.
+            Beans(B.Root("BeanManager"), AnimationCurve.Linear(0, 0.5f, 10, 2));
             B.Add<InGameReport>(B.Root("InGameReport"));
 
             var ui = InGameUIBuild.Create(B.Root("InGameCanvas"));
             var canvas = B.Root("MatchCanvas");
-            InGameUIBuild.ScreenRoot(canvas);
             scene.m_UI = ui.gameObject;
-            var lobby = Lobby(canvas);
-            Object.DestroyImmediate(lobby.m_Dimmer.gameObject);
-            lobby.m_Dimmer = InGameUIBuild.Stretch(B.Go("Dimmer", lobby.m_PopupContainer, false));
-            lobby.m_Dimmer.gameObject.AddComponent<Button>();
-            var tips = B.Go("WitnessTips", canvas.transform).AddComponent<UITipsBox>();
-            tips.m_TipsItemTemplate = B.Go("Tip", tips.transform, false);
-            tips.m_TipsItemTemplate.AddComponent<DestroyOnTime>();
-            B.Child<Text>(tips.m_TipsItemTemplate.transform, "Text").gameObject.AddComponent<Animator>();
-            scene.m_InGameWitnessTips = tips;
+            var lobby = InGameLobby(canvas);
+            scene.m_InGameWitnessTips = TipsBox(canvas.transform, "WitnessTips");
             MatchPanels(canvas, lobby, ui);
 
             var black = NewPopup(lobby, "Black");
@@ -89,27 +82,24 @@ namespace Host
             debug.m_Text = Label(B.Go("Panel", debug.transform, false).transform, "Text");
         }
 
+        /// <summary>The scene's main camera: orthographic, following the player.</summary>
         static Camera NewCamera(GameObject go)
         {
             go.tag = "MainCamera";
             var camera = go.AddComponent<Camera>();
             camera.orthographic = true;
+            camera.orthographicSize = 8;
             go.AddComponent<PlayerCamera>();
             return camera;
         }
 
-        /// <summary>A snake prefab: head (sprite), body and glow meshes, the node body and an animator.</summary>
+        /// <summary>A match snake prefab: SlitherMP on a node body, the player's with its controller.</summary>
         static SlitherMP SnakePrefab(string name, bool player)
         {
             EngineHost.CreatingPrefabs = true;
             var go = new GameObject(name);
-            go.AddComponent<Animator>();
             var snake = go.AddComponent<SlitherMP>();
-            var body = go.AddComponent<SlitherNodeBody>();
-            body.m_Head = B.Go("Head", go.transform).transform;
-            B.Go("Sprite", body.m_Head).AddComponent<SpriteRenderer>();
-            body.m_BodyObject = MeshObject(go.transform, "Body");
-            body.m_GlowObject = MeshObject(go.transform, "Glow");
+            var body = Snake<SlitherNodeBody>(go);
             body.m_LocalSimulation = player;
             if (player)
                 go.AddComponent<PlayerControllerMP>();
@@ -117,16 +107,29 @@ namespace Host
             return snake;
         }
 
-        static void Beans(GameObject go)
+        /// <summary>The bean field; valueScale sizes a bean by its value, whose range is the mode's.</summary>
+        static void Beans(GameObject go, AnimationCurve valueScale)
         {
             go.AddComponent<MeshFilter>();
             go.AddComponent<MeshRenderer>();
             var beans = go.AddComponent<BeanManager>();
-            beans.m_DevouredSpeed = beans.m_DevouredSpeedKill = AnimationCurve.Linear(0, 2, 1, 8);
-            beans.m_DevouredScale = beans.m_DevouredScaleKill = AnimationCurve.Linear(0, 1, 1, 0);
-            beans.m_ValueScale = AnimationCurve.Linear(0, 0.5f, 10, 2);
-            beans.m_RandomCircleRadius = AnimationCurve.Linear(0, 0, 1, 0.3f);
+            beans.m_ValueScale = valueScale;
+            beans.m_RandomCircleRadius = AnimationCurve.Linear(0, 0, 1, 0.1f);
             beans.m_RandomCirclePeriod = AnimationCurve.Linear(0, 1, 1, 3);
+            beans.m_DevouredSpeed = beans.m_DevouredSpeedKill = AnimationCurve.Linear(0, 2, 1, 10);
+            // Sampled at the share of the way still to go: full size when eaten, none at the head.
+            beans.m_DevouredScale = beans.m_DevouredScaleKill = AnimationCurve.Linear(0, 0, 1, 1);
+        }
+
+        /// <summary>A UILobby on a screen-sized in-game canvas, whose dimmer covers the screen and takes taps.</summary>
+        static UILobby InGameLobby(GameObject root)
+        {
+            InGameUIBuild.ScreenRoot(root);
+            var lobby = Lobby(root);
+            Object.DestroyImmediate(lobby.m_Dimmer.gameObject);
+            lobby.m_Dimmer = InGameUIBuild.Stretch(B.Go("Dimmer", lobby.m_PopupContainer, false));
+            lobby.m_Dimmer.gameObject.AddComponent<Button>();
+            return lobby;
         }
 
         /// <summary>The panels only the match has, along the top edge (the middle of the screen steers).</summary>
@@ -208,11 +211,7 @@ namespace Host
             voice.m_Volume = B.Go("Volume", voiceGo.transform).AddComponent<InGameVolume>();
             voice.m_Volume.m_GoList = Enumerable.Range(1, 4).Select(i => B.Go("Level" + i, voice.m_Volume.transform)).ToList();
             voice.m_StartRecordGO = MatchButton(voiceGo.transform, "Talk", 260, -40, voice.OnClickStartRecord).gameObject;
-            EngineHost.CreatingPrefabs = true;
-            voice.m_CoinCost = B.Go("CoinCost", null);
-            B.Child<Text>(voice.m_CoinCost.transform, "Text");
-            voice.m_CoinCost.AddComponent<DestroyOnTime>();
-            EngineHost.CreatingPrefabs = false;
+            voice.m_CoinCost = CoinCost();
             B.Fill(voice);
         }
 

@@ -82,14 +82,19 @@ namespace Host
             mb.m_Yes = Host.Build.Child<Text>(Host.Build.Go("ButtonYes", box.transform).transform, "Text");
             mb.m_No = Host.Build.Child<Text>(Host.Build.Go("ButtonNo", box.transform).transform, "Text");
             lobby.m_MessageBox = mb;
-            // Tips: a hidden item template that each tip copies and that removes itself after a while.
-            var tips = Host.Build.Go("TipsBox", root.transform).AddComponent<UITipsBox>();
+            lobby.m_TipsBox = TipsBox(root.transform, "TipsBox");
+            Host.Build.Fill(lobby);
+            return lobby;
+        }
+
+        /// <summary>Tips: a hidden item template that each tip copies and that removes itself after a while.</summary>
+        static UITipsBox TipsBox(Transform parent, string name)
+        {
+            var tips = Host.Build.Go(name, parent).AddComponent<UITipsBox>();
             tips.m_TipsItemTemplate = Host.Build.Go("Tip", tips.transform, false);
             tips.m_TipsItemTemplate.AddComponent<DestroyOnTime>();
             Host.Build.Child<Text>(tips.m_TipsItemTemplate.transform, "Text").gameObject.AddComponent<Animator>();
-            lobby.m_TipsBox = tips;
-            Host.Build.Fill(lobby);
-            return lobby;
+            return tips;
         }
 
         static void Loading()

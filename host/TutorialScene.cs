@@ -20,12 +20,7 @@ namespace Host
             var info = LocalResources.GuideTable != null ? LocalResources.GuideTable.FirstOrDefault(g => g.SceneName == scene) : null;
             int guideID = info != null ? info.Id : 0;
 
-            var cam = Host.Build.Root("Main Camera");
-            cam.tag = "MainCamera";
-            var camera = cam.AddComponent<Camera>();
-            camera.orthographic = true;
-            camera.orthographicSize = 8;
-            cam.AddComponent<PlayerCamera>();
+            var camera = NewCamera(Host.Build.Root("Main Camera"));
 
             var sceneRoot = Host.Build.Root("InGameScene");
             var sp = sceneRoot.AddComponent<InGameSceneSP>();
@@ -38,15 +33,8 @@ namespace Host
             sp.m_ScoreToLength = new AnimationCurve(new Keyframe(0, 6), new Keyframe(1, 6), new Keyframe(50, 40), new Keyframe(200, 100));
             var sceneFsm = sceneRoot.AddComponent<PlayMakerFSM>();
 
-            var beans = Host.Build.Root("BeanManager");
-            beans.AddComponent<MeshFilter>();
-            beans.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Sprites/Default"));
-            var bm = beans.AddComponent<BeanManager>();
-            bm.m_ValueScale = AnimationCurve.Linear(0, 0.5f, 1, 2);
-            bm.m_RandomCircleRadius = AnimationCurve.Linear(0, 0, 1, 0.1f);
-            bm.m_RandomCirclePeriod = AnimationCurve.Linear(0, 1, 1, 3);
-            bm.m_DevouredSpeed = bm.m_DevouredSpeedKill = AnimationCurve.Linear(0, 2, 1, 10);
-            bm.m_DevouredScale = bm.m_DevouredScaleKill = AnimationCurve.Linear(0, 0, 1, 1);
+            // The tutorial's beans are worth 0.2 to 0.3 each.
+            Beans(Host.Build.Root("BeanManager"), AnimationCurve.Linear(0, 0.5f, 1, 2));
 
             InGameUIBuild.Create(Host.Build.Root("InGameCanvas"));
             var lobby = TutorialLobby(Host.Build.Root("GuideCanvas"), sp);
@@ -169,11 +157,7 @@ namespace Host
         /// <summary>A UILobby for the tip dialog and the end screen (complete, reward, grade-up).</summary>
         static UILobby TutorialLobby(GameObject root, InGameSceneSP sp)
         {
-            InGameUIBuild.ScreenRoot(root);
-            var lobby = Lobby(root);
-            Object.DestroyImmediate(lobby.m_Dimmer.gameObject);
-            lobby.m_Dimmer = InGameUIBuild.Stretch(Host.Build.Go("Dimmer", lobby.m_PopupContainer, false));
-            lobby.m_Dimmer.gameObject.AddComponent<Button>();
+            var lobby = InGameLobby(root);
 
             var tips = Host.Build.Go("TipsDialog", root.transform, false);
             tips.AddComponent<CanvasGroup>();
@@ -197,7 +181,7 @@ namespace Host
             over.m_RewardParams.m_CoinNum = Host.Build.Child<Text>(over.m_RewardParams.m_Coin.transform, "Num");
             over.m_RewardParams.m_DiamondNum = Host.Build.Child<Text>(over.m_RewardParams.m_Diamond.transform, "Num");
             over.m_GradeUp = Host.Build.Go("GradeUp", over.transform);
-            over.m_GradeUpParams = new InGameOverGuideUI.GradeUpParams { m_OldGrade = TutorialGrade(over.m_GradeUp.transform, "Old"), m_NewGrade = TutorialGrade(over.m_GradeUp.transform, "New") };
+            over.m_GradeUpParams = new InGameOverGuideUI.GradeUpParams { m_OldGrade = Grade(over.m_GradeUp.transform, "Old"), m_NewGrade = Grade(over.m_GradeUp.transform, "New") };
             over.m_ContinueButton = Host.Build.Child<Button>(over.transform, "Continue");
             over.m_ContinueButton.onClick.AddListener(over.OnContinueClicked);
             over.m_GradeGuideID = 2;
@@ -206,13 +190,6 @@ namespace Host
             // The scene's OnGameEnd opens the end screen.
             sp.OnGameEnd.AddListener(() => over.gameObject.SetActive(true));
             return lobby;
-        }
-
-        static GradeItem TutorialGrade(Transform parent, string name)
-        {
-            var item = Host.Build.Go(name, parent).AddComponent<GradeItem>();
-            item.m_GradeName = Host.Build.Child<Text>(item.transform, "Name");
-            return item;
         }
 
         /// <summary>
@@ -238,26 +215,11 @@ namespace Host
         static GameObject TutorialSnake(string name)
         {
             var go = new GameObject(name);
-            go.AddComponent<Animator>();
-            var body = go.AddComponent<SlitherNodeBody>();
+            var body = Snake<SlitherNodeBody>(go);
             body.m_SkinID = 1;
             // The body is simulated here, not received: it is drawn where it is, with no easing.
             body.m_LinearInterpolation = body.m_AngularInterpolation = 0;
-            body.m_Head = new GameObject("Head").transform;
-            body.m_Head.SetParent(go.transform, false);
-            new GameObject("Sprite").AddComponent<SpriteRenderer>().transform.SetParent(body.m_Head, false);
-            body.m_BodyObject = TutorialMesh("Body", go.transform);
-            body.m_GlowObject = TutorialMesh("Glow", go.transform);
             go.AddComponent<SlitherSP>();
-            return go;
-        }
-
-        static GameObject TutorialMesh(string name, Transform parent)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Sprites/Default"));
             return go;
         }
 
