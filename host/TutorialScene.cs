@@ -71,8 +71,9 @@ namespace Host
                 new InitializeSlithersInSceneSP { initialCount = 8, skinIds = skins, radius = 25f, slitherPrefab = new FsmGameObject { Value = s_ComputerPrefab } });
             // The new snakes join the scene's list and take their bounds over the next frames.
             fsm.AddState("Settle", new Wait { time = 0.2f });
+            // The player spawns clear of the computer snakes by more than they close in a few seconds, and away from the edge.
             fsm.AddState("Spawn",
-                new FindPlayerBestFitPositionSP { optimalPosition = center, bestFitSpace = 4f, store = spawn },
+                new FindPlayerBestFitPositionSP { optimalPosition = center, bestFitSpace = 12f, safeBorderFactor = 0.7f, tryLimitCount = 12, store = spawn },
                 new CreateSlitherSP { center = spawn, randomRotationMax = 360f, slitherPrefab = new FsmGameObject { Value = s_PlayerPrefab } },
                 new SendEvent { target = guide, eventName = "PLAYER SPAWNED" });
             fsm.AddState("Play", live);
