@@ -144,8 +144,8 @@ namespace Host
         /// <summary>
         /// The component of that type that a touch reaches: active, and inside the open popup when the scene's
         /// UILobby has one (its dimmer covers the rest; the lobby itself takes the dimmer's and back button's
-        /// taps). The topmost one when several are reachable; "Name:Type" picks the one whose object has that
-        /// name or that shows that text (a list row: a skin's name, a player's name).
+        /// taps). The topmost one when several are reachable; "Name:Type" picks the one on the object of that
+        /// name or showing that text, or else in the nearest row that does (a skin's name, a player's name).
         /// </summary>
         public static Component Find(string typeName)
         {
@@ -155,9 +155,19 @@ namespace Host
             if (t == null)
                 return null;
             var popup = UILobby.Current == null ? null : UILobby.Current.CurrentPopup();
-            return UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().LastOrDefault(c => c.gameObject.activeInHierarchy
-                && (popup == null || c == UILobby.Current || Under(c.transform, popup.transform))
-                && (name == null || c.gameObject.name == name || c.GetComponentsInChildren<Text>().Any(x => x.text == name)));
+            var reached = UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().Where(c => c.gameObject.activeInHierarchy
+                && (popup == null || c == UILobby.Current || Under(c.transform, popup.transform))).ToList();
+            int nearest = reached.Select(c => Levels(c.transform, name)).DefaultIfEmpty(int.MaxValue).Min();
+            return nearest == int.MaxValue ? null : reached.Last(c => Levels(c.transform, name) == nearest);
+        }
+
+        /// <summary>How far up from t the first object is that has that name or shows that text (0 for no name).</summary>
+        static int Levels(Transform t, string name)
+        {
+            for (int levels = 0; t != null; t = t.parent, levels++)
+                if (name == null || t.name == name || t.GetComponentsInChildren<Text>().Any(x => x.text == name))
+                    return levels;
+            return int.MaxValue;
         }
 
         static bool Under(Transform t, Transform parent)

@@ -45,7 +45,7 @@ public class LobbySocialTests : LobbyTest
         Run("type SocialViewUI.m_SearchAccountName Ali");
         Run("tap SocialViewUI.OnClickSearch");
         Until(() => Column(View(FollowType.SEARCH).m_Content, "Name").SequenceEqual(new[] { "Alice" }));
-        Run("tap FollowStateItem.OnFollowClicked");
+        Run("tap Alice:FollowStateItem.OnFollowClicked");
         WaitTip(string.Format(Localization.TipsFollowSuccess, "Alice"));
     }
 
