@@ -13,7 +13,6 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f, fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public int cullingMask = -1;
         public RenderTexture targetTexture;
         float m_Aspect = -1f;
@@ -43,7 +42,7 @@ namespace UnityEngine
         {
             orthographic = other.orthographic; orthographicSize = other.orthographicSize; fieldOfView = other.fieldOfView;
             nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; depth = other.depth;
-            clearFlags = other.clearFlags; backgroundColor = other.backgroundColor; cullingMask = other.cullingMask;
+            clearFlags = other.clearFlags; cullingMask = other.cullingMask;
             targetTexture = other.targetTexture; m_Aspect = other.m_Aspect;
             transform.position = other.transform.position; transform.rotation = other.transform.rotation;
         }
@@ -63,12 +62,6 @@ namespace UnityEngine
             float z = Dot(d, t.forward), hw, hh; Half(z, out hw, out hh);
             if (hw == 0 || hh == 0) return new Vector3(0.5f, 0.5f, z);
             return new Vector3(Dot(d, t.right) / (2 * hw) + 0.5f, Dot(d, t.up) / (2 * hh) + 0.5f, z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 v)
-        {
-            var t = transform; float hw, hh; Half(v.z, out hw, out hh);
-            return t.position + t.right * ((v.x - 0.5f) * 2 * hw) + t.up * ((v.y - 0.5f) * 2 * hh) + t.forward * v.z;
         }
     }
 }

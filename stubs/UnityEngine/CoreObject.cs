@@ -95,7 +95,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public Transform transform { get { return (Transform)m_Components[0]; } }
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
-        public bool CompareTag(string tag) { return m_Tag == tag; }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -167,7 +166,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject != null ? m_GameObject.transform : null; } }
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-        public bool CompareTag(string tag) { return m_GameObject.CompareTag(tag); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
@@ -202,14 +200,10 @@ namespace UnityEngine
             }
             return Life.StartRoutine(this, routine);
         }
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) Life.EndRoutine(routine); }
-        public void StopCoroutine(IEnumerator routine) { Life.StopRoutines(this, routine); }
 
         public void Invoke(string methodName, float time) { Life.AddInvoke(this, methodName, time, -1f); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Life.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke() { Life.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Life.CancelInvoke(this, methodName); }
-        public bool IsInvoking() { return Life.Invokes.Any(i => !i.Dead && i.Owner == (object)this); }
-        public bool IsInvoking(string methodName) { return Life.Invokes.Any(i => !i.Dead && i.Owner == (object)this && i.Name == methodName); }
     }
 }

@@ -97,12 +97,8 @@ namespace UnityEngine
 
     public struct Keyframe
     {
-        public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0, 0) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-        }
+        public float time, value;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
     // Evaluated linearly between keys, clamped to the first and last key.
@@ -134,16 +130,13 @@ namespace UnityEngine
         }
     }
 
-    // Xorshift128; the host or a test seeds it through seed / InitState, EngineHost.Reset reseeds it.
+    // Xorshift128; the host or a test seeds it through InitState, EngineHost.Reset reseeds it.
     public static class Random
     {
         static uint s_X, s_Y, s_Z, s_W;
-        static int s_Seed;
         static Random() { InitState(Environment.TickCount); }
-        public static int seed { get { return s_Seed; } set { InitState(value); } }
         public static void InitState(int seed)
         {
-            s_Seed = seed;
             s_X = (uint)seed; s_Y = s_X * 1812433253u + 1u; s_Z = s_Y * 1812433253u + 1u; s_W = s_Z * 1812433253u + 1u;
         }
         static uint Next()

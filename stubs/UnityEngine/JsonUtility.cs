@@ -1,4 +1,4 @@
-// Engine stand-in: JsonUtility with the engine's rules (public and [SerializeField] fields, [Serializable] nested types,
+// Engine stand-in: JsonUtility.FromJson with the engine's rules (public and [SerializeField] fields, [Serializable] nested types,
 // arrays and List<T>; no properties, no dictionaries), over System.Text.Json.Nodes.
 using System;
 using System.Collections;
@@ -23,7 +23,7 @@ namespace UnityEngine
             return o;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json)) return;
             JsonNode n;
@@ -32,13 +32,6 @@ namespace UnityEngine
             var obj = n as JsonObject;
             if (obj == null) throw new ArgumentException("JSON must represent an object type.");
             ReadObject(obj, objectToOverwrite, 0);
-        }
-
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            return Write(obj, obj.GetType(), 0).ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint });
         }
 
         static object Create(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true); }
@@ -141,28 +134,5 @@ namespace UnityEngine
 
         static string Scalar(JsonValue jv) { string s; return jv.TryGetValue(out s) ? s : jv.ToJsonString(); }
         static object Default(Type t) { return t == typeof(string) ? "" : Create(t); }
-
-        static JsonNode Write(object o, Type t, int depth)
-        {
-            if (t == typeof(string)) return JsonValue.Create((string)o ?? "");
-            if (t.IsEnum) return JsonValue.Create(Convert.ToInt64(o));
-            if (t == typeof(bool)) return JsonValue.Create((bool)o);
-            if (t == typeof(float)) return JsonValue.Create((float)o);
-            if (t == typeof(double)) return JsonValue.Create((double)o);
-            if (t == typeof(char)) return JsonValue.Create(((char)o).ToString());
-            if (t.IsPrimitive || t == typeof(decimal)) return JsonNode.Parse(Convert.ToString(o, CultureInfo.InvariantCulture));
-            var el = ElementType(t);
-            if (el != null)
-            {
-                var arr = new JsonArray();
-                if (o != null) foreach (var x in (IEnumerable)o) arr.Add(Write(x ?? Default(el), el, depth + 1));
-                return arr;
-            }
-            var obj = new JsonObject();
-            if (depth > 10) return obj;
-            if (o == null) o = Create(t);
-            foreach (var f in Fields(t)) obj[f.Name] = Write(f.GetValue(o), f.FieldType, depth + 1);
-            return obj;
-        }
     }
 }

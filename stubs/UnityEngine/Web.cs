@@ -232,7 +232,6 @@ namespace UnityEngine.Experimental.Networking
         public UploadHandler uploadHandler { get; set; }
         public bool useHttpContinue { get; set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -261,7 +260,6 @@ namespace UnityEngine.Experimental.Networking
                         { req.Content.Headers.Remove(h.Key); req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value); }
                     using (var resp = await WebCore.Http.SendAsync(req))
                     {
-                        responseCode = (long)resp.StatusCode;
                         var body = await resp.Content.ReadAsByteArrayAsync();
                         if (downloadHandler != null) downloadHandler.m_Data = body;
                     }

@@ -121,8 +121,6 @@ namespace UnityEngine.UI
             if (captionText != null) captionText.text = d.text ?? "";
         }
 
-        public void AddOptions(List<string> opts) { foreach (var o in opts) m_Options.Add(new OptionData(o)); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> opts) { m_Options.AddRange(opts); RefreshShownValue(); }
         public void Show() { }
         public void Hide() { }
     }
