@@ -155,10 +155,21 @@ namespace Host
             if (t == null)
                 return null;
             var popup = UILobby.Current == null ? null : UILobby.Current.CurrentPopup();
-            var reached = UnityEngine.Object.FindObjectsOfType(t).OfType<Component>().Where(c => c.gameObject.activeInHierarchy
-                && (popup == null || c == UILobby.Current || Under(c.transform, popup.transform))).ToList();
-            int nearest = reached.Select(c => Levels(c.transform, name)).DefaultIfEmpty(int.MaxValue).Min();
-            return nearest == int.MaxValue ? null : reached.Last(c => Levels(c.transform, name) == nearest);
+            // The nearest match; the topmost (last) among equally near ones.
+            Component found = null;
+            int nearest = int.MaxValue;
+            foreach (var c in UnityEngine.Object.FindObjectsOfType(t).OfType<Component>())
+            {
+                if (!c.gameObject.activeInHierarchy || popup != null && c != UILobby.Current && !Under(c.transform, popup.transform))
+                    continue;
+                int levels = Levels(c.transform, name);
+                if (levels <= nearest && levels != int.MaxValue)
+                {
+                    found = c;
+                    nearest = levels;
+                }
+            }
+            return found;
         }
 
         /// <summary>How far up from t the first object is that has that name or shows that text (0 for no name).</summary>
