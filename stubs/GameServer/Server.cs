@@ -51,8 +51,7 @@ namespace GameServer
         public string HttpBase { get { return "http://127.0.0.1:" + HttpPort; } }
 
         TcpListener m_Listener;
-        byte[] m_Bundle;
-        string m_BundleHash;
+        readonly Dictionary<string, KeyValuePair<byte[], string>> m_Bundles = new Dictionary<string, KeyValuePair<byte[], string>>();   // name -> bytes, hash
         int m_BundlePad;
         static readonly DateTimeOffset Stamp = new DateTimeOffset(2016, 1, 1, 0, 0, 0, TimeSpan.Zero);
         static readonly string[][] Regions = { new[] { "110000", "Beijing" }, new[] { "310000", "Shanghai" }, new[] { "440000", "Guangdong" }, new[] { "330000", "Zhejiang" } };
@@ -119,7 +118,7 @@ namespace GameServer
             lock (this)
             {
                 Store = new Store(this);
-                m_Bundle = null;
+                m_Bundles.Clear();
             }
             Match.Reset();
         }
@@ -262,11 +261,11 @@ namespace GameServer
                         "    <bundleVersionCode>" + Settings.VersionCode + "</bundleVersionCode>\n    <updateURL>" + HttpBase + "/update</updateURL>\n" +
                         "    <assetBundlesURL>" + HttpBase + "/bundles/bundles</assetBundlesURL>\n  </app>\n</versions>\n", "text/xml; charset=utf-8");
                 case "/bundles/bundles":
-                    byte[] b = Bundle(), art = Bundle("resources");
-                    return new Response(JsonSerializer.Serialize(new { bundles = new[] { new { name = "tables", size = b.Length, hash = m_BundleHash }, new { name = "resources", size = art.Length, hash = Convert.ToHexString(MD5.HashData(art)).ToLowerInvariant() } } }), "application/json");
+                    var bundles = new[] { "tables", "resources" }.Select(n => { var b = Bundle(n); return new { name = n, size = b.Key.Length, hash = b.Value }; }).ToArray();
+                    return new Response(JsonSerializer.Serialize(new { bundles }), "application/json");
                 case "/bundles/tables":
                 case "/bundles/resources":
-                    return new Response(200, "application/octet-stream", Bundle(r.Path.Substring("/bundles/".Length)));
+                    return new Response(200, "application/octet-stream", Bundle(r.Path.Substring("/bundles/".Length)).Key);
                 case "/service/getIpInfo.php":
                     // The region service: a region per address, from the ids RegionMap.csv names.
                     IPAddress a;
@@ -320,15 +319,19 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A bundle in the engine stand-in's format (a ZIP): "tables" of the CSV files (with its hash kept), or
+        /// A bundle in the engine stand-in's format (a ZIP) and its hash, built once: "tables" of the CSV files, or
         /// "resources" of the blank art and music in the Art folder beside the tables.
         /// </summary>
-        byte[] Bundle(string name = "tables")
+        KeyValuePair<byte[], string> Bundle(string name)
         {
             lock (this)
             {
+                if (m_BundlePad != Settings.BundlePadBytes)
+                    m_Bundles.Clear();
+                KeyValuePair<byte[], string> built;
+                if (m_Bundles.TryGetValue(name, out built))
+                    return built;
                 bool tables = name == "tables";
-                if (tables && m_Bundle != null && m_BundlePad == Settings.BundlePadBytes) return m_Bundle;
                 var ms = new MemoryStream();
                 using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
                 {
@@ -339,11 +342,9 @@ namespace GameServer
                     if (tables && Settings.BundlePadBytes > 0)
                         Add(zip, "padding.bin", new byte[Settings.BundlePadBytes], CompressionLevel.NoCompression);
                 }
-                if (!tables) return ms.ToArray();
-                m_Bundle = ms.ToArray();
                 m_BundlePad = Settings.BundlePadBytes;
-                m_BundleHash = Convert.ToHexString(MD5.HashData(m_Bundle)).ToLowerInvariant();
-                return m_Bundle;
+                var bytes = ms.ToArray();
+                return m_Bundles[name] = new KeyValuePair<byte[], string>(bytes, Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant());
             }
         }
 
