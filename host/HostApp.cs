@@ -154,13 +154,12 @@ namespace Host
             var t = GameType(typeName.Substring(colon + 1));
             if (t == null)
                 return null;
-            var popup = UILobby.Current == null ? null : UILobby.Current.CurrentPopup();
             // The nearest match; the topmost (last) among equally near ones.
             Component found = null;
             int nearest = int.MaxValue;
             foreach (var c in UnityEngine.Object.FindObjectsOfType(t).OfType<Component>())
             {
-                if (!c.gameObject.activeInHierarchy || popup != null && c != UILobby.Current && !Under(c.transform, popup.transform))
+                if (!Reachable(c))
                     continue;
                 int levels = Levels(c.transform, name);
                 if (levels <= nearest && levels != int.MaxValue)
@@ -179,6 +178,13 @@ namespace Host
                 if (name == null || t.name == name || t.GetComponentsInChildren<Text>().Any(x => x.text == name))
                     return levels;
             return int.MaxValue;
+        }
+
+        /// <summary>Active, and inside the open popup when there is one (the UILobby itself takes the dimmer's taps).</summary>
+        static bool Reachable(Component c)
+        {
+            var popup = UILobby.Current == null ? null : UILobby.Current.CurrentPopup();
+            return c.gameObject.activeInHierarchy && (popup == null || c == UILobby.Current || Under(c.transform, popup.transform));
         }
 
         static bool Under(Transform t, Transform parent)
@@ -243,6 +249,9 @@ namespace Host
             if (f == null)
                 return "no field " + target;
             var value = f.GetValue(comp);
+            // The field itself must be where a finger reaches, not only the component that holds it.
+            if (value is Component && !Reachable((Component)value))
+                return "no active " + target;
             var field = value as InputField;
             if (field != null)
             {

@@ -84,11 +84,16 @@ public class LobbyHomeTests : LobbyTest
     public void ARandomNicknameIsKeptForNextTime()
     {
         EnterLobby();
-        Run("type GameLobbyUI.m_NameField x");
+        Assert.Equal("ok", Run("type GameLobbyUI.m_NameField x"));
         Run("tap GameLobbyUI.RandomName");
         string name = Find<GameLobbyUI>().m_NameField.text;
         Assert.Contains(LocalResources.RandomNameTable, n => n.Name == name);
         Assert.Equal(name, PlayerPrefs.GetString("LastNickName"));
+        // With the store page open, the home's field and the other pages are out of a finger's reach.
+        GoTo("StorePage");
+        Assert.Equal("no active GameLobbyUI.m_NameField", Run("type GameLobbyUI.m_NameField Ghost"));
+        Assert.Equal("no active MyPhotoUI", Run("tap MyPhotoUI.OnAddPhotoClicked"));
+        Assert.Equal(name, Find<GameLobbyUI>().m_NameField.text);
     }
 
     void UploadPhoto()

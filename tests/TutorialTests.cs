@@ -185,8 +185,11 @@ public class TutorialTests : LobbyTest
         var tags = Object.FindObjectsOfType<InGameNameItem>().Where(t => t.gameObject.activeInHierarchy).ToArray();
         var tag = tags.Single(t => t.GetName() == ai.Name);
         var rect = tag.transform.parent.GetComponent<RectTransform>().rect;
-        Vector2 view = Camera.main.WorldToViewportPoint(ai.Body.m_Head.position);
-        Assert.InRange(tag.GetComponent<RectTransform>().anchoredPosition.x - (rect.xMin + view.x * rect.width), -10, 10);
+        System.Func<float> headX = () => rect.xMin + Camera.main.WorldToViewportPoint(ai.Body.m_Head.position).x * rect.width;
+        // The tag is placed once a frame, before or after the head, the camera and its zoom make that frame's move.
+        float before = headX();
+        HostApp.Step();
+        Assert.InRange(tag.GetComponent<RectTransform>().anchoredPosition.x, Mathf.Min(before, headX()) - 1, Mathf.Max(before, headX()) + 1);
         Assert.Equal(1, tag.GetComponent<CanvasGroup>().alpha);
         HostApp.Wait(4.5f);
         Assert.Contains(tags, t => t.GetName() == Player.Name && t.GetComponent<CanvasGroup>().alpha == 0);
