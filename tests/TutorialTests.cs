@@ -189,7 +189,8 @@ public class TutorialTests : LobbyTest
         // The tag is placed once a frame, before or after the head, the camera and its zoom make that frame's move.
         float before = headX();
         HostApp.Step();
-        Assert.InRange(tag.GetComponent<RectTransform>().anchoredPosition.x, Mathf.Min(before, headX()) - 1, Mathf.Max(before, headX()) + 1);
+        float after = headX();
+        Assert.InRange(tag.GetComponent<RectTransform>().anchoredPosition.x, Mathf.Min(before, after) - 1, Mathf.Max(before, after) + 1);
         Assert.Equal(1, tag.GetComponent<CanvasGroup>().alpha);
         HostApp.Wait(4.5f);
         Assert.Contains(tags, t => t.GetName() == Player.Name && t.GetComponent<CanvasGroup>().alpha == 0);
