@@ -77,7 +77,8 @@ public class LobbyHomeTests : LobbyTest
         LocalPlayerDatabase.PlayerInfo.serverOverDayTimeStamp = UtcTimeStamp.Now - 10;
         HostApp.Wait(6);
         Idle();
-        Assert.Equal(new[] { 30002, 30004, 30012, 30046 }, Calls.Where(c => c != 30031).Distinct().OrderBy(c => c));
+        // The heartbeat (30030) and the module status (30031) come on their own timers, whatever the day.
+        Assert.Equal(new[] { 30002, 30004, 30012, 30046 }, Calls.Where(c => c != 30030 && c != 30031).Distinct().OrderBy(c => c));
     }
 
     [Fact]
