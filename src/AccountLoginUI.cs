@@ -43,8 +43,7 @@ public class AccountLoginUI : MonoBehaviour {
             return;
         }
 
-        // Sends the untrimmed text, although the length was checked on the trimmed text.
-        LocalPlayerDatabase.PlatformPhoneAuthCode(m_Phone.text, GameMessages.PhoneAuthCodeReason.Login, () =>
+        LocalPlayerDatabase.PlatformPhoneAuthCode(phone, GameMessages.PhoneAuthCodeReason.Login, () =>
         {
             UILobby.Current.ShowTips(Localization.TipsPhoneAuthCodeSent);
         });

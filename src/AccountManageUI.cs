@@ -78,8 +78,8 @@ public class AccountManageUI : MonoBehaviour {
         }
 
         m_RedPointAccount.gameObject.SetActive(false);
-        // The red point shows only for guests whose rank has reached the configured limit.
-        if (LocalPlayerDatabase.LoginPlatformID == GameMessages.PlatformID.Tourist && LocalPlayerDatabase.PlayerInfo.gradeRank >= LocalPlayerDatabase.Settings.redPointAccountGradeLimit)
+        // The red point shows only for guests whose grade has reached the configured limit.
+        if (LocalPlayerDatabase.LoginPlatformID == GameMessages.PlatformID.Tourist && LocalPlayerDatabase.PlayerInfo.publicInfo.grade >= LocalPlayerDatabase.Settings.redPointAccountGradeLimit)
         {
             m_RedPointAccount.gameObject.SetActive(true);
         }
@@ -181,8 +181,13 @@ public class AccountManageUI : MonoBehaviour {
     {         
         if (LocalPlayerDatabase.LoginPlatformID != GameMessages.PlatformID.Tourist)
         {
-            // int.Parse throws on empty or non-numeric age text.
-            int tmpAge = int.Parse(m_Age.text);
+            int tmpAge;
+            if (!int.TryParse(m_Age.text, out tmpAge))
+            {
+                // Empty or non-numeric age text keeps the current age and shows it again.
+                tmpAge = age;
+                m_Age.text = age.ToString();
+            }
             int tmpSex = m_ToggleMale.isOn ? 0 : 1;
 
             if (tmpAge != age || tmpSex != sex)
@@ -222,7 +227,7 @@ public class AccountManageUI : MonoBehaviour {
             return;
         }
 
-        LocalPlayerDatabase.PlatformPhoneAuthCode(m_Phone.text, GameMessages.PhoneAuthCodeReason.Register, () =>
+        LocalPlayerDatabase.PlatformPhoneAuthCode(phone, GameMessages.PhoneAuthCodeReason.Register, () =>
         {
             UILobby.Current.ShowTips(Localization.TipsPhoneAuthCodeSent);
             m_AuthCodeButton.GetComponent<Button>().interactable = false;

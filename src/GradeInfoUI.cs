@@ -56,7 +56,8 @@ public class GradeInfoUI : MonoBehaviour
             if (m_GradeTitle != null && m_NextButton != null && m_PreButton != null)
             {
                 m_GradeTitle.text = string.Format(Localization.CurrentRankFormat);
-                m_NextButton.SetActive(true);
+                // The highest rank has no next rank to show.
+                m_NextButton.SetActive(LocalResources.GradeTable.Find(currentGrade + grade.Star[1] + 1) != null);
                 m_PreButton.SetActive(false);
 
             }

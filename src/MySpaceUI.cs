@@ -117,7 +117,7 @@ public class MySpaceUI : MonoBehaviour
                 m_RedPointAccount.gameObject.SetActive(false);
                 // Checked against the local player's login and grade even on another player's
                 // page.
-                if((LocalPlayerDatabase.LoginPlatformID == 0) && (LocalPlayerDatabase.PlayerInfo.gradeRank >= LocalPlayerDatabase.Settings.redPointAccountGradeLimit))
+                if((LocalPlayerDatabase.LoginPlatformID == 0) && (LocalPlayerDatabase.PlayerInfo.publicInfo.grade >= LocalPlayerDatabase.Settings.redPointAccountGradeLimit))
                 {
                     m_RedPointAccount.gameObject.SetActive(true);
                 }
@@ -136,6 +136,9 @@ public class MySpaceUI : MonoBehaviour
             var req = new GameMessages.HttpRequestRelationCount();
             req.requestRoleID = m_OtherPlayerID;
             GameHttpManager.Inst.Send<GameMessages.HttpResponseRelationCount>(req, (rsp) => {
+                // Counts that come back after the page switched to another player are dropped.
+                if (req.requestRoleID != m_OtherPlayerID)
+                    return;
                 m_OtherPlayerInfo.fansNum = rsp.fansNum;
                 m_OtherPlayerInfo.followNum = rsp.followNum;
                 m_OtherPlayerInfo.flowerTotalNum = rsp.flowerTotalNum;

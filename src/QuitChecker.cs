@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Needs m_QuitCount presses, but the exit fires on any second press within m_TimeInterval, and the
-/// counter resets after that window.
+/// Exits on the m_QuitCount-th press within m_TimeInterval of the first; the counter resets after
+/// that window.
 /// </summary>
 public class QuitChecker : MonoBehaviour
 {
@@ -26,7 +26,7 @@ public class QuitChecker : MonoBehaviour
                 UILobby.Current.ShowTips(Localization.TipsQuit, 1.0f);
                 mStartTime = Time.time;
             }
-            else if (mPressCount > 1)
+            else if (mPressCount >= m_QuitCount)
             {
                 OppoAdapter.Exit(); 
                 mPressCount = 0;

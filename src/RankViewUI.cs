@@ -108,7 +108,12 @@ public class RankViewUI : UIEventListener
         request.startID = startRank;
         request.endID = endRank;
         m_IsRequestRankRunning = true;
-        GameHttpManager.Inst.Send(request, OnHttpRanks);
+        GameHttpManager.Inst.Send<GameMessages.HttpResponseRanks>(request, (rsp) =>
+        {
+            // A page that no longer starts where the list ends was asked for before ClearItems.
+            if (startRank == otherItems.Count)
+                OnHttpRanks(rsp);
+        });
     }
 
     void InitializeComponents()

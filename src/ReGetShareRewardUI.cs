@@ -31,10 +31,9 @@ public class ReGetShareRewardUI : MonoBehaviour
         }
 
         GameMessages.HttpRequestReGetShareReward request = new GameMessages.HttpRequestReGetShareReward();
-        // The request takes the untrimmed field text, not the trimmed values that were validated
-        // above.
-        request.otherAccount = m_OtherAccountName.text;
-        request.otherPhone = m_OtherPhone.text;
+        // The request takes the trimmed values that were validated above.
+        request.otherAccount = otherAccountName;
+        request.otherPhone = otherPhone;
 
         GameHttpManager.Inst.Send(request, OnHttpReGetShareReward);
     }

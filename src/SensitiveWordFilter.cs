@@ -17,19 +17,20 @@ public class SensitiveWordFilter : MonoBehaviour
 
     /// <summary>
     /// Assigning text inside onValueChanged sets the field again. The result is already filtered,
-    /// so a second pass produces no further changes. The caret is moved to the end because the text
-    /// length may have changed.
+    /// so a second pass produces no further changes. The caret keeps its place, moved by as much as
+    /// the text length changed.
     /// </summary>
     void FilterWord(string input)
     {
+        int caret = m_Field.caretPosition;
         m_Field.text = ReplaceSensitiveWords(input);
-        m_Field.caretPosition = m_Field.text.Length;
+        m_Field.caretPosition = Mathf.Clamp(caret + m_Field.text.Length - input.Length, 0, m_Field.text.Length);
     }
 
     string ReplaceSensitiveWords(string input)
     {
-        // Trimming on every keystroke means a trailing space the user types is removed at once.
-        input = input.Trim();
+        // Only leading spaces are trimmed, so a space typed after a word stays.
+        input = input.TrimStart();
         for (int i = 0; i < LocalResources.SensitiveWordTable.Count; i++)
         {
             string sensitiveWord = LocalResources.SensitiveWordTable[i].Name.Trim();

@@ -38,6 +38,13 @@ public class StoreSkinItem : MonoBehaviour
         m_SelectableButton = GetComponent<UISelectableButton>();
     }
 
+    private void OnDestroy()
+    {
+        // The preview target is released with its item.
+        m_PreviewTarget.Release();
+        Destroy(m_PreviewTarget);
+    }
+
     private void Update()
     {
         bool isSkinOwned = m_OwnedState.activeSelf || m_UsingState.activeSelf;

@@ -175,11 +175,36 @@ public class LobbyAccountTests : LobbyTest
         OpenAccount();
         AddAccount("Alice", "secret1");
         Until(() => Popup == null && Find<AccountManageUI>().m_ToggleFemale.isOn && Find<AccountManageUI>().m_Age.text == "22");
-        Assert.Equal("ok", Run("type AccountManageUI.m_Age 30"));
+        // An emptied age keeps the current one.
+        Assert.Equal("ok", Run("type AccountManageUI.m_Age "));
         Assert.Equal("ok", Run("tap ToggleMale:Toggle.set_isOn True"));
+        Until(() => LocalPlayerDatabase.PlayerInfo.publicInfo.sex == 0);
+        Assert.Equal(22, Named("Alice").Age);
+        Assert.Equal("22", Find<AccountManageUI>().m_Age.text);
+        Assert.Equal("ok", Run("type AccountManageUI.m_Age 30"));
+        Assert.Equal("ok", Run("tap ToggleFemale:Toggle.set_isOn True"));
         Until(() => LocalPlayerDatabase.PlayerInfo.publicInfo.age == 30);
-        Assert.Equal(0, Named("Alice").Sex);
+        Assert.Equal(1, Named("Alice").Sex);
         Assert.Equal(30, Named("Alice").Age);
+    }
+
+    [Fact]
+    public void TheAccountRedPointFollowsTheGuestsGrade()
+    {
+        // The guest of grade 1 is ranked fifth by grade, the limit being grade 5.
+        AddPlayer("Dan", 20001).Grade = 2;
+        EnterLobby();
+        GoTo("MySpacePage");
+        HostApp.Step();
+        Assert.False(Find<MySpaceUI>().m_RedPointAccount.activeSelf);
+        GoTo("AccountPage");
+        Assert.False(Find<AccountManageUI>().m_RedPointAccount.activeSelf);
+        lock (Server.Store) Me.Grade = 5;
+        Restart("Lobby");
+        GoTo("AccountPage");
+        Assert.True(Find<AccountManageUI>().m_RedPointAccount.activeSelf);
+        GoTo("MySpacePage");
+        Until(() => Find<MySpaceUI>().m_RedPointAccount.activeSelf);
     }
 
     void RenameAsAlice()

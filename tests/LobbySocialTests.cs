@@ -215,4 +215,15 @@ public class LobbySocialTests : LobbyTest
         Assert.Equal(Localization.NextRankFormat, info.m_GradeTitle.text);
         Assert.NotEqual(LocalResources.GradeTable.Get(1).Name, info.m_GradeName.text);
     }
+
+    [Fact]
+    public void TheTopRankHasNoNextRankToShow()
+    {
+        lock (Server.Store) Named("Alice").Grade = 16;
+        AliceSpace();
+        Run("tap MySpaceUI.OnClickGradeInfo");
+        var info = Find<GradeInfoUI>();
+        Assert.Equal(LocalResources.GradeTable.Get(16).Name, info.m_GradeName.text);
+        Assert.False(info.m_NextButton.activeSelf);
+    }
 }

@@ -77,6 +77,17 @@ public class LobbyStoreTests : LobbyTest
     }
 
     [Fact]
+    public void ASkinTakenOffSaleLeavesTheListWithItsPreview()
+    {
+        var preview = OpenStore()[3].m_Preview.texture;
+        lock (Server.Store) Server.Store.SkinsOnSale.RemoveAll(s => s.skinID == 4);
+        LocalPlayerDatabase.PlayerInfo.serverOverDayTimeStamp = UtcTimeStamp.Now - 10;
+        Until(() => All<StoreSkinItem>().Length == 3);
+        HostApp.Step();
+        Assert.True(preview == null);
+    }
+
+    [Fact]
     public void TheHighlightedSkinIsRenderedIntoItsPreview()
     {
         OpenStore();
