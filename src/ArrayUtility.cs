@@ -32,7 +32,7 @@ public static class ArrayUtility
     {
         for (int i = 0; i < arr.Length; i++)
         {
-            if (arr[i].Equals(item))
+            if (Equals(arr[i], item))
             {
                 RemoveAt(ref arr, i);
                 return true;

@@ -55,6 +55,7 @@ public class AssetBundleUpdater : MonoBehaviour
         get { return _isLatest; }
     }
     bool _confirmed;
+    string _downloadError;
     float _download_ratio;
     AssetBundleDescList _localDescList;
 
@@ -111,6 +112,11 @@ public class AssetBundleUpdater : MonoBehaviour
                     #region checck asset bundle
                     string assetBundlesURL = GetXMLChildValue(item, "assetBundlesURL");
                     yield return CheckAssetBundles(assetBundlesURL);
+                    if (_downloadError != null)
+                    {
+                        InvokeError(_downloadError);
+                        yield break;
+                    }
                     #endregion
 
                     break;
@@ -148,6 +154,10 @@ public class AssetBundleUpdater : MonoBehaviour
                 }
             }
             yield return DownloadBundles(serverDir, diffList);
+            if (_downloadError != null)
+            {
+                yield break;
+            }
             if (diffList.bundles.Length > 0)
             {
                 SaveToPersistent(localFilePath, www.bytes);
@@ -173,6 +183,13 @@ public class AssetBundleUpdater : MonoBehaviour
                 InvokeProgress(_download_ratio * p);
                 InvokeDownloadProgress(size, totalSize);
                 yield return new WaitForEndOfFrame();
+            }
+            // A failed download saves neither the bundle nor the new list, so the next try
+            // downloads it again.
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                _downloadError = www.error;
+                yield break;
             }
             loadSize += item.size;
 

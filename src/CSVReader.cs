@@ -140,9 +140,9 @@ public partial class CSVReader
         if (t == typeof(string))
             return str.Replace("<br>", "\n");
         else if (t == typeof(float))
-            return float.Parse(str);
+            return float.Parse(str, CultureInfo.InvariantCulture);
         else if (t == typeof(double))
-            return double.Parse(str);
+            return double.Parse(str, CultureInfo.InvariantCulture);
         else if (t == typeof(bool))
             return bool.Parse(str);
         else if(t == typeof(Color))
@@ -180,7 +180,8 @@ public partial class CSVReader
         for (int y = 0 + rowOffset; y < grid.GetUpperBound(1); y++)
         {
             String key = grid[0, y];
-            String value = grid[1, y];
+            // A row with no value cell gives an empty value.
+            String value = grid[1, y] ?? String.Empty;
 
             if (String.IsNullOrEmpty(key))
                 continue;

@@ -29,7 +29,7 @@ public class ErrorLogger : MonoBehaviour
     {
         // Errors and exceptions are reported once per distinct stack trace, so the same message
         // from another call site is reported again. The set keeps growing for the whole session.
-        if (type != LogType.Warning && type != LogType.Assert && !alreadyIn.Contains(stackTrace))
+        if ((type == LogType.Error || type == LogType.Exception) && !alreadyIn.Contains(stackTrace))
         {
             DCAgent.reportError(condition, stackTrace);
             alreadyIn.Add(stackTrace);

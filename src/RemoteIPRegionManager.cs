@@ -111,9 +111,9 @@ public class RemoteIPRegionManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Makes at most RegionTry (3) requests. A network error or a nonzero code counts as a failed
-	/// try. After three failures the callbacks stay pending, and a later Acquire for this IP only
-	/// joins that list.
+	/// Makes at most RegionTry (3) requests. A network error, a body that does not parse or a
+	/// nonzero code counts as a failed try. After three failures the callbacks are dropped, so a
+	/// later Acquire for this IP tries again.
 	/// </summary>
 	IEnumerator DownloadRegion(string ip)
 	{
@@ -129,8 +129,16 @@ public class RemoteIPRegionManager : MonoBehaviour
 			if(string.IsNullOrEmpty(www.error))
 			{
 				string json = www.text;
-				RegionInfoResponse res = JsonUtility.FromJson<RegionInfoResponse>(json);
-				if(res.code == 0)
+				RegionInfoResponse res = null;
+				try
+				{
+					res = JsonUtility.FromJson<RegionInfoResponse>(json);
+				}
+				catch(Exception)
+				{
+					// A body that does not parse counts as a failed try.
+				}
+				if(res != null && res.code == 0)
 				{
 					RegionInfo info = res.data;
 					info = FilterRegionInfo(info);
@@ -156,6 +164,7 @@ public class RemoteIPRegionManager : MonoBehaviour
 			i++;
 		}
 
+		pendingCallbacks.Remove(ip);
 	}
 
 	/// <summary>

@@ -34,7 +34,8 @@ public class RemoteTexture : MonoBehaviour
 		else
 		{		
 			dataImage.texture = def != null ? def : m_Default;
-			RemoteTextureManager.Inst.Acquire(m_URL, m_UseAlphaMask, OnComplete);
+			// A texture that arrives after the URL changed is not shown.
+			RemoteTextureManager.Inst.Acquire(m_URL, m_UseAlphaMask, tex => { if (m_URL == param) OnComplete(tex); });
 
 		}
 

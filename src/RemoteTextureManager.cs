@@ -42,7 +42,8 @@ public class RemoteTextureManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// On error nothing is cached and the waiters for this URL are not called.
+	/// On error nothing is cached and the waiters for this URL are dropped uncalled, so a later
+	/// request downloads it again.
 	/// </summary>
 	IEnumerator DownloadTexture(string url)
     {
@@ -63,6 +64,8 @@ public class RemoteTextureManager : MonoBehaviour
 			else
 			{
 				Debug.LogError("Download texture error. "+www.error);
+				pendingCallbacks.Remove(url);
+				pendingAlphaMaskCallbacks.Remove(url);
 			}
         }
     }
@@ -152,7 +155,9 @@ public class RemoteTextureManager : MonoBehaviour
 				list.Add(cb);
 				dic.Add(url, list);
 
-				StartCoroutine(DownloadTexture(url));
+				// One download serves the plain and the masked waiters.
+				if (!(useAlphaMask ? pendingCallbacks : pendingAlphaMaskCallbacks).ContainsKey(url))
+					StartCoroutine(DownloadTexture(url));
 			}
 		}
 

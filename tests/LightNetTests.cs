@@ -47,7 +47,7 @@ public class LightNetTests : GameTest
         var names = new RpcNameSync { names = new[] { new NameInfo { id = 5, name = "Bo", teamName = "", publicInfo = new PlayerPublicInfo { accountName = "b", ip = "", iconURL = "" } } } };
         var back = (RpcNameSync)LightMessageDecoder.UnPackMessage(LightMessageEncoder.PackMessage(names));
         Assert.Equal("b", back.names[0].publicInfo.accountName);
-        Assert.ThrowsAny<Exception>(() => LightMessageEncoder.PackMessage(new RpcWitnessNewAdd { id = 1 }));   // a null string
+        Assert.Equal("", ((RpcWitnessNewAdd)LightMessageDecoder.UnPackMessage(LightMessageEncoder.PackMessage(new RpcWitnessNewAdd { id = 1 }))).name);   // a null string goes as an empty one
         Assert.Null(LightMessageDecoder.UnPackMessage(new BinaryPacket { protocalID = 9021, data = new byte[] { 1, 0 } }));   // too short
     }
 
@@ -117,13 +117,19 @@ public class LightNetTests : GameTest
     [Fact]
     public void UdpFramesCarryASequenceAndOlderOnesAreDropped()
     {
-        using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+        // The server's port is closed at first: the refusal the first send brings back must not end receiving.
+        int port;
+        using (var closed = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            port = ((IPEndPoint)closed.Client.LocalEndPoint).Port;
+        var client = new LightUdpClient();
+        var got = new List<int>();
+        client.Initialize(1024, 4096);
+        client.OnReceiveMessage = m => got.Add(((RpcPong)LightMessageDecoder.UnPackMessage((BinaryPacket)m)).i);
+        client.Connect("127.0.0.1", port);
+        client.SendRaw(new byte[1]);
+        Thread.Sleep(100);
+        using (var server = new UdpClient(new IPEndPoint(IPAddress.Loopback, port)))
         {
-            var client = new LightUdpClient();
-            var got = new List<int>();
-            client.Initialize(1024, 4096);
-            client.OnReceiveMessage = m => got.Add(((RpcPong)LightMessageDecoder.UnPackMessage((BinaryPacket)m)).i);
-            client.Connect("127.0.0.1", ((IPEndPoint)server.Client.LocalEndPoint).Port);
             client.Send(LightMessageEncoder.PackMessage(new CmdTurn { targetDir = Vector2.up }));
             client.Send(LightMessageEncoder.PackMessage(new CmdTurn { targetDir = Vector2.up }));
             var from = new IPEndPoint(IPAddress.Any, 0);
@@ -199,14 +205,18 @@ public class LightNetTests : GameTest
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
+        var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         var (net, probe) = Manager();
-        net.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+        net.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, ((IPEndPoint)udp.Client.LocalEndPoint).Port);
+        var from = new IPEndPoint(IPAddress.Any, 0);
         using (var first = listener.AcceptTcpClient())
         {
             Assert.True(Frames(() => net.ConnectState));
             net.Send(new CmdPing());
             net.Send(new CmdPing());
             Read(first.GetStream(), 28);
+            net.Send(new CmdTurn());   // the UDP line's own port
+            udp.Receive(ref from);
         }
         var accept = listener.AcceptTcpClientAsync();
         Assert.True(Frames(() => probe.ReConnected == 1));
@@ -215,6 +225,9 @@ public class LightNetTests : GameTest
             net.Send(new CmdPing { i = 9 });
             Assert.Equal(TcpFrame(new CmdPing { i = 9 }, 0), Read(second.GetStream(), 14));
         }
+        // The UDP line was made again and the first one closed, which frees its port.
+        new UdpClient(from).Close();
+        udp.Close();
         listener.Stop();
     }
 }

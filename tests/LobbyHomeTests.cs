@@ -123,17 +123,24 @@ public class LobbyHomeTests : LobbyTest
         Until(() => ui.m_Photo.GetTexture() != null && ui.m_Photo.GetTexture().width == 48);
     }
 
-    [Fact]
-    public void APhotoBecomesTheIconAndCanBeDeleted()
+    /// <summary>Alice's gallery of two photos (100 and 101), opened from the lobby's top-one banner.</summary>
+    MyPhotoUI AliceGallery(GameServer.Photo first, GameServer.Photo second)
     {
         EnterLobby();
-        // Alice's gallery first, her second photo selected; the own gallery then holds only the own photo.
-        lock (Server.Store) foreach (int id in new[] { 100, 101 }) Server.Store.Photos[id] = new GameServer.Photo { Id = id, Owner = Named("Alice").Role, Done = true };
+        lock (Server.Store) foreach (var photo in new[] { first, second }) Server.Store.Photos[photo.Id] = photo;
         Until(() => Find<GameLobbyUI>().m_TopOneInfo.text.Contains("Alice"));
         Find<GameLobbyUI>().m_TopOneContainer.GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
         Until(() => Page == "OtherSpacePage");
         Run("tap MySpaceUI.OnClickPhotoUI");
         Until(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 2);
+        return Find<MyPhotoUI>();
+    }
+
+    [Fact]
+    public void APhotoBecomesTheIconAndCanBeDeleted()
+    {
+        // Alice's gallery first, her second photo selected; the own gallery then holds only the own photo.
+        AliceGallery(new GameServer.Photo { Id = 100, Owner = Named("Alice").Role, Done = true }, new GameServer.Photo { Id = 101, Owner = Named("Alice").Role, Done = true });
         Run("tap MyPhotoUI.OnItemClicked 1");
         UploadPhoto();
         Until(() => Find<MyPhotoUI>().m_ItemContainer.childCount == 1);
@@ -146,6 +153,27 @@ public class LobbyHomeTests : LobbyTest
         WaitTip(Localization.TipsPhotoDeleted);
         Assert.Equal(new[] { 100, 101 }, Server.Store.Photos.Keys.OrderBy(k => k));
         Until(() => Find<MyPhotoUI>().m_Empty.activeSelf);
+    }
+
+    [Fact]
+    public void TheLargePhotoShowsTheSelectedOneAndOneThatFailedIsFetchedAgain()
+    {
+        // Photo 100's image is missing when the gallery opens on it, so its download fails.
+        var ui = AliceGallery(new GameServer.Photo { Id = 100, Owner = Named("Alice").Role, Done = true },
+            new GameServer.Photo { Id = 101, Owner = Named("Alice").Role, Done = true, Full = new Texture2D(16, 16).EncodeToPNG() });
+        Run("tap MyPhotoUI.OnItemClicked 1");
+        Until(() => ui.m_Photo.GetTexture() != null && ui.m_Photo.GetTexture().width == 16);
+        // Now there, photo 100 is asked for again; photo 101 is picked before it arrives.
+        lock (Server.Store) Server.Store.Photos[100].Full = new Texture2D(8, 8).EncodeToPNG();
+        var select = typeof(MyPhotoUI).GetMethod("OnItemClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        select.Invoke(ui, new object[] { 0 });
+        select.Invoke(ui, new object[] { 1 });
+        bool arrived = false;
+        RemoteTextureManager.Inst.Acquire(Server.HttpBase + "/photos/100/full.jpg", ui.m_Photo.m_UseAlphaMask, t => arrived = true);
+        Until(() => arrived);
+        Assert.Equal(16, ui.m_Photo.GetTexture().width);
+        Run("tap MyPhotoUI.OnItemClicked 0");
+        Assert.Equal(8, ui.m_Photo.GetTexture().width);
     }
 
     [Fact]

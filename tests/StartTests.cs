@@ -56,6 +56,28 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void ALocalizationRowWithoutItsTextLeavesTheTextEmpty()
+    {
+        CSVReader.LoadCSVObjectStatic<Localization>("AddAccount\nMsgBoxOK,Sure\n");
+        Assert.Equal("", Localization.AddAccount);
+        Assert.Equal("Sure", Localization.MsgBoxOK);
+    }
+
+    [Fact]
+    public void AFailedBundleDownloadSavesNothingAndIsTriedAgain()
+    {
+        Server.Settings.FailBundles = true;
+        StartTo("Loading");
+        Assert.True(HostApp.WaitUntil(() => UILobby.Current != null && UILobby.Current.CurrentPopup() != null, 30));
+        Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(Application.persistentDataPath, "AssetBundles")));
+        Assert.Null(LocalPlayerDatabase.LoginInfo);
+        Server.Settings.FailBundles = false;
+        Assert.Equal("ok", Run("tap UIMessageBox.OnConfirm"));
+        Until(LoggedInAndLeftLoading, 30);
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "AssetBundles", "bundles")));
+    }
+
+    [Fact]
     public void VersionCheckFailureShowsTheErrorAndRetriesWithTheScene()
     {
         Server.Settings.FailVersion = true;

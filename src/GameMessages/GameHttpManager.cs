@@ -156,7 +156,8 @@ public class GameHttpManager : MonoBehaviour
                 }
                 catch (System.Exception ex)
                 {
-                    Debug.LogWarning(ex.Message);
+                    // DynamicInvoke wraps what the callback threw.
+                    Debug.LogWarning((ex.InnerException ?? ex).ToString());
                 }
 
                 if (item.onSuccess != null)
@@ -266,8 +267,7 @@ public class GameHttpManager : MonoBehaviour
 
     public void ShowError(string errorMsg, bool hasReLoginError, bool canRetry, Delegates.VoidCallback onFailure)
     {
-        // With no lobby UI nothing is shown and the busy flag stays set, so the queue does not
-        // move on.
+        // With no lobby UI nothing is shown; the request fails at once and the queue moves on.
         if (UILobby.Current != null)
         {
             if (hasReLoginError && canRetry)
@@ -313,6 +313,14 @@ public class GameHttpManager : MonoBehaviour
                 {
                     onFailure();
                 }
+            }
+        }
+        else
+        {
+            m_IsReLogining = false;
+            if (onFailure != null)
+            {
+                onFailure();
             }
         }
     }

@@ -172,9 +172,9 @@ namespace LightNet
 				var fixedString = LightMessageRegister.GetAttribute<FixedSizeString>(attributes);
 				if (fixedString != null)
 				{
-					// A fixed-size string reads exactly size bytes, including any zero padding
-					// written by Array.Resize.
-					var value = Encoding.UTF8.GetString(data, cursor, fixedString.size);
+					// A fixed-size string reads exactly size bytes; the zero padding written by
+					// Array.Resize is dropped.
+					var value = Encoding.UTF8.GetString(data, cursor, fixedString.size).TrimEnd('\0');
 					cursor += fixedString.size;
 					return value;
 				}

@@ -124,7 +124,8 @@ namespace LightNet
 		}
 		private static void WriteString(BinaryWriter writer,string value,object[] attributes)
 		{
-			var bytes = Encoding.UTF8.GetBytes (value);
+			// A string left unset is written as an empty one.
+			var bytes = Encoding.UTF8.GetBytes (value ?? string.Empty);
 			if (attributes != null && attributes.Length > 0) {
 				var fixedString = LightMessageRegister.GetAttribute<FixedSizeString>(attributes);
 				if (fixedString != null) {

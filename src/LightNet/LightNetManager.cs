@@ -228,8 +228,11 @@ namespace LightNet
 		void OnReConnected()
 		{
 			UnityEngine.Debug.Log ("ReConnected");
-			// The UDP client is created again on each TCP reconnect; the previous one is not
-			// closed here.
+			// The UDP client is created again on each TCP reconnect, after the previous one is
+			// closed.
+			if (m_UdpClient != null) {
+				m_UdpClient.Close ();
+			}
 			CreateUdpClient ();
 			ValidateListeners ();
 			for (int i = 0; i < m_Listeners.Count; i++) {

@@ -179,6 +179,10 @@ namespace LightNet
             catch (Exception e)
             {
                 LogException(e);
+                // A failed receive or packet starts the next receive, so one error does not end
+                // receiving.
+                if (!isClosed)
+                    ReceiveAsync((UdpClient)res.AsyncState);
             }
         }
     }

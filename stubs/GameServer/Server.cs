@@ -25,6 +25,7 @@ namespace GameServer
         public string BundleIdentifier = "com.example.slither", AppVersion = "1.0.0";
         public int VersionCode = 1;
         public bool FailVersion;          // version.xml answers 500: the client's start-up error box
+        public bool FailBundles;          // the bundles themselves answer 500: a failed download at start-up
         public int BundlePadBytes;        // padding in the tables bundle; over 5242880 the client asks before downloading
         public string PhoneCode = "1234"; // the code 50010 hands out; null: 4 random digits
         public bool SeedPlayers = true;   // Alice/secret1, Bob/secret2, Carol/secret3
@@ -265,6 +266,7 @@ namespace GameServer
                     return new Response(JsonSerializer.Serialize(new { bundles }), "application/json");
                 case "/bundles/tables":
                 case "/bundles/resources":
+                    if (Settings.FailBundles) return new Response("bundle unavailable", status: 500);
                     return new Response(200, "application/octet-stream", Bundle(r.Path.Substring("/bundles/".Length)).Key);
                 case "/service/getIpInfo.php":
                     // The region service: a region per address, from the ids RegionMap.csv names.
