@@ -27,14 +27,14 @@ public class InGameFlowerItem : MonoBehaviour
     }
 
     /// <summary>
-    /// Each new gift restarts the auto-remove timer. Past 5, gifts queue as pending animated
+    /// Each new gift restarts the auto-remove timer. From 5 on, gifts queue as pending animated
     /// increments instead of adding straight away.
     /// </summary>
     public void AddNum()
     {
         CancelInvoke("RemoveSelf");
         Invoke("RemoveSelf", m_RemoveTime);
-        if (m_Num > 5)
+        if (m_Num >= 5)
         {
             m_TweenNum++;
         }

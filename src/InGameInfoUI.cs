@@ -11,8 +11,9 @@ public class InGameInfoUI : GameNetBehaviour
     public override void OnInfoSync(GameMessages.RpcInfoSync msg)
     {
         GetComponent<Text>().text = msg.info;
-        // msg.durationSec is in seconds. An earlier Cancel that is still pending is not cancelled,
-        // so it can clear newer text early.
+        // msg.durationSec is in seconds. An earlier Cancel that is still pending is cancelled, so
+        // it cannot clear newer text early.
+        CancelInvoke("Cancel");
         Invoke("Cancel", msg.durationSec);
         Debug.Log("OnInfoSync");
     }

@@ -61,6 +61,8 @@ public class InGameRankUI : GameNetBehaviour
         {
             m_MyRankItem.m_Score.text = "-";
             m_MyRankItem.m_Rank.m_Rank = "-";
+            // The dash replaced the last written values, so the next ones are written again.
+            preScore = preRank = -1;
         }
         else
         {

@@ -68,10 +68,10 @@ public class InGameSceneSP : InGameScene
 
 		SetBorderRadius(m_Radius);
 
-		// A negative interval disables the repeating update; zero or more schedules it.
-		if (m_RankSyncInterval >= 0)
+		// A zero or negative interval disables the repeating update.
+		if (m_RankSyncInterval > 0)
 			InvokeRepeating("UpdateRank", 0.5f, m_RankSyncInterval);
-		if (m_MiniMapSyncInterval >= 0)
+		if (m_MiniMapSyncInterval > 0)
 			InvokeRepeating("UpdateMiniMap", 1.0f, m_MiniMapSyncInterval);
 
 		base.Awake();

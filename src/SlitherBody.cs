@@ -68,6 +68,12 @@ public class SlitherBody : MonoBehaviour {
         m_Head.gameObject.SetActive(false);
     }
 
+    protected void OnDestroy() {
+        // The runtime meshes go with the snake.
+        Destroy(m_BodyMesh);
+        Destroy(m_GlowMesh);
+    }
+
     protected void Update() {
         // The parameter name must match the Animator's parameter spelling exactly, or the boost
         // animation never fires.

@@ -108,6 +108,9 @@ public class SoundManager : MonoBehaviour
 				// request.
 				if (Time.realtimeSinceStartup - audioState.stateTime > audioState.length + 1.0f)
 				{
+					// A narrator line that ended no longer owns its source once it is pooled.
+					if (audioState.audio == this.audioNarrator)
+						this.audioNarrator = null;
 					audioState.audio.clip = null;
 					audioState.audio.gameObject.SetActive(false);
 					this.audioPool.Add(audioState.audio);

@@ -50,10 +50,6 @@ public class SoundRecoder : MonoBehaviour
         // after m_RecordTimeSec seconds.
         m_AudioClip = Microphone.Start(null, false, m_RecordTimeSec, m_SamplingRate);
 
-        // Spins until the device has delivered its first sample, holding the calling frame until
-        // then.
-        while (!(Microphone.GetPosition(null) > 0)) { }
-
         StartCoroutine(TimeDown());
     }
 
@@ -145,6 +141,12 @@ public class SoundRecoder : MonoBehaviour
     IEnumerator TimeDown()
     {
         countDwon = 0;
+        // Waits a frame at a time, while recording, until the device has delivered its first
+        // sample.
+        while (Microphone.IsRecording(null) && !(Microphone.GetPosition(null) > 0))
+        {
+            yield return null;
+        }
         while (countDwon < m_RecordTimeSec)
         {
             if(Microphone.IsRecording(null) == false)

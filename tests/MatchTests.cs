@@ -129,13 +129,19 @@ public class MatchTests : MatchTest
         lock (Match.Lock)
         {
             Match.AutoBots = false;
-            var bot = MyRoom.Snakes.First(s => s.Id != MyID);
-            id = bot.Id;
+            id = MyRoom.Snakes.First(s => s.Id != MyID).Id;
+        }
+        Until(() => InGameScene.Inst.FindSlither(id) != null, 10, "not there");
+        var mesh = InGameScene.Inst.FindSlither(id).Body.m_BodyObject.GetComponent<MeshFilter>().mesh;
+        lock (Match.Lock)
+        {
+            var bot = MyRoom.Snakes.First(s => s.Id == id);
             var other = MyRoom.Snakes.First(s => s.Id != MyID && s != bot);
             bot.Points[0] = other.Points[5];
         }
         Until(() => InGameScene.Inst.FindSlither(id) == null, 10, "still there");
         Until(() => Shown(Find<InGameSysInfo>()).Contains("defeated"), 30, "no announcement");
+        Until(() => mesh == null, 10, "its mesh is kept");
     }
 
     [Fact]
@@ -177,7 +183,18 @@ public class MatchTests : MatchTest
     public void SystemAnnouncementsShow()
     {
         Play();
-        Until(() => Find<InGameInfoUI>().GetComponent<Text>().text.StartsWith("Room"), 10, "no info");
+        var info = Find<InGameInfoUI>().GetComponent<Text>();
+        Until(() => info.text.StartsWith("Room"), 10, "no info");
+        // A second message while the first one shows stays for its own time (real time, so each arrives at once).
+        HostApp.FrameSleepMs = 30;
+        var me = MyRoom.Members.First(m => m.Role == MyID);
+        lock (Match.Lock) Match.Send(me, new RpcInfoSync { info = "First", durationSec = 4 });
+        Until(() => info.text == "First", 10, "no first info");
+        HostApp.Wait(2);
+        lock (Match.Lock) Match.Send(me, new RpcInfoSync { info = "Second", durationSec = 5 });
+        Until(() => info.text == "Second", 10, "no second info");
+        HostApp.Wait(3);
+        Assert.Equal("Second", info.text);
         var other = new OtherPlayer(Server, "Bob", "secret2");
         string joined = string.Format(LocalResources.BulletScreenTable.Get(17).ContentOther, "Bob");
         Until(() => Shown(Find<InGameSysInfo>()) == joined, 10, "no sys info");
@@ -323,10 +340,14 @@ public class MatchTests : MatchTest
         Watch();
         var flowers = Named("Alice").FlowersFrom.Values.Sum();
         var status = Find<InGameActiveStatus>();
-        status.GetComponentInChildren<FlowerButton>().GetComponentInChildren<Button>().OnPointerClick(null);
-        Assert.Equal("ok", Run("tap FlowerConfirmUI.OnConfirmedClicked"));
-        Until(() => status.GetComponentsInChildren<InGameFlowerItem>(true).Any(f => f.m_SenderName == GameRuntimeMP.PlayerName), 10, "no flower");
-        Assert.Equal(flowers + 1, Named("Alice").FlowersFrom.Values.Sum());
+        // The sender's counter shows from the fifth flower on, and counts each one after it.
+        for (int i = 0; i < 6; i++)
+        {
+            status.GetComponentInChildren<FlowerButton>().GetComponentInChildren<Button>().OnPointerClick(null);
+            Assert.Equal("ok", Run("tap FlowerConfirmUI.OnConfirmedClicked"));
+        }
+        Until(() => status.GetComponentsInChildren<InGameFlowerItem>().Any(f => f.m_SenderName == GameRuntimeMP.PlayerName && f.m_NumText.text == "6"), 10, "no sixth flower");
+        Assert.Equal(flowers + 6, Named("Alice").FlowersFrom.Values.Sum());
     }
 
     [Fact]

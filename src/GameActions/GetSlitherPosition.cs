@@ -29,6 +29,7 @@ namespace GameActions
 
         public override void OnEnter()
         {
+            target = null;
             if (slither.Value != null)
             {
                 // The component is looked up once on entry; a null object leaves target unset and

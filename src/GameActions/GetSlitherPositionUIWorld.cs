@@ -34,13 +34,14 @@ namespace GameActions
 
         public override void OnEnter()
         {
+            target = null;
             if (slither.Value != null)
             {
                 target = slither.Value.GetComponent<Slither>();
             }
             if (UILobby.Current != null)
             {
-                // rectTransform is set only on entry.
+                // rectTransform is set on entry, or on the first frame a lobby UI is there.
                 rectTransform = UILobby.Current.GetComponent<RectTransform>();
             }
             DoGetPosition();
@@ -59,6 +60,8 @@ namespace GameActions
         {
             if (target != null && UILobby.Current != null)
             {
+                if (rectTransform == null)
+                    rectTransform = UILobby.Current.GetComponent<RectTransform>();
                 Vector3 position = target.Body.m_Head.position;
                 // Viewport coordinates run from 0 to 1 across the camera view.
                 position = Camera.main.WorldToViewportPoint(position);

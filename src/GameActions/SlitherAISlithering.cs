@@ -20,6 +20,8 @@ namespace GameActions
 
 		private Vector2 m_CurrentAngle;
 
+		private Tween m_Tween;
+
 		public override void Reset()
 		{
 			gameObject = null;
@@ -44,8 +46,8 @@ namespace GameActions
 				m_CurrentAngle = dleft;
 				
 				// Yoyo with endless loops sweeps the steering vector between the two bounds; the
-				// defaults swing from 30° left to 30° right every 0.5 s.
-				DOTween.To(()=> m_CurrentAngle, x=> m_CurrentAngle = x, dright, duration.Value).SetLoops(-1, LoopType.Yoyo);
+				// defaults swing from 30° left to 30° right every 0.5 s, until the state exits.
+				m_Tween = DOTween.To(()=> m_CurrentAngle, x=> m_CurrentAngle = x, dright, duration.Value).SetLoops(-1, LoopType.Yoyo);
 			}
 
 			DoSlithering();
@@ -54,6 +56,11 @@ namespace GameActions
 		public override void OnUpdate()
 		{
 			DoSlithering();
+		}
+
+		public override void OnExit()
+		{
+			m_Tween.Kill();
 		}
 		
 		void DoSlithering()
