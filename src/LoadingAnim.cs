@@ -41,9 +41,7 @@ public class LoadingAnim : MonoBehaviour {
         {
             SetGo(1);
             m_StartIcon.SetActive(false);
-            // RemoveGo stops before endNum, so RemoveGo(0, 0) hides nothing here and picture 0
-            // stays visible in this band.
-            RemoveGo(0, 0);
+            RemoveGo(0, 1);
         }
         else if (progress >= 0.3 && progress < 0.4)
         {

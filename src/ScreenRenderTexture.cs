@@ -52,6 +52,8 @@ public class ScreenRenderTexture : MonoBehaviour
 		{
 			DestroyImmediate(dummyCam.gameObject);
 		}
+
+		Destroy(mRenderTexture);
 	}
 
 	void UpdateRenderTexture()
@@ -65,6 +67,11 @@ public class ScreenRenderTexture : MonoBehaviour
 		int th = (int)(normalizedDPI * ScreenResolution.height);
 
 
+		// The texture made for the earlier quality goes before its replacement.
+		if(mRenderTexture != null)
+		{
+			Destroy(mRenderTexture);
+		}
 		mRenderTexture = new RenderTexture(tw, th, 16);
 		mRenderTexture.antiAliasing = m_Antialiasing;
 

@@ -222,10 +222,11 @@ public class UILobby : MonoBehaviour
 
         if( !hasInit || reinit )
         {
+            // The copies of prefabs go first, so the lists hold only what stays.
+            ClearPrefabInstances();
+
             GetComponentsInChildren( true, all_pages );
             GetComponentsInChildren( true, all_popups );
-
-            ClearPrefabInstances();
 
             if( Application.isPlaying )
             {
@@ -256,6 +257,11 @@ public class UILobby : MonoBehaviour
             }
             else
             {
+                // A copy made by an earlier Initialize goes before the new one is made.
+                if( dimmer_inst != null )
+                {
+                    DestroyImmediate( dimmer_inst.gameObject );
+                }
                 dimmer_inst = (RectTransform)Instantiate( m_Dimmer );
                 dimmer_inst.transform.SetParent( m_PopupContainer, false );
             }

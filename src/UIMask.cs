@@ -39,6 +39,12 @@ public class UIMask : MonoBehaviour {
         LateUpdate();
     }
 	
+    private void OnDestroy() {
+        // The materials made in Start go with the mask.
+        Destroy(m_UseMask);
+        Destroy(m_UseTextMask);
+    }
+
 	private void LateUpdate () {
         var maskRect = GetMaskRect();
         var clipSize = GetClipSize();

@@ -29,7 +29,7 @@ public class UISelectableButton : Selectable {
             // Tweens are killed on destroy so none touch a destroyed image.
             m_Pressed.DOKill(false);
         }
-        if (m_Selected != null && m_IsSelected) {
+        if (m_Selected != null) {
             m_Selected.DOKill(false);
         }
         base.OnDestroy();

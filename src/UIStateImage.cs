@@ -39,6 +39,6 @@ public class UIStateImage : MonoBehaviour {
 
     public void ToggleState() {
         // Wraps to 0 after the last sprite.
-        state = (state + 1) % m_Sprites.Count;
+        state = state + 1 < m_Sprites.Count ? state + 1 : 0;
     }
 }

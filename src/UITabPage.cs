@@ -106,7 +106,8 @@ public class UITabPage : UILobbyElement {
 
     public void SetSelectedTabIndex(int index) {
         index = FindActiveTabIndex(index);
-        if (m_SelectedButtonIndex != index) {
+        // With no active tab at or after index the selection stays as it is.
+        if (index != -1 && m_SelectedButtonIndex != index) {
             m_SelectedButtonIndex = index;
             if (gameObject.activeInHierarchy) {
                 // While inactive only the index is stored; DoEnableSelect uses it on enable.

@@ -93,8 +93,8 @@ public class UITweenContent : UITweener {
 			    		firstRowPosY = rt.anchoredPosition.y;
 			    	} else {
 			    		if (Mathf.Abs(rt.anchoredPosition.y - firstRowPosY) > rt.rect.height * 0.5f) {
-			    			// If every item sits in one row the loop ends without setting this, so
-			    			// m_Column keeps its old value and the count is tried again next call.
+			    			// If every item sits in one row the loop ends without setting this; the
+			    			// row's length is used below and the count is tried again next call.
 			    			m_Column = index;
 			    			columnCalculated = true;
 			    			break;
@@ -102,7 +102,11 @@ public class UITweenContent : UITweener {
 			    	}
 
 		            index ++;
-		        }	    		
+		        }
+		        // All items in one row fade together.
+		        if (!columnCalculated && index > 0) {
+		        	m_Column = index;
+		        }
 	    	}
 	    }
 	    else if(m_Mode == Mode.PerItem)
@@ -120,10 +124,10 @@ public class UITweenContent : UITweener {
 
         Tween t = null;
 		for (int i = 0; i < items.Count; i++) {
-			// Reversed index so the last rows fade out first.
-			int j = items.Count - 1 - i;
+			// Reversed row so the last rows fade out first.
+			int j = (items.Count - 1) / m_Column - i / m_Column;
 	    	items[i].DOKill(false);
-			Tween t2 = items[i].DOFade(m_From, m_DurationBackward).SetDelay(m_IntervalBackward * (j / m_Column));
+			Tween t2 = items[i].DOFade(m_From, m_DurationBackward).SetDelay(m_IntervalBackward * j);
 			// Item 0 has the longest delay, so its completion marks the end of the whole hide.
 			if (i == 0) {
 				t = t2;
@@ -201,11 +205,13 @@ public class UITweenContent : UITweener {
     }
 
     public override float Duration(bool toActive) {
+    	UpdateColumn();
+    	// A last row that is only partly filled still counts as a row.
     	if (toActive) {
         	//双向int的比例相反，以active为标准 
-        	return (items.Count / m_Column - 1) * m_IntervalForward + m_DurationForward;
+        	return ((items.Count + m_Column - 1) / m_Column - 1) * m_IntervalForward + m_DurationForward;
     	} else {
-        	return (items.Count / m_Column - 1) * m_IntervalBackward + m_DurationBackward;
+        	return ((items.Count + m_Column - 1) / m_Column - 1) * m_IntervalBackward + m_DurationBackward;
     	}
     }
 }

@@ -72,6 +72,9 @@ public class UITweenElement : MonoBehaviour {
 	}
 
     private void CompleteDeActiveUI() {
+		Initialize();
+		// Snapped hidden, the member counts as hidden, so a later ActiveUI shows it again.
+		uiActive = false;
     	for (int i = 0; i < tweeners.Count; i++) {
 			tweeners[i].CompleteUI(false);
 		}

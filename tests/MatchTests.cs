@@ -274,6 +274,7 @@ public class MatchTests : MatchTest
         Match.MatchSeconds = 3;
         Match.Bots = 0;   // alone: first in the final ranks, a win
         Play();
+        var screen = Camera.main.targetTexture;
         int gold = Me.Gold, grade = Me.Grade;
         Until(() => Popup == "GameOver", 200, "no game over");
         HostApp.Step();
@@ -287,6 +288,8 @@ public class MatchTests : MatchTest
         Assert.Equal(GameRuntimeMP.GameOverRanks.ranks.Length - 1, summary.m_Content.GetComponentsInChildren<InGameOtherResultItem>().Length);
         Run("tap InGameSummaryUI.BackToLobdy");
         Until(() => ActiveScene == "Lobby", 10);
+        HostApp.Step();
+        Assert.True(screen == null);   // the match's screen texture went with its camera
 
         // A lost match: a longer snake of the server's, nothing to eat; no grade-up page.
         Match.Bots = 1;
