@@ -40,8 +40,7 @@ public class StoreSkinItem : MonoBehaviour
 
     private void OnDestroy()
     {
-        // The preview target is released with its item.
-        m_PreviewTarget.Release();
+        // The preview target goes with its item; destroying a render texture releases it.
         Destroy(m_PreviewTarget);
     }
 
